@@ -1,0 +1,141 @@
+using altavel.Models.Api.Dictionary.Output;
+using altavel.Services.Implementations.Api.Base;
+using altavel.Services.Interfaces;
+using altavel.Services.Interfaces.Api;
+using System;
+using System.Collections.Generic;
+using System.Threading.Tasks;
+
+namespace altavel.Services.Implementations.Api
+{
+    public class DictionaryService : BaseService, IDictionaryService
+    {
+        private readonly IRestService _restService;
+
+        public DictionaryService(IRestService restService)
+        {
+            _restService = restService;
+        }
+
+        #region public methods
+
+        #region GetCidsNames
+
+        /// <summary>
+        /// Builds a JSON array by hand, e.g. ["A","B"] for two cids, or [] when the list is empty.
+        /// Quotes inside a cid are not escaped.
+        /// </summary>
+        public async Task<GetCidsNamesOutput> GetCidsNames(string email, List<string> cids)
+        {
+            int counter = 1;
+            string payload = "[";
+            foreach (var cid in cids)
+            {
+                // Every element but the last gets a trailing comma; the last one closes the
+                // bracket.
+                if (counter < cids.Count)
+                {
+                    payload += "\"" + cid + "\",";
+                }
+                else
+                {
+                    payload += "\"" + cid + "\"]";
+                }
+                counter++;
+            }
+            // With no cids the loop never runs, so only the closing bracket is added here.
+            if (cids.Count == 0)
+            {
+                payload += "]";
+            }
+            var content = new System.Net.Http.FormUrlEncodedContent(new[]
+{
+                new System.Collections.Generic.KeyValuePair<string, string>("cids", payload)
+            });
+            // The email is put into the query unescaped.
+            var product = await _restService.PostResponse<GetCidsNamesOutput>($"myib-route?url=/Dictionary.svc/product-details?email={email}&format=json&lang=en", 10000, true, content, false, false, false, null, false);
+            if (product != null && product.Object != null)
+            {
+                return (GetCidsNamesOutput)product.Object;
+            }
+            return null;
+        }
+
+        #endregion
+
+        #region GetDictionary
+        /// <summary>
+        /// Returns null whenever the call fails or there is no body, so callers must handle null.
+        /// </summary>
+        public async Task<DictionaryOutput> GetDictionary(DictionaryOutput.DictionaryType dictionaryType)
+        {
+            // async task returning actual response
+            var getInstallationRequest = await _restService.GetResponse<DictionaryOutput>($"servis-dictionaries-svc-dictionary?url=/?dictionaryType={dictionaryType}", 20000, true);
+            if (getInstallationRequest != null && getInstallationRequest.Object != null)
+            {
+                return (DictionaryOutput)getInstallationRequest.Object;
+            }
+            else
+            {
+                return null;
+            }
+        }
+        #endregion
+
+        #region GetProblemTypes
+        public async Task<ProblemTypesOutput> GetProblemTypes(string cid, string email)
+        {
+            // async task returning actual response
+            var getProblemTypesRequest = await _restService.GetResponse<ProblemTypesOutput>($"myib-route?url=/Dictionary.svc/problem-types/" + cid + $"?email={email}&format=json&lang=en", 20000, true);
+            if (getProblemTypesRequest != null && getProblemTypesRequest.Object != null)
+            {
+                return (ProblemTypesOutput)getProblemTypesRequest.Object;
+            }
+            else
+            {
+                return null;
+            }
+        }
+        #endregion
+
+        #region GetPeopleLookup
+        public async Task<PeopleLookupOutput> GetPeopleLookup(string text, string email)
+        {
+            // The text is escaped twice because it travels as a path segment inside the url query
+            // value, which is decoded once more on the way. For example, a space becomes %2520.
+            text = Uri.EscapeDataString(Uri.EscapeDataString(text ?? ""));
+            // async task returning actual response
+            var getPeopleLookupRequest = await _restService.GetResponse<PeopleLookupOutput>($"myib-route?url=/Dictionary.svc/people-lookup/{text}?email={email}&format=json&lang=en", 20000, true);
+            if (getPeopleLookupRequest != null && getPeopleLookupRequest.Object != null)
+            {
+                return (PeopleLookupOutput)getPeopleLookupRequest.Object;
+            }
+            else
+            {
+                return null;
+            }
+        }
+        #endregion
+
+        #region GetCountries
+        /// <summary>
+        /// The email argument is not used in the request.
+        /// </summary>
+        public async Task<CountryOutput> GetCountries(string email)
+        {
+            // async task returning actual response
+            var getInstallationRequest = await _restService.GetResponse<CountryOutput>($"servis-dictionaries-countries", 20000, true);
+            if (getInstallationRequest != null && getInstallationRequest.Object != null)
+            {
+                return (CountryOutput)getInstallationRequest.Object;
+            }
+            else
+            {
+                return null;
+            }
+        }
+        #endregion
+
+        #endregion
+    }
+}

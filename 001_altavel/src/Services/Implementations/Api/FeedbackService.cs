@@ -1,0 +1,50 @@
+using altavel.Models.Api.Feedback.Input;
+using altavel.Models.Api.Feedback.Output;
+using altavel.Models.Cloud;
+using altavel.Services.Implementations.Api.Base;
+using altavel.Services.Interfaces;
+using altavel.Services.Interfaces.Api;
+using System.Net.Http;
+using System.Threading.Tasks;
+
+namespace altavel.Services.Implementations.Api
+{
+    public class FeedbackService : BaseService, IFeedbackService
+    {
+        private readonly IRestService _restService;
+
+        public FeedbackService(IRestService restService)
+        {
+            _restService = restService;
+        }
+
+        #region Commands CRUD
+
+        #region SendUserFeedback
+
+        /// <summary>
+        /// Posts the feedback as JSON with a 2-second timeout.
+        /// </summary>
+        public async Task<SendFeedbackOutput> SendUserFeedbackAsync(SendFeedbackInput.FeedbackData feedbackData)
+        {
+            HttpContent body = _restService.CreateHttpJsonContent(feedbackData);
+            var getInstallationRequest = await _restService.PostResponse<string>("https://api.example/stage/myIB/api/Feedback/send", 2000, true, body, false, true, false, null, false);
+            if (getInstallationRequest != null && getInstallationRequest.Object != null)
+            {
+                // The description is the response body and the status text is the HTTP status code
+                // name.
+                return new SendFeedbackOutput() { Description = getInstallationRequest.Object.ToString(), StatusText = getInstallationRequest.HttpResponse.StatusCode.ToString() };
+            }
+            else
+            {
+                // This path dereferences getInstallationRequest, so it throws if the rest service
+                // returned null.
+                return new SendFeedbackOutput() { Description = "", StatusText = getInstallationRequest.HttpResponse.StatusCode.ToString() };
+            }
+        }
+
+        #endregion
+
+        #endregion
+    }
+}

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace altavel.Services.Interfaces
+{
+    public interface IPhotoPickerService
+    {
+        Task<string> GetGalleryImageAsync();
+        Task<string> GetCameraImageAsync();
+    }
+}

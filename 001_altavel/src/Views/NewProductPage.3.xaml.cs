@@ -1,0 +1,7 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace altavel.Views {
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class NewProductPage : BasePage { }
+}

@@ -1,0 +1,6 @@
+namespace altavel.Views.ReportProductIssue
+{
+    public partial class ReportProductIssuePage : BasePage
+    {
+    }
+}

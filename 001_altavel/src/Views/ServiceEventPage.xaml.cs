@@ -1,0 +1,17 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using fibacore.Messages;
+using fibacore.ViewModels;
+
+namespace altavel.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ServiceEventPage : BasePage
+    {
+        public ServiceEventPage()
+        {
+            // Builds the compiled markup layout; named elements stay null until this runs.
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,21 @@
+using altavel.Helpers;
+using altavel.Model;
+using AltaVel.ViewModel;
+using AltaVel.ViewModel.Products;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace altavel.Views.TabbedProduct
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class ProductReportedIssues : ContentView
+    {
+        /// <summary>
+        /// Sets no BindingContext, so XAML bindings use the one inherited from the parent.
+        /// </summary>
+        public ProductReportedIssues()
+        {
+            InitializeComponent();
+        }
+    }
+}
