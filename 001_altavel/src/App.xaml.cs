@@ -34,7 +34,8 @@ namespace altavel
         public static App CurrentApp => Current as App;
 
         public static IPublicClientApplication PCA = null;
-        public static string ClientID = "YOUR_CLIENT_ID";
+        // The app registration's client id is a setting; MSAL needs it to form the redirect URI.
+        public static string ClientID = System.Environment.GetEnvironmentVariable("ALTAVEL_CLIENT_ID") ?? "3f2c8a71-5d4e-4b9a-9c1e-7a6b2d0e8f14";
         public static string Tenant = "YOUR_TENANT_ID";
 
         public static string[] Scopes = { "User.Read" };
@@ -74,6 +75,10 @@ namespace altavel
             builder.Register(x => CrossContactService.Current).As<IContactService>().SingleInstance();
             builder.Register(x => UserDialogs.Instance).As<IUserDialogs>().SingleInstance();
             builder.Register(x => PopupNavigation.Instance).As<IPopupNavigation>().SingleInstance();
+            // Platform classes, registered by the platform head with DependencyService.
+            builder.Register(x => DependencyService.Get<IPhotoPickerService>()).As<IPhotoPickerService>();
+            builder.Register(x => DependencyService.Get<IAudio>()).As<IAudio>();
+            builder.Register(x => DependencyService.Get<IDownloadService>()).As<IDownloadService>();
 
             //create the azure ad client
             PCA = PublicClientApplicationBuilder.Create(ClientID).WithTenantId(Tenant).WithIosKeychainSecurityGroup("com.landerex.installedbase").WithRedirectUri("msal" + ClientID + "://auth").Build();

@@ -1,6 +1,5 @@
 using System;
 
-using altavel.Core.Helpers;
 
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -13,7 +13,7 @@ namespace altavel.Helpers
     [ContentProperty("Text")]
     public class TranslateExtension : IMarkupExtension
     {
-        const string ResourceId = "altavel.Resources.Resources";
+        const string ResourceId = "altavel.Resources.AppResources";
 
         public string Text { get; set; }
 
@@ -70,7 +70,7 @@ namespace altavel.Helpers
         /// <summary>
         /// Same resource id as in TranslateExtension. Keep both in step.
         /// </summary>
-        const string ResourceId = "altavel.Resources.Resources";
+        const string ResourceId = "altavel.Resources.AppResources";
         public static string GetText(string key)
         {
             if (key == null)

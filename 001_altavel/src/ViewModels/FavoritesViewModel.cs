@@ -1,6 +1,6 @@
 using altavel.Data;
 using altavel.Models;
-using altavel.Models.Api.Product.Output.ProductOutput;
+using static altavel.Models.Api.Product.Output.ProductOutput;
 using altavel.Models.Drafts;
 using altavel.Resources;
 using altavel.Services.Interfaces;

@@ -5,7 +5,6 @@ using altavel.Helpers;
 using altavel.Models;
 using altavel.Models.Api.Product.Input;
 using altavel.Models.Api.Product.Output;
-using altavel.Models.Api.ReportProduct.Input;
 using altavel.Models.Api.ReportProduct.Output;
 using altavel.Models.Api.Site.Output;
 using altavel.Models.Drafts;

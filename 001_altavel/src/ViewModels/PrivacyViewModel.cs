@@ -1,4 +1,3 @@
-using altavel.Models.Api.Authentication.Output;
 using altavel.Models.Api.Site.Output;
 using altavel.Resources;
 using altavel.Services.Interfaces;

@@ -3,8 +3,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using ZXing;
 using altavel.ViewModels.Base;
-using altavel.Models.Analytics;
-using altavel.Models.Analytics.Enums;
 using altavel.Services.Implementations;
 using altavel.Services.Interfaces;
 using altavel.Resources;

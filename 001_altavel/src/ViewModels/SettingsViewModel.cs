@@ -183,7 +183,7 @@ namespace altavel.ViewModels
         private async Task InitLang()
         {
             await Task.Delay(PickerInitDelay);
-            var currentLang = _settingsService.GetData(PrefNames.AppCultureInfo, "");
+            var currentLang = _settingsService.GetData<string>(PrefNames.AppCultureInfo, "");
             if (currentLang != null)
             {
                 var culture = _availableLanguages.FirstOrDefault(x => x.Name == currentLang);

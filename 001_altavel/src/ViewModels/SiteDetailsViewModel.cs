@@ -2,7 +2,7 @@ using Acr.UserDialogs;
 using altavel.Controls;
 using altavel.Controls.TabbedMenu;
 using altavel.Controls.TabbedSiteMenu;
-using altavel.Controls.ToastDRAVEVIO;
+using static altavel.Controls.ToastDRAVEVIO;
 using altavel.Data;
 using altavel.Helpers;
 using altavel.Models;
@@ -610,7 +610,7 @@ namespace altavel.ViewModels
             if (isForward)
             {
                 _locationsPath.Add(current);
-                Path = string.Join('/', _locationsPath.Select(x => x.Name));
+                Path = string.Join("/", _locationsPath.Select(x => x.Name));
             }
             else
             {
@@ -619,7 +619,7 @@ namespace altavel.ViewModels
                 // path.
                 var myItem = _locationsPath.FirstOrDefault(x => x.Id == CurrentLocation.Id);
                 _locationsPath.Remove(myItem);
-                Path = string.Join('/', _locationsPath.Select(x => x.Name));
+                Path = string.Join("/", _locationsPath.Select(x => x.Name));
             }
             Console.WriteLine(Path);
 

@@ -12,6 +12,7 @@ using altavel.Services.Interfaces;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
+using Map = Xamarin.Forms.Maps.Map;
 
 namespace altavel.ViewModels
 {
@@ -66,14 +67,14 @@ namespace altavel.ViewModels
                 _permissionGranted = await _permissionService.VerifyLocationPermission();
                 if (!_permissionGranted)
                 {
-                    ShowToast(AppResources.LocationPermissionNotGrantedText, ToastABB.ToastType.Warning); return;
+                    ShowToast(AppResources.LocationPermissionNotGrantedText, ToastDRAVEVIO.ToastType.Warning); return;
                 }
 
                 // Checked after the permission check, so a user without permission sees only the
                 // permission warning, even with no sites.
                 if (sites.Count == 0)
                 {
-                    ShowToast(AppResources.YouDontHaveAnySitesAddedText, ToastABB.ToastType.Info); return;
+                    ShowToast(AppResources.YouDontHaveAnySitesAddedText, ToastDRAVEVIO.ToastType.Info); return;
                 }
 
                 // The zoom radius in kilometres is the first site with a positive
@@ -91,7 +92,7 @@ namespace altavel.ViewModels
                 // location.
                 if (locationFromUser == null || locationFromUser.Latitude == 0 || locationFromUser.Longitude == 0)
                 {
-                    ShowToast(AppResources.LocationIsUnavailableText, ToastABB.ToastType.Warning);
+                    ShowToast(AppResources.LocationIsUnavailableText, ToastDRAVEVIO.ToastType.Warning);
                     return;
                 }
 
@@ -212,7 +213,7 @@ namespace altavel.ViewModels
                 var locationFromUser = await Geolocation.GetLastKnownLocationAsync();
                 if (locationFromUser == null)
                 {
-                    ShowToast(AppResources.LocationIsUnavailableText, ToastABB.ToastType.Warning);
+                    ShowToast(AppResources.LocationIsUnavailableText, ToastDRAVEVIO.ToastType.Warning);
                     return;
                 }
                 double distance = distanceFromLastSite != null ? distanceFromLastSite.DistanceFromUser : 0.3;

@@ -399,7 +399,7 @@ namespace altavel.ViewModels
 
             if (!_permissionGranted)
             {
-                ShowToast(altavel.Resources.AppResources.LocationPermissionNotGrantedText, ToastABB.ToastType.Warning);
+                ShowToast(altavel.Resources.AppResources.LocationPermissionNotGrantedText, ToastDRAVEVIO.ToastType.Warning);
                 return;
             }
 
@@ -433,7 +433,7 @@ namespace altavel.ViewModels
             // or prime meridian are rejected along with a null location.
             if (location == null || location.Latitude == 0 || location.Longitude == 0)
             {
-                ShowToast(altavel.Resources.AppResources.LocationIsUnavailableText, ToastABB.ToastType.Warning);
+                ShowToast(altavel.Resources.AppResources.LocationIsUnavailableText, ToastDRAVEVIO.ToastType.Warning);
                 return;
             }
 
@@ -573,7 +573,7 @@ namespace altavel.ViewModels
 
             if (location == null || location.Latitude == 0 || location.Longitude == 0)
             {
-                Device.BeginInvokeOnMainThread(() => ShowToast(altavel.Resources.AppResources.LocationIsUnavailableText, ToastABB.ToastType.Warning));
+                Device.BeginInvokeOnMainThread(() => ShowToast(altavel.Resources.AppResources.LocationIsUnavailableText, ToastDRAVEVIO.ToastType.Warning));
                 return;
             }
 
@@ -637,7 +637,7 @@ namespace altavel.ViewModels
 
             if (SiteItemsInternal == null || SiteItemsInternal.Count == 0)
             {
-                ShowToast(altavel.Resources.AppResources.NoSitesFoundText, ToastABB.ToastType.Info);
+                ShowToast(altavel.Resources.AppResources.NoSitesFoundText, ToastDRAVEVIO.ToastType.Info);
                 return;
             }
             else NoItemsVisibility = false;
@@ -669,7 +669,7 @@ namespace altavel.ViewModels
 
             if (!_permissionGranted)
             {
-                ShowToast(altavel.Resources.AppResources.LocationPermissionNotGrantedText, ToastABB.ToastType.Warning);
+                ShowToast(altavel.Resources.AppResources.LocationPermissionNotGrantedText, ToastDRAVEVIO.ToastType.Warning);
                 return;
             }
 
@@ -678,7 +678,7 @@ namespace altavel.ViewModels
             var location = await Geolocation.GetLastKnownLocationAsync();
 
             if (location == null || location.Latitude == 0 || location.Longitude == 0)
-                ShowToast(altavel.Resources.AppResources.LocationIsUnavailableText, ToastABB.ToastType.Warning);
+                ShowToast(altavel.Resources.AppResources.LocationIsUnavailableText, ToastDRAVEVIO.ToastType.Warning);
 
             _allSites = new List<SiteModel>();
 
@@ -713,7 +713,7 @@ namespace altavel.ViewModels
             }
             else
             {
-                ShowToast(altavel.Resources.AppResources.SmthWentWrongText, ToastABB.ToastType.Error);
+                ShowToast(altavel.Resources.AppResources.SmthWentWrongText, ToastDRAVEVIO.ToastType.Error);
             }
 
             // Locally created sites that are not yet confirmed are inserted at the top before
@@ -901,7 +901,7 @@ namespace altavel.ViewModels
             SendDetailedEvent("search_site", "", "user_type", "EXTERNAL", "default");
             if (SiteItems == null || SiteItems.Count == 0)
             {
-                ShowToast(altavel.Resources.AppResources.NoSitesFoundText, ToastABB.ToastType.Info);
+                ShowToast(altavel.Resources.AppResources.NoSitesFoundText, ToastDRAVEVIO.ToastType.Info);
                 return;
             }
 
@@ -930,7 +930,7 @@ namespace altavel.ViewModels
 
             // A response code other than "2" shows the service description as a warning.
             if (response.Code != "2")
-                ShowToast(response.Description, ToastABB.ToastType.Warning);
+                ShowToast(response.Description, ToastDRAVEVIO.ToastType.Warning);
 
             SendEvent("ExecuteAddDeleteSiteToFavoritesInternalCommand");
         }
@@ -965,7 +965,7 @@ namespace altavel.ViewModels
 
                 if (resultDetails == null)
                 {
-                    ShowToast(altavel.Resources.AppResources.SmthWentWrongText, ToastABB.ToastType.Error);
+                    ShowToast(altavel.Resources.AppResources.SmthWentWrongText, ToastDRAVEVIO.ToastType.Error);
                     return;
                 }
 
@@ -1030,7 +1030,7 @@ namespace altavel.ViewModels
                 if (!String.IsNullOrEmpty(SearchQuery))
                     StartSearchInternal();
 
-                ShowToast(altavel.Resources.AppResources.SiteSavedText, ToastABB.ToastType.Info);
+                ShowToast(altavel.Resources.AppResources.SiteSavedText, ToastDRAVEVIO.ToastType.Info);
             }
         }
 
@@ -1069,7 +1069,7 @@ namespace altavel.ViewModels
                     if (!String.IsNullOrEmpty(SearchQuery))
                         StartSearchInternal();
 
-                    ShowToast(altavel.Resources.AppResources.SiteHasBeenDeletedFromTheSavedText, ToastABB.ToastType.Info);
+                    ShowToast(altavel.Resources.AppResources.SiteHasBeenDeletedFromTheSavedText, ToastDRAVEVIO.ToastType.Info);
                 }
             }
         }
@@ -1165,7 +1165,7 @@ namespace altavel.ViewModels
 
                 if (resultSiteDetails == null)
                 {
-                    ShowToast(altavel.Resources.AppResources.SmthWentWrongText, ToastABB.ToastType.Error);
+                    ShowToast(altavel.Resources.AppResources.SmthWentWrongText, ToastDRAVEVIO.ToastType.Error);
                     return;
                 }
 
@@ -1213,7 +1213,7 @@ namespace altavel.ViewModels
                 // key when the ServisID lookup finds nothing.
                 SettingsService.UpdateArray(siteDraft, UserEmail, siteItem.Site.ServisID == null ? siteItem.Site.Latitude + siteItem.Site.Longitude : siteItem.Site.ServisID);
 
-                ShowToast(altavel.Resources.AppResources.SiteSavedText, ToastABB.ToastType.Info);
+                ShowToast(altavel.Resources.AppResources.SiteSavedText, ToastDRAVEVIO.ToastType.Info);
             }
         }
 
@@ -1250,7 +1250,7 @@ namespace altavel.ViewModels
                     // SiteItems_CollectionChanged.
                     SiteItems[index] = siteInfo;
 
-                    ShowToast(altavel.Resources.AppResources.SiteHasBeenDeletedFromTheSavedText, ToastABB.ToastType.Info);
+                    ShowToast(altavel.Resources.AppResources.SiteHasBeenDeletedFromTheSavedText, ToastDRAVEVIO.ToastType.Info);
                 }
             }
         }

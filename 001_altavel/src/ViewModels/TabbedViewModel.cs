@@ -11,7 +11,6 @@ namespace altavel.ViewModels
 	using altavel.Resources;
 	using altavel.Services.Interfaces.Api;
 	using altavel.Services.Implementations;
-	using altavel.Views.TabbedSites;
 	using altavel.ViewModels.Base;
 	using altavel.Models.Api.SpecialTools.Output;
 	using altavel.Models;

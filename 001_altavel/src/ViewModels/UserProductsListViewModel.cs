@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using altavel.Models.Analytics.Enums;
 using altavel.Resources;
 using altavel.Services.Implementations;
 using altavel.Services.Interfaces;

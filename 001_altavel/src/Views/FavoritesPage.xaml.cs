@@ -1,17 +1,12 @@
 using Autofac;
 using altavel.Controls;
-using altavel.Model;
 using altavel.Resources;
 using altavel.Services;
-using altavel.Services.Helpers;
-using altavel.Services.TalepService;
-using altavel.ViewModel;
 using altavel.Views.Popups;
 using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration.AndroidSpecific;
-using altavel.Services.Infrastructure;
 
 namespace altavel.Views
 {

@@ -1,7 +1,5 @@
 using Autofac;
 using altavel.Controls;
-using altavel.DataModels;
-using altavel.Interfaces;
 using altavel.Resources;
 using altavel.ViewModels;
 using Xamarin.Forms;

@@ -4,7 +4,6 @@ using altavel.Controls;
 using altavel.Resources;
 
 using altavel.ViewModels;
-using altavel.WebAPI;
 using Microsoft.AppCenter.Crashes;
 using Rg.Plugins.Popup.Extensions;
 using Rg.Plugins.Popup.Pages;
@@ -16,11 +15,6 @@ namespace altavel.Views
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class IssueDetailsPage : BasePage
     {
-        public IssueDetailsPage()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateIssueItemTemplate()
         {
             // The factory runs once per rendered item, so every entry gets its own label, grid and

@@ -5,8 +5,6 @@ namespace altavel.Views {
     /// <summary>
     ///RecommendedServicePage
     /// </summary>
-    [global::Xamarin.Forms.Xaml.XamlCompilationAttribute(global::Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
-    [Xamarin.Forms.Xaml.XamlFilePathAttribute("Views/RecommendedServicePage.xaml")]
     public partial class RecommendedServicePage : global::altavel.Views.BasePage {
 
         /// <summary>

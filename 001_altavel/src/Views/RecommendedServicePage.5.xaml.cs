@@ -5,7 +5,6 @@ using Xamarin.Forms.Xaml;
 [assembly: Xamarin.Forms.Xaml.XamlCompilation(Xamarin.Forms.Xaml.XamlCompilationOptions.Compile)]
 namespace altavel.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class RecommendedServicePage : BasePage
     {
         private DataTemplate CreateAttachmentTemplate()
@@ -90,13 +89,5 @@ namespace altavel.Views
             });
         }
 
-        private object FindTemplateResource(string key)
-        {
-            // Page resources win over application resources; a key found in neither makes the
-            // indexer throw.
-            if (Resources != null && Resources.TryGetValue(key, out var value))
-                return value;
-            return Application.Current.Resources[key];
-        }
     }
 }

@@ -1,11 +1,3 @@
-using altavel.Clashes;
-using altavel.Event;
-using altavel.Logic.Schedule;
-using altavel.Views.Dialog;
-using altavel.Views.Help;
-using altavel.Views.Notice;
-using altavel.Views.Proc;
-using altavel.Views.Service;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

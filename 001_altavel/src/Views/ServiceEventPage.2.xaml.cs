@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace altavel.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ServiceEventPage : BasePage
     {
         private DataTemplate CreateAttachmentTemplate()

@@ -1,7 +1,5 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using fibacore.Messages;
-using fibacore.ViewModels;
 
 namespace altavel.Views
 {

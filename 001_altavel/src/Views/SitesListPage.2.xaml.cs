@@ -1,11 +1,9 @@
 using FFImageLoading.Forms;
-using altavel.Base;
 using altavel.Controls;
 using altavel.Helpers;
 using altavel.Resources;
 using altavel.ViewModels;
 using altavel.Views.Sites;
-using altavel.Views.Sites.ItemDetail;
 using FormsGestures;
 using Xamarin.Forms;
 using Xamarin.Forms.Extended;
@@ -15,7 +13,6 @@ using Xamarin.Forms.Xaml;
 
 namespace altavel.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SitesListPage : BasePage
     {
         /// <summary>
@@ -24,10 +21,6 @@ namespace altavel.Views
         private SitesListPage currentPage;
 
         #region Constructor
-        public SitesListPage()
-        {
-            InitializeComponent();
-        }
         #endregion
 
         #region Layout

@@ -1,12 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using altavel.Controls.Extended;
-using altavel.Events;
-using altavel.Managers;
 using altavel.Models;
-using altavel.Models.Controls;
-using altavel.Tools;
 using altavel.ViewModels;
 
 namespace altavel.Views

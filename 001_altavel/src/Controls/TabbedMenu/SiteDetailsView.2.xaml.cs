@@ -1,10 +1,8 @@
-using altavel.Services.Location;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace altavel.Controls.TabbedMenu
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SiteDetailsView : ContentView
     {
         public SiteDetailsView()

@@ -1,7 +1,5 @@
-using altavel.Constants;
 using altavel.Models;
 using altavel.Resources;
-using altavel.ViewModels.TabbedProduct;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

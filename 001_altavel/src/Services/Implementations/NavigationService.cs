@@ -1,5 +1,4 @@
 using Autofac;
-using altavel.Models.Base;
 using altavel.Services.Interfaces;
 using altavel.ViewModels.Base;
 using altavel.Views;
@@ -192,7 +191,7 @@ namespace altavel.Services.Implementations
             return _navigationPage;
         }
 
-        public async Task NavigateTo<TViewModel>(object data = null, bool animated = true)
+        public async Task NavigateTo<TViewModel>(object data = null, bool animated = true, bool setModal = false)
             where TViewModel : BasePageViewModel
         {
             if (StartNavigation())
@@ -232,7 +231,7 @@ namespace altavel.Services.Implementations
             CurrentPageViewModel.ReverseInit(data);
         }
 
-        public async Task PushPopup<TViewModel>(object data = null, bool animated = true)
+        public async Task PushPopup<TViewModel>(object data = null, bool animated = true, bool setModal = false)
             where TViewModel : BasePageViewModel
         {
             var viewPage = Resolve<TViewModel>(data) as PopupPage;

@@ -6,7 +6,7 @@ using altavel.Models.Sqlite;
 using altavel.Services.Interfaces;
 using altavel.ViewModels;
 using altavel.ViewModels.Products.Internal;
-using altavel.ViewModels.SitesListViewModel;
+using static altavel.ViewModels.SitesListViewModel;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -191,7 +191,7 @@ namespace altavel.Services.Implementations
             SaveData(data, PrefNames.FavoritesSites, userEmail);
         }
 
-        public void UpdateArray(object data, string userEmail, string pref)
+        public void UpdateArray<T>(T data, string userEmail, string pref) where T : class
         {
             List<object> dataList = GetData<List<object>>(pref, userEmail);
             if (dataList == null)
@@ -238,7 +238,7 @@ namespace altavel.Services.Implementations
         /// Removes a draft by ServisID, or by Site.ServisID for list items; other types and null
         /// are ignored. The list is saved back even when nothing matched.
         /// </summary>
-        public void DeleteDraftFromArray(object data, string userEmail, string pref)
+        public void DeleteDraftFromArray<T>(T data, string userEmail, string pref) where T : class
         {
             if (data == null)
             {
@@ -288,7 +288,7 @@ namespace altavel.Services.Implementations
         /// Same removal as DeleteDraftFromArray for external site drafts and SiteListItem entries;
         /// other types are ignored.
         /// </summary>
-        public void DeleteExternalDraftFromArray(object data, string userEmail, string pref)
+        public void DeleteExternalDraftFromArray<T>(T data, string userEmail, string pref) where T : class
         {
             if (data is SiteDraftExternalDetails)
             {

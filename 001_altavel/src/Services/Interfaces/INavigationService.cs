@@ -27,7 +27,11 @@ namespace altavel.Services.Interfaces
         /// </summary>
         NavigationPage Initialize<TViewModel>(object data = null) where TViewModel : BasePageViewModel;
 
-        Task NavigateTo<TViewModel>(object data = null, bool animated = true)
+        /// <summary>
+        /// setModal is accepted for the callers that ask for it; every page opens on the one
+        /// navigation stack that GoBack pops.
+        /// </summary>
+        Task NavigateTo<TViewModel>(object data = null, bool animated = true, bool setModal = false)
             where TViewModel : BasePageViewModel;
 
         Task Replace<TViewModel>(object data = null, bool animated = true)
@@ -53,7 +57,7 @@ namespace altavel.Services.Interfaces
         /// Popups have their own push and pop calls, separate from the page stack methods.
         /// </summary>
         Task PopPopup(object data = null, bool animated = true);
-        Task PushPopup<TViewModel>(object data = null, bool animated = true)
+        Task PushPopup<TViewModel>(object data = null, bool animated = true, bool setModal = false)
             where TViewModel : BasePageViewModel;
 
         void ClearNavigationStack();

@@ -13,13 +13,20 @@ namespace altavel.Services.Interfaces
 
         Task<Response> PostBasic<T>(string endpoint, HttpContent content = null);
 
-        Task<Response> PostResponse<T>(string endpoint, int timeOut, bool JSessionIdAdded, HttpContent content = null, bool isSecondApi = false, bool withoutBase = false, bool withHeaders = false, System.Collections.Generic.Dictionary<string,string> HeadersValue = null
-            , bool isRoute = false);
+        /// <summary>
+        /// The body is passed as content or, by the product calls, as httpContent. errorResp keeps
+        /// the body of a failed answer in ResponseMsg; customTokenUrl authenticates an absolute
+        /// API address with the session as a bearer token.
+        /// </summary>
+        Task<Response> PostResponse<T>(string endpoint, int timeOut = 20000, bool JSessionIdAdded = true, HttpContent content = null, bool isSecondApi = false, bool withoutBase = false, bool withHeaders = false, System.Collections.Generic.Dictionary<string,string> HeadersValue = null
+            , bool isRoute = false, HttpContent httpContent = null, bool errorResp = false, bool customTokenUrl = false);
 
         /// <summary>
         /// Takes request data as a string, while PostResponse takes HttpContent.
+        /// cache serves a repeated address from the answers already read; useHardcodedValue sends the
+        /// app's fixed API token.
         /// </summary>
-        Task<Response> GetResponse<T>(string endpoint, int timeOut, bool JSessionIdAdded, string data = "", bool isSecondApi = false, bool withoutBase = false, bool isRoute = false);
+        Task<Response> GetResponse<T>(string endpoint, int timeOut = 20000, bool JSessionIdAdded = true, string data = "", bool isSecondApi = false, bool withoutBase = false, bool isRoute = false, bool cache = false, bool useHardcodedValue = false, bool customTokenUrl = false);
 
         HttpContent CreateHttpContent(object dataObject);
 

@@ -33,7 +33,7 @@ namespace altavel.Services.Interfaces
         /// <summary>
         /// Takes untyped data, identified by user email and preference key.
         /// </summary>
-        void UpdateArray(object data, string userEmail, string pref);
+        void UpdateArray<T>(T data, string userEmail, string pref) where T : class;
 
         void UpdateEnviroment(SettingsEnviroment data, string userEmail, string pref);
 
@@ -59,9 +59,9 @@ namespace altavel.Services.Interfaces
         /// <summary>
         /// The delete calls take untyped data, unlike the typed update calls above.
         /// </summary>
-        void DeleteDraftFromArray(object data, string userEmail, string pref);
+        void DeleteDraftFromArray<T>(T data, string userEmail, string pref) where T : class;
 
-        void DeleteExternalDraftFromArray(object data, string userEmail, string pref);
+        void DeleteExternalDraftFromArray<T>(T data, string userEmail, string pref) where T : class;
 
         void DeleteProductDraftFromArray(object data, string userEmail, string pref);
     }

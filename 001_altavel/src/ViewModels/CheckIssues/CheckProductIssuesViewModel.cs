@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 
 using Acr.UserDialogs;
 
-using altavel.Controls.ToastDRAVEVIO;
+using static altavel.Controls.ToastDRAVEVIO;
 using altavel.Models.Api.CheckIssues.Output;
 using altavel.Services.Interfaces;
 using altavel.Services.Interfaces.Api;

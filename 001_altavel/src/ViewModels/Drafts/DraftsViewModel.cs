@@ -13,7 +13,7 @@ using altavel.ViewModels.Products;
 
 using Xamarin.Forms;
 
-using static altavel.ViewModels.Products.NewProductViewModel;
+using static altavel.ViewModels.NewProductViewModel;
 
 namespace altavel.ViewModels.Drafts
 {

@@ -1,10 +1,9 @@
 using Xamarin.Forms;
 using System.ComponentModel;
-using altavel.Common;
 using altavel.Models.Api.Product.Output;
 using altavel.Data;
+using MvvmHelpers;
 using Acr.UserDialogs;
-using altavel.Models.UI;
 
 namespace altavel.ViewModels.FavoritesViewModels
 {

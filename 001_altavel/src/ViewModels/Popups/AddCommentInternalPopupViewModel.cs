@@ -67,7 +67,7 @@ namespace altavel.ViewModels.Popups
             // text can be sent again.
             if (result == null)
             {
-                ShowToast(AppResources.CheckInternetText, ToastABB.ToastType.Warning);
+                ShowToast(AppResources.CheckInternetText, ToastDRAVEVIO.ToastType.Warning);
                 return;
             }
 
@@ -80,7 +80,7 @@ namespace altavel.ViewModels.Popups
             }
             else
             {
-                ShowToast(result.Description, ToastABB.ToastType.Warning);
+                ShowToast(result.Description, ToastDRAVEVIO.ToastType.Warning);
             }
         }
 

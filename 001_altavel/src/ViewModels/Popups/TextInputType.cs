@@ -1,7 +1,5 @@
 using altavel.Services.Interfaces;
 using altavel.Models;
-using altavel.Models.Api.Issue;
-using altavel.Models.Api.ProductRegistration.Input;
 using Xamarin.Forms;
 
 namespace altavel.ViewModels.Popups

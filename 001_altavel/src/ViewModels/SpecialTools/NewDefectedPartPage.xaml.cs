@@ -1,4 +1,3 @@
-using altavel.Constants;
 using altavel.Models;
 using altavel.ViewModels.SpecialTools;
 using altavel.Views;

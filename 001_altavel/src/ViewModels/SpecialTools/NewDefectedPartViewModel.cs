@@ -1,5 +1,4 @@
-using altavel.Constants;
-using altavel.Models.Api.SpecialTools.Input.DefectReportSpecialToolsInput;
+using static altavel.Models.Api.SpecialTools.Input.DefectReportSpecialToolsInput;
 using altavel.Resources;
 using altavel.Services.Interfaces;
 using altavel.ViewModels.Base;

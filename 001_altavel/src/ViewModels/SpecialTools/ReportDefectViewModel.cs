@@ -1,14 +1,12 @@
 using System;
 using System.Threading.Tasks;
 using altavel.Resources;
-using altavel.Views.Base;
 using Xamarin.Forms;
 using altavel.Services.Interfaces;
-using altavel.Models.Api.SpecialTools.Input.DefectReportSpecialToolsInput;
-using altavel.Models.Api.SpecialTools.Input.SuggestionReportSpecialToolsInput;
+using static altavel.Models.Api.SpecialTools.Input.DefectReportSpecialToolsInput;
+using static altavel.Models.Api.SpecialTools.Input.SuggestionReportSpecialToolsInput;
 using altavel.Services.Interfaces.Api;
 using altavel.Models;
-using altavel.Constants;
 
 namespace altavel.ViewModels.SpecialTools
 {

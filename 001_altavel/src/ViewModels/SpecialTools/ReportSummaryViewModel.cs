@@ -1,4 +1,3 @@
-using altavel.Constants;
 using altavel.Resources;
 using altavel.Services;
 using altavel.Services.Interfaces;

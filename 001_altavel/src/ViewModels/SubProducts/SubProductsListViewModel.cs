@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
-using altavel.Constants;
 using altavel.Controls;
 using altavel.Models.Api.Product.Output.Internal;
 using altavel.Resources;

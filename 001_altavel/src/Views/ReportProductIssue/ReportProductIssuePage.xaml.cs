@@ -1,9 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
-using altavel.Extensions;
-using altavel.Services.ApiService;
-using altavel.Services.ApiService.Models;
 
 namespace altavel.Views.ReportProductIssue
 {

@@ -2,9 +2,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using altavel.Services;
-using altavel.Services.APIServices;
 using altavel.Models;
-using altavel.Models.MobileExpertData;
 using altavel.Resources;
 
 namespace altavel.Views.SpecialTools

@@ -1,7 +1,4 @@
 using altavel.Helpers;
-using altavel.Model;
-using AltaVel.ViewModel;
-using AltaVel.ViewModel.Products;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,5 +1,4 @@
 using altavel.Resources;
-using altavel.ViewModels.TabbedSite.SiteStatistics;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -4,7 +4,7 @@ namespace altavel.Views.TabbedSite
 {
 	public partial class SiteStatisticsView : ContentView
 	{
-		private sealed partial class StatisticsItemTemplate
+		private sealed partial class LifecyclesItemTemplate
 		{
 			/// <summary>
 			/// Builds one card per statistics entry; each call returns a new layout.

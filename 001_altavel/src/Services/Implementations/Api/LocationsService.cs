@@ -2,9 +2,7 @@ using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using altavel.Helpers;
-using altavel.Models.Api.Email.Output;
 using altavel.Models.Api.Locations.Output;
-using altavel.Models.Api.Preferences.Output;
 using altavel.Services.Interfaces;
 using altavel.Services.Interfaces.Api;
 

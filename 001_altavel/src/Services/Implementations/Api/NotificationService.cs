@@ -1,7 +1,6 @@
 using System.Net.Http;
 using System.Threading.Tasks;
 using altavel.Models.Api.Notification.Input;
-using altavel.Models.Api.Notification.Output;
 using altavel.Models.Cloud;
 using altavel.Services.Interfaces;
 using altavel.Services.Interfaces.Api;

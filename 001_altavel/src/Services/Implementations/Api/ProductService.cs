@@ -4,7 +4,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using altavel.Models.Api.Base;
 using altavel.Models.Api.CheckIssues.Output;
-using altavel.Models.Api.Match.Output;
 using altavel.Models.Api.Product.Input;
 using altavel.Models.Api.Product.Output;
 using altavel.Models.Api.Product.Output.Internal;
@@ -841,7 +840,7 @@ namespace altavel.Services.Implementations.Api
                     StatusText = resp.StatusText,
                     CodeText = resp.CodeText,
                     Description = resp.Description,
-                    Status = resp.Status != ServisStatuses.Success ? ServisStatuses.Error : ServisStatuses.Success
+                    Status = resp.Status != ServisStatuses.OK ? ServisStatuses.ERROR : ServisStatuses.OK
                 };
             }
             else
@@ -883,7 +882,7 @@ namespace altavel.Services.Implementations.Api
                     StatusText = resp.StatusText,
                     CodeText = resp.CodeText,
                     Description = resp.Description,
-                    Status = resp.Status != ServisStatuses.Success ? ServisStatuses.Error : ServisStatuses.Success
+                    Status = resp.Status != ServisStatuses.OK ? ServisStatuses.ERROR : ServisStatuses.OK
                 };
             }
             else

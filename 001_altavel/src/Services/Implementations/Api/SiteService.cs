@@ -14,7 +14,6 @@ using System;
 using altavel.Services.Implementations.Api.Base;
 using altavel.Models.Api.Site.Input;
 using Newtonsoft.Json;
-using altavel.Models.Api.User.Input;
 using System.Text;
 using System.Linq;
 

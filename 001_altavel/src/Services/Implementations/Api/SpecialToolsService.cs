@@ -11,7 +11,6 @@ using altavel.Models.Api.SpecialTools.Output;
 using altavel.Services.Interfaces.Api;
 using altavel.Models.Cloud;
 using altavel.Models.Api.Site.Input;
-using altavel.Models.Api.User.Input;
 
 namespace altavel.Services.Implementations.Api
 {

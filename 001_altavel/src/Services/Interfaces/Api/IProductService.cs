@@ -6,7 +6,7 @@ using altavel.Models.Api.CheckIssues.Output;
 using altavel.Models.Api.Product.Input;
 using altavel.Models.Api.Product.Output;
 using altavel.Models.Api.Product.Output.Internal;
-using altavel.Models.Api.Site.Output.DocumentOutput;
+using static altavel.Models.Api.Site.Output.DocumentOutput;
 using altavel.Services.Interfaces.Api.Base;
 using Object = System.Object;
 

@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using altavel.Data;
-using altavel.Extensions;
 using altavel.Helpers;
 using altavel.Models;
 using altavel.Models.Api.Base;
@@ -9,7 +8,6 @@ using altavel.Models.Api.Product.Output.Internal;
 using altavel.Models.Api.ReportIssue.Output;
 using altavel.Models.Api.Site.Output;
 using altavel.Models.Api.Site.Output.Internal;
-using altavel.Models.Api.Survey;
 using altavel.Models.Drafts;
 using altavel.Resources;
 using altavel.Services.Implementations;
@@ -124,7 +122,7 @@ namespace altavel.ViewModels.Favorites.Internal
 
             else
             {
-                ShowToast(AppResources.CheckInternetText, Controls.NorreLix.ToastType.Warning);
+                ShowToast(AppResources.CheckInternetText, Controls.ToastDRAVEVIO.ToastType.Warning);
                 NoSitesVisibility = true;
             }
 
@@ -148,7 +146,7 @@ namespace altavel.ViewModels.Favorites.Internal
 
                 if (resultDetails == null)
                 {
-                    ShowToast(AppResources.SiteDetailsNotAvailableText, Controls.NorreLix.ToastType.Error);
+                    ShowToast(AppResources.SiteDetailsNotAvailableText, Controls.ToastDRAVEVIO.ToastType.Error);
                     return;
                 }
 
@@ -214,7 +212,7 @@ namespace altavel.ViewModels.Favorites.Internal
                 // toast below can appear before the reload has finished.
                 InitFavoriteSites();
 
-                ShowToast(AppResources.SiteHasBeenSavedText, Controls.NorreLix.ToastType.Info);
+                ShowToast(AppResources.SiteHasBeenSavedText, Controls.ToastDRAVEVIO.ToastType.Info);
             }
 
         }
@@ -247,7 +245,7 @@ namespace altavel.ViewModels.Favorites.Internal
 
                     InitFavoriteSites();
 
-                    ShowToast(AppResources.SiteHasBeenDeletedFromTheSavedText, Controls.NorreLix.ToastType.Info);
+                    ShowToast(AppResources.SiteHasBeenDeletedFromTheSavedText, Controls.ToastDRAVEVIO.ToastType.Info);
                 }
             }
         }
@@ -306,7 +304,7 @@ namespace altavel.ViewModels.Favorites.Internal
 
             else
             {
-                ShowToast(AppResources.SmthWentWrongText, Controls.NorreLix.ToastType.Warning);
+                ShowToast(AppResources.SmthWentWrongText, Controls.ToastDRAVEVIO.ToastType.Warning);
                 NoProductsVisibility = true;
             }
         }
@@ -334,7 +332,7 @@ namespace altavel.ViewModels.Favorites.Internal
             // event is still sent either way, so listeners refresh whatever the outcome.
             if (response.Code != "2")
             {
-                ShowToast(response.Description, Controls.NorreLix.ToastType.Warning);
+                ShowToast(response.Description, Controls.ToastDRAVEVIO.ToastType.Warning);
             }
 
             SendEvent("ExecuteAddDeleteSiteToFavoritesInternalCommand");
@@ -361,7 +359,7 @@ namespace altavel.ViewModels.Favorites.Internal
 
             if (response.Code != "2")
             {
-                ShowToast(response.Description, Controls.NorreLix.ToastType.Warning);
+                ShowToast(response.Description, Controls.ToastDRAVEVIO.ToastType.Warning);
             }
 
             SendEvent("ExecuteAddDeleteProductToFavoritesInternalCommand");
@@ -380,7 +378,7 @@ namespace altavel.ViewModels.Favorites.Internal
 
                 if (product == null || product.Item == null)
                 {
-                    ShowToast(AppResources.ProductDetailsNotAvailableText, Controls.NorreLix.ToastType.Error);
+                    ShowToast(AppResources.ProductDetailsNotAvailableText, Controls.ToastDRAVEVIO.ToastType.Error);
                     return;
                 }
 
@@ -484,7 +482,7 @@ namespace altavel.ViewModels.Favorites.Internal
 
                 await this.InitFavoriteProducts();
 
-                ShowToast(AppResources.ProductHasBeenSavedText, Controls.NorreLix.ToastType.Info);
+                ShowToast(AppResources.ProductHasBeenSavedText, Controls.ToastDRAVEVIO.ToastType.Info);
             }
         }
 
@@ -512,7 +510,7 @@ namespace altavel.ViewModels.Favorites.Internal
 
                     await this.InitFavoriteProducts();
                     
-                    ShowToast(AppResources.ProductHasBeenDeletedText, Controls.NorreLix.ToastType.Info);
+                    ShowToast(AppResources.ProductHasBeenDeletedText, Controls.ToastDRAVEVIO.ToastType.Info);
                 }
             }
         }

@@ -84,11 +84,11 @@ namespace altavel.ViewModels.MyActivities.Internal
                 {
                     if (!IsOnline)
                     {
-                        ShowToast(AppResources.CheckInternetText, ToastABB.ToastType.Warning);
+                        ShowToast(AppResources.CheckInternetText, ToastDRAVEVIO.ToastType.Warning);
                         return;
                     }
 
-                    ShowToast(AppResources.ServiceUnavailableText, ToastABB.ToastType.Warning);
+                    ShowToast(AppResources.ServiceUnavailableText, ToastDRAVEVIO.ToastType.Warning);
                     return;
                 }
 
@@ -96,7 +96,7 @@ namespace altavel.ViewModels.MyActivities.Internal
                 // description is shown.
                 if (statuses.Code != "2")
                 {
-                    ShowToast(statuses.Description, ToastABB.ToastType.Warning);
+                    ShowToast(statuses.Description, ToastDRAVEVIO.ToastType.Warning);
                     return;
                 }
 

@@ -96,7 +96,7 @@ namespace altavel.ViewModels.Products.Popups
                     {
                         final = (int.Parse(splitted.Last()) + i).ToString();
                         splitted[splitted.Length - 1] = final;
-                        final = string.Join('.', splitted);
+                        final = string.Join(".", splitted);
 
                     }
                     else

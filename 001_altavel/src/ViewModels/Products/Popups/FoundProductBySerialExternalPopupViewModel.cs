@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using altavel.Models.Api.Product.Output.ProductOutput;
+using static altavel.Models.Api.Product.Output.ProductOutput;
 using altavel.Models.Api.Site.Output.Internal;
 using altavel.Services.Interfaces;
 using altavel.ViewModels.Base;

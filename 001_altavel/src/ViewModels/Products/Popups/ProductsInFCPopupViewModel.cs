@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using altavel.Models.Api.Product.Output.SearchProductInFCBySerialNumberOutput;
+using static altavel.Models.Api.Product.Output.SearchProductInFCBySerialNumberOutput;
 using altavel.Services.Interfaces;
 using altavel.ViewModels.Base;
 using Xamarin.Forms;

@@ -6,11 +6,9 @@ using altavel.ViewModels.Base;
 using altavel.Services;
 using altavel.Services.Interfaces;
 using altavel.Services.Interfaces.Api;
-using altavel.ViewModels.Products.Popups.Params;
 using altavel.Views.Products.Popups;
-using altavel.Views.Products.Detail;
-using altavel.Models.Api.Product.Output.ProductOutput;
-using altavel.Models.Api.Product.Output.TechnicalDetailsOutput;
+using static altavel.Models.Api.Product.Output.ProductOutput;
+using static altavel.Models.Api.Product.Output.TechnicalDetailsOutput;
 using altavel.Models.Api.Product.Output;
 using Xamarin.Essentials;
 

@@ -1,8 +1,7 @@
 using Acr.UserDialogs;
-using altavel.Constants;
 using altavel.Controls;
 using altavel.Models.Api.File.Output;
-using altavel.Models.Api.Notification.Input.NotifyRSInput;
+using static altavel.Models.Api.Notification.Input.NotifyRSInput;
 using altavel.Models.Api.Product.Output.Internal;
 using altavel.Resources;
 using altavel.Services.Interfaces;

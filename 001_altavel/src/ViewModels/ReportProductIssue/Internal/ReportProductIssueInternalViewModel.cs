@@ -19,7 +19,6 @@ using altavel.ViewModels.Base;
 using altavel.ViewModels.Products.Internal;
 using altavel.ViewModels.Products.Popups;
 using altavel.ViewModels.RecommendedServices.Popups;
-using altavel.ViewModels.Reusable;
 using Plugin.Media.Abstractions;
 using SkiaSharp;
 using Xamarin.Essentials;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using altavel.Constants;
 using altavel.Data;
 using altavel.Models.Api.Site.Output;
 using altavel.Services.Interfaces;

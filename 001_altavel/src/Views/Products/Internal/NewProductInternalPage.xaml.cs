@@ -1,8 +1,3 @@
-using altavel.Business.DatabaseHelper;
-using altavel.Business.DatabaseHelper.Factory;
-using altavel.Dialogs;
-using altavel.Management;
-using altavel.Management.AlarmSystem;
 using altavel.Resources;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;

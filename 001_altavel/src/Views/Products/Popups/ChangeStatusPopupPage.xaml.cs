@@ -1,8 +1,6 @@
 using Rg.Plugins.Popup.Pages;
 using altavel.Models;
-using altavel.Models.AuxiliaryModels;
 using altavel.Resources;
-using altavel.ViewModel.Products.Popups;
 using Xamarin.Forms;
 
 namespace altavel.Views.Products.Popups

@@ -1,4 +1,3 @@
-using altavel.ViewModels.PopupModels;
 using Rg.Plugins.Popup.Animations;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

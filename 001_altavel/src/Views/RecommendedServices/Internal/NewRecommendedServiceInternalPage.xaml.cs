@@ -1,5 +1,4 @@
 using altavel.ViewModels;
-using altavel.ViewModels.RecommendedInternalServices;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,5 @@
 using System.CodeDom.Compiler;
 using System.Runtime.CompilerServices;
-using altavel.Resources.Localization;
-using altavel.Services.Dialog;
 using Xamarin.Forms;
 using Xamarin.Forms.Internals;
 using Xamarin.Forms.Xaml;
@@ -9,7 +7,6 @@ using Xamarin.Forms.Xaml.Diagnostics;
 
 namespace altavel.Views.ReportProductIssue.Internal
 {
-    [XamlFilePath("Views/ReportProductIssue/Internal/ReportProductIssueInternalPage.xaml")]
     public partial class ReportProductIssueInternalPage : BasePage
     {
         private DataTemplate CreateOrangeTextTemplate()

@@ -1,4 +1,3 @@
-using altavel.Models.ApiModels;
 using Xamarin.Forms;
 
 namespace altavel.Views.Sites.Internal

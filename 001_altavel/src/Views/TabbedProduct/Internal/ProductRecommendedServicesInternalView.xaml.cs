@@ -1,17 +1,8 @@
 using altavel.Controls;
-using altavel.Infrastructure.Rest;
 using altavel.Resources;
-using altavel.Infrastructure;
-using altavel.Infrastructure.Device;
-using altavel.Infrastructure.Logging;
-using altavel.Infrastructure.Localization;
-using altavel.Localization;
-using altavel.GeneralManager;
 using Autofac;
-using altavel.ViewModels.TabbedProduct.Internal;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using altavel.Infrastructure.Navigation;
 
 namespace altavel.Views.TabbedProduct.Internal
 {

@@ -1,14 +1,11 @@
 using System;
 using FFImageLoading.Svg.Forms;
-using altavel.Localization;
 using altavel.Resources;
-using altavel.ViewModels.TabbedSite.Internal;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace altavel.Views.TabbedSite.Internal
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class SiteStatisticsInternalView : ContentView
     {
         private RowDefinition FirstRow;
@@ -20,22 +17,6 @@ namespace altavel.Views.TabbedSite.Internal
         private ListView FirstCV;
         private ListView SecondCV;
         private ListView ThirdCV;
-
-        public SiteStatisticsInternalView()
-        {
-            InitializeComponent();
-
-            SetCurrentLanguageBySettings();
-
-            // A new BindingContext resets all three arrow images without changing list visibility
-            // or row heights.
-            BindingContextChanged += (sender, args) =>
-             {
-                 categoriesArrow.Source = "dravevio_caret-right_32.svg";
-                 pgsArrow.Source = "dravevio_caret-right_32.svg";
-                 productsArrow.Source = "dravevio_caret-right_32.svg";
-             };
-        }
 
         private void InitializeComponent()
         {
@@ -55,7 +36,7 @@ namespace altavel.Views.TabbedSite.Internal
             categoriesArrow = CreateArrow("categoriesArrow");
             FirstCV = CreateListView("FirstCV", "InternalStatistics.Categories", false);
             var firstSection = CreateSection(0, "0", AppResources.CategoriesUppText, categoriesArrow, FirstCV);
-            var categoriesTemplate = new CategoriesItemTemplate { root = this };
+            var categoriesTemplate = new StatisticRowTemplate { root = this };
             FirstCV.ItemTemplate = new DataTemplate(categoriesTemplate.LoadDataTemplate);
             categoriesTemplate.parentValues = new object[] { FirstCV.ItemTemplate, FirstCV, firstSection, grid, this };
             grid.Children.Add(firstSection);
@@ -63,7 +44,7 @@ namespace altavel.Views.TabbedSite.Internal
             pgsArrow = CreateArrow("pgsArrow");
             SecondCV = CreateListView("SecondCV", "InternalStatistics.Pgs", false);
             var secondSection = CreateSection(1, "1", AppResources.ProductGroupsUppText, pgsArrow, SecondCV);
-            var productGroupsTemplate = new ProductGroupsItemTemplate { root = this };
+            var productGroupsTemplate = new StatisticRowTemplate { root = this };
             SecondCV.ItemTemplate = new DataTemplate(productGroupsTemplate.LoadDataTemplate);
             productGroupsTemplate.parentValues = new object[] { SecondCV.ItemTemplate, SecondCV, secondSection, grid, this };
             grid.Children.Add(secondSection);
@@ -71,7 +52,7 @@ namespace altavel.Views.TabbedSite.Internal
             productsArrow = CreateArrow("productsArrow");
             ThirdCV = CreateListView("ThirdCV", "InternalStatistics.Products", true);
             var thirdSection = CreateSection(2, "2", AppResources.ProductsUppText, productsArrow, ThirdCV);
-            var productsTemplate = new ProductsItemTemplate { root = this };
+            var productsTemplate = new StatisticRowTemplate { root = this };
             ThirdCV.ItemTemplate = new DataTemplate(productsTemplate.LoadDataTemplate);
             productsTemplate.parentValues = new object[] { ThirdCV.ItemTemplate, ThirdCV, thirdSection, grid, this };
             grid.Children.Add(thirdSection);
@@ -215,68 +196,5 @@ namespace altavel.Views.TabbedSite.Internal
             return (T)Application.Current.Resources[key];
         }
 
-        /// <summary>
-        /// Each branch toggles one section. When expanded, the section's row gets a fixed height of
-        /// 120. When collapsed, it shrinks to Auto, so the third row loses its initial Star height
-        /// after its first collapse.
-        /// </summary>
-        public void Arrow_Tapped(object sender, EventArgs e)
-        {
-            var s = sender as StackLayout;
-            // A BindingContext that is not a SiteStatisticsInternalViewModel leaves viewModel
-            // null, and the calls below then throw.
-            var viewModel = BindingContext as SiteStatisticsInternalViewModel;
-
-            if (s.ClassId == "0")
-            {
-                if (FirstCV.IsVisible)
-                {
-                    categoriesArrow.Source = "dravevio_caret-right_32.svg";
-                    FirstRow.Height = GridLength.Auto;
-                    FirstCV.IsVisible = false;
-                    // Calling it with no argument reports a collapse, and passing false reports an
-                    // expansion.
-                    viewModel.FirstCardCollapsedOrExpanded();
-                    return;
-                }
-
-                categoriesArrow.Source = "dravevio_caret-down_32.svg";
-                FirstRow.Height = 120;
-                FirstCV.IsVisible = true;
-                viewModel.FirstCardCollapsedOrExpanded(false);
-            }
-            else if (s.ClassId == "1")
-            {
-                if (SecondCV.IsVisible)
-                {
-                    pgsArrow.Source = "dravevio_caret-right_32.svg";
-                    SecondRow.Height = GridLength.Auto;
-                    SecondCV.IsVisible = false;
-                    viewModel.SecondCardCollapsedOrExpanded();
-                    return;
-                }
-
-                pgsArrow.Source = "dravevio_caret-down_32.svg";
-                SecondRow.Height = 120;
-                SecondCV.IsVisible = true;
-                viewModel.SecondCardCollapsedOrExpanded(false);
-            }
-            else if (s.ClassId == "2")
-            {
-                if (ThirdCV.IsVisible)
-                {
-                    productsArrow.Source = "dravevio_caret-right_32.svg";
-                    ThirdRow.Height = GridLength.Auto;
-                    ThirdCV.IsVisible = false;
-                    viewModel.ThirdCardCollapsedOrExpanded();
-                    return;
-                }
-
-                productsArrow.Source = "dravevio_caret-down_32.svg";
-                ThirdRow.Height = 120;
-                ThirdCV.IsVisible = true;
-                viewModel.ThirdCardCollapsedOrExpanded(false);
-            }
-        }
     }
 }

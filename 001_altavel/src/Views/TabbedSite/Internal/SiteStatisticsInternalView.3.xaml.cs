@@ -13,11 +13,8 @@ using ZXing.Common;
 using Xamarin.Essentials;
 using Acr.UserDialogs;
 using Autofac;
-using altavel.DI;
 using SkiaSharp;
-using altavel.Discounts;
 using System.Runtime.CompilerServices;
-using altavel.Loyalty;
 
 namespace altavel.Views.TabbedSite.Internal
 {

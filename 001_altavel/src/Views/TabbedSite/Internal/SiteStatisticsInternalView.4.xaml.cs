@@ -3,14 +3,8 @@ using Xamarin.Forms.Xaml;
 
 namespace altavel.Views.TabbedSite.Internal
 {
-	[XamlCompilation(XamlCompilationOptions.Compile)]
 	public partial class SiteStatisticsInternalView : ContentView
 	{
-		public SiteStatisticsInternalView()
-		{
-			InitializeComponent();
-		}
-
 		private DataTemplate CreateStatisticItemTemplate()
 		{
 			return new DataTemplate(() =>

@@ -1,0 +1,9 @@
+namespace altavel.Models.Api.SpecialTools.Output
+{
+    /// <summary>
+    /// Answer to a suggestion. The callers only pass it on; none of its fields is read.
+    /// </summary>
+    public class SuggestionReportSpecialToolsOutput
+    {
+    }
+}

@@ -1,0 +1,61 @@
+// Stand-in for Rg.Plugins.Popup (not served by any registry): PopupPage, shown over the app's pages by PopupNavigation.
+using System;
+using System.Threading.Tasks;
+using Rg.Plugins.Popup.Interfaces.Animations;
+using Rg.Plugins.Popup.Services;
+using Xamarin.Forms;
+
+namespace Rg.Plugins.Popup.Pages
+{
+    public class PopupPage : ContentPage
+    {
+        public static readonly BindableProperty CloseWhenBackgroundIsClickedProperty =
+            BindableProperty.Create(nameof(CloseWhenBackgroundIsClicked), typeof(bool), typeof(PopupPage), true);
+
+        public static readonly BindableProperty HasSystemPaddingProperty =
+            BindableProperty.Create(nameof(HasSystemPadding), typeof(bool), typeof(PopupPage), true);
+
+        public static readonly BindableProperty AnimationProperty =
+            BindableProperty.Create(nameof(Animation), typeof(IPopupAnimation), typeof(PopupPage));
+
+        public static readonly BindableProperty IsAnimationEnabledProperty =
+            BindableProperty.Create(nameof(IsAnimationEnabled), typeof(bool), typeof(PopupPage), true);
+
+        public event EventHandler BackgroundClicked;
+
+        public bool CloseWhenBackgroundIsClicked
+        {
+            get => (bool)GetValue(CloseWhenBackgroundIsClickedProperty);
+            set => SetValue(CloseWhenBackgroundIsClickedProperty, value);
+        }
+
+        public bool HasSystemPadding
+        {
+            get => (bool)GetValue(HasSystemPaddingProperty);
+            set => SetValue(HasSystemPaddingProperty, value);
+        }
+
+        public IPopupAnimation Animation
+        {
+            get => (IPopupAnimation)GetValue(AnimationProperty);
+            set => SetValue(AnimationProperty, value);
+        }
+
+        public bool IsAnimationEnabled
+        {
+            get => (bool)GetValue(IsAnimationEnabledProperty);
+            set => SetValue(IsAnimationEnabledProperty, value);
+        }
+
+        // Called when the user taps outside the popup's content; true closes the popup.
+        protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
+
+        // What the platform does on a tap outside the content (the text screen calls it).
+        public async Task SendBackgroundClick()
+        {
+            BackgroundClicked?.Invoke(this, EventArgs.Empty);
+            if (OnBackgroundClicked())
+                await PopupNavigation.Instance.RemovePageAsync(this);
+        }
+    }
+}
