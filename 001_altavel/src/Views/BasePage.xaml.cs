@@ -10,6 +10,7 @@ using Xamarin.Forms.Xaml;
 namespace altavel.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
+    [ContentProperty(nameof(ChildContent))]
     public partial class BasePage : MasterDetailPage
     {
         public BasePage()
