@@ -323,6 +323,9 @@ namespace altavel.ViewModels
                             _userDialogsService.Loading(AppResources.PleaseWaitText).Dispose();
                         }
                         authResult = await _adAuth.AuthenticateAsync(App.PCA, App.Scopes);
+                        // As in SignInAsync: the token is exchanged for the portal session that
+                        // GetUserInfo below needs.
+                        await _restService.GetJsessionId(20000, authResult.AccessToken);
                         await RefreshUserDataAsync(authResult.AccessToken);
                     }
                     catch (Exception)
