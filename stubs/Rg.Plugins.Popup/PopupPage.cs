@@ -47,6 +47,9 @@ namespace Rg.Plugins.Popup.Pages
             set => SetValue(IsAnimationEnabledProperty, value);
         }
 
+        // Back closes the popup unless a page overrides this and returns true (the platform then pops it).
+        protected override bool OnBackButtonPressed() => false;
+
         // Called when the user taps outside the popup's content; true closes the popup.
         protected virtual bool OnBackgroundClicked() => CloseWhenBackgroundIsClicked;
 
