@@ -15,6 +15,7 @@ using altavel.Services.Interfaces;
 using altavel.ViewModels.Drafts;
 using altavel.ViewModels.Drafts.Internal;
 using altavel.ViewModels.Favorites.Internal;
+using altavel.ViewModels.MyActivities.Internal;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 
@@ -61,6 +62,7 @@ namespace altavel.ViewModels.Base
                 new MasterMenuItem(AppResources.SitesText, StaticImageManager.SitePointerGray, GotoSiteList),
                 new MasterMenuItem(AppResources.FavoritesText, StaticImageManager.Favorites, OpenFavorites),
                 new MasterMenuItem(AppResources.DraftsText, StaticImageManager.NewProductIcon, OpenDrafts),
+                new MasterMenuItem(AppResources.PendingRegistrationsText, StaticImageManager.MyActivities, OpenPendingRegistrations),
                 new MasterMenuItem(AppResources.AppInfoText, StaticImageManager.SettingsIcon, () => NavigationService.NavigateTo<SettingsViewModel>()),
                 new MasterMenuItem(AppResources.FeedbackText, StaticImageManager.HomeCall, () => NavigationService.NavigateTo<FeedbackViewModel>()),
             };
@@ -318,6 +320,17 @@ namespace altavel.ViewModels.Base
             return UserIsInternal
                 ? NavigationService.NavigateTo<DraftsInternalViewModel>()
                 : NavigationService.NavigateTo<DraftsViewModel>();
+        }
+
+        /// <summary>
+        /// The home menu's "Pending registrations" tile is shown to external users only; the
+        /// internal variant of the screen (MyActivities.Internal) is opened from here.
+        /// </summary>
+        private Task OpenPendingRegistrations()
+        {
+            return UserIsInternal
+                ? NavigationService.NavigateTo<PendingRegistrationsInternalViewModel>()
+                : NavigationService.NavigateTo<MyActivitiesViewModel>();
         }
 
         private Task ExecuteLogoutCommand()
