@@ -1,6 +1,11 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
+using altavel.Models;
+using altavel.Services.Implementations;
+using altavel.Services.Interfaces;
+using altavel.ViewModels.Sites.Internal;
+using Autofac;
 using Server;
 using Xunit;
 
@@ -22,27 +27,158 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J19_external_favourites_hold_what_my_products_starred_and_delete_after_a_yes()
+        public void J19_external_favourites_group_starred_products_under_favourite_sites_and_delete_after_a_yes()
         {
-            var phone = SignedIn(NewUser(Phone.ExternalUser));
+            var email = NewUser(Phone.ExternalUser);
+            var phone = SignedIn(email);
             phone.Tap("Favorites");
             Assert.Contains("You don't have any favorite items", phone.Screen);
 
+            // The sites list's star (J4) keeps the site as the app's SiteModel.
+            Star(email, new SiteModel { ServisID = "100101", Name = "Steelworks Krakow", CountryCode = "PL", City = "Kraków", SiteAddress = "ul. Ujastek 1" });
             TapIn(phone, "ic_add.png", "dravevio_object_32_white.svg");
             Assert.Contains("> UserProductsListPage", phone.Screen);
             TapIn(phone, "AVD8-2019-00417", "favorites_icon_abb.svg");
+            TapIn(phone, "AVD5-2021-07702", "favorites_icon_abb.svg");
             Assert.Contains("AVD8-2019-00417 | ID: | 700101 | <abb_star_32.svg>", phone.Screen);
             phone.Do("back");
 
+            // 700101 stands under its site (collapsed), 700301 (site 100103) among the other products.
             Assert.Contains("> FavoritesPage", phone.Screen);
+            Assert.Contains("group: <site_icon_dravevio.svg> | Steelworks Krakow | PL Kraków ul. Ujastek 1 | <dravevio_close_32.svg> | <ic_arrow_expand.png> | PRODUCTS...1", phone.Screen);
+            Assert.DoesNotContain("Rolling mill cooling fan 1 drive", phone.Screen);
+            Assert.Contains("tap: Low voltage AC drives | Crane 2 hoist drive", phone.Screen);
+            phone.Tap("PRODUCTS...1");
             Assert.Contains("tap: Low voltage AC drives | Rolling mill cooling fan 1 drive", phone.Screen);
-            phone.Tap("dravevio_close_32.svg");
-            Assert.Contains("dialog: alert 'Confirm': Are you sure you want to remove  Low voltage AC drives From favorites [Yes | No]", phone.Screen);
+
+            TapIn(phone, "Steelworks Krakow", "dravevio_close_32.svg");
+            Assert.Contains("dialog: alert 'Confirm': Are you sure you want to delete  Steelworks Krakow From favorites [Yes | No]", phone.Screen);
             phone.Answer("No");
-            Assert.Contains("Rolling mill cooling fan 1 drive", phone.Screen);
-            phone.Tap("dravevio_close_32.svg");
+            Assert.Contains("Steelworks Krakow", phone.Screen);
+            TapIn(phone, "Steelworks Krakow", "dravevio_close_32.svg");
+            phone.Answer("Yes");
+            Assert.DoesNotContain("Steelworks Krakow", phone.Screen);
+            Assert.Contains("Crane 2 hoist drive", phone.Screen);
+
+            TapIn(phone, "Crane 2 hoist drive", "dravevio_close_32.svg");
+            Assert.Contains("Are you sure you want to remove  Low voltage AC drives From favorites [Yes | No]", phone.Screen);
             phone.Answer("Yes");
             Assert.Contains("You don't have any favorite items", phone.Screen);
+            phone.Restart();
+            phone.Tap("Favorites");
+            Assert.Contains("You don't have any favorite items", phone.Screen);
+        }
+
+        [Fact]
+        public void J19_internal_favourites_come_from_the_server_on_two_tabs_and_the_star_deletes_and_adds_there()
+        {
+            var email = NewUser(Phone.InternalUser);
+            var phone = SignedIn(email);
+            phone.Tap("Favorites");
+            Assert.Contains("> FavoritesInternalPage", phone.Screen);
+            Assert.Contains("row: Steelworks Krakow | PL | Kraków | ul. Ujastek 1 | 100101", phone.Screen);
+            Assert.Contains("row: Tarnów Chemical Plant", phone.Screen);
+
+            TapIn(phone, "Steelworks Krakow", "abb_star_32.svg");
+            Assert.Equal(new[] { "100104" }, User(email)["FavouriteSites"].Strings());
+            TapIn(phone, "Steelworks Krakow", "favorites_icon_abb.svg");
+            Assert.Equal(new[] { "100104", "100101" }, User(email)["FavouriteSites"].Strings());
+
+            phone.Tap("Favorite products");
+            Assert.Contains("AV-Drive 880, 22 kW, 400 V | <ico_smallsn.png> | AVD8-2019-00417 | <abb_label_32.svg> | Low voltage AC drives | 700101", phone.Screen);
+            TapIn(phone, "AVS-2017-0042", "abb_star_32.svg");
+            Assert.Equal(new[] { "700101" }, User(email)["FavouriteProducts"].Strings());
+
+            phone.Do("back");
+            phone.Tap("Favorites");
+            phone.Tap("Favorite products");
+            Assert.DoesNotContain("AVS-2017-0042", phone.Screen);
+        }
+
+        [Fact]
+        public void J19b_my_products_load_page_after_page_search_and_lead_to_a_new_product()
+        {
+            // 16 products: one page of 15 and a second of 1.
+            string[] ids = null;
+            var email = NewUser(Phone.ExternalUser, user =>
+            {
+                ids = Enumerable.Range(1, 16).Select(i => user.Str("Email") + "-" + i).ToArray();
+                lock (_fixture.Server.Store.Sync)
+                {
+                    foreach (var id in ids)
+                    {
+                        var product = _fixture.Server.Store.FindProduct("700101").Copy();
+                        product["InstallationId"] = id;
+                        product["SerialNumber"] = "SN-" + id.Substring(id.LastIndexOf('-') + 1).PadLeft(2, '0');
+                        _fixture.Server.Store.Section("products").Add(product);
+                    }
+                }
+                user["Products"] = new JsonArray(ids.Select(x => (JsonNode)x).ToArray());
+            });
+            var phone = SignedIn(email);
+            phone.Tap("Favorites");
+            TapIn(phone, "ic_add.png", "dravevio_object_32_white.svg");
+
+            Assert.Equal(16, phone.Screen.Split('\n').Count(x => x.Contains("row: <ico_smallproduct.png>")));
+            Assert.Contains("SN-01", phone.Screen);
+            Assert.Contains("SN-16", phone.Screen);
+
+            phone.Type("search:", "SN-1");
+            Assert.Equal(7, phone.Screen.Split('\n').Count(x => x.Contains("row: <ico_smallproduct.png>")));
+            Assert.DoesNotContain("SN-02", phone.Screen);
+            phone.Type("search:", "");
+            Assert.Contains("SN-02", phone.Screen);
+
+            phone.Tap("button: +");
+            Assert.Contains("> NewProductPage", phone.Screen);
+        }
+
+        [Fact]
+        public void J21_external_pending_registrations_list_the_sites_and_products_with_their_statuses()
+        {
+            var phone = SignedIn(Phone.ExternalUser);
+            phone.Tap("Pending registrations");
+            Assert.Contains("> MyActivitiesPage", phone.Screen);
+            Assert.Contains("row: Site Name: Katowice Distribution Centre | ID: 100103 | Approved", phone.Screen);
+
+            phone.Tap("tap: <dravevio_object_32_white.svg> | Products");
+            var rows = phone.Screen.Split('\n').Where(x => x.Contains("row: S/N:")).ToList();
+            Assert.Equal(2, rows.Count);
+            Assert.EndsWith("row: S/N: AVM3-2022-20817 | Category: Low voltage motors | Reg Date: 2025-04-22 | Pending", rows[0]);
+            Assert.EndsWith("row: S/N: AVD5-2021-07702 | Category: Low voltage AC drives | Reg Date: 2021-07-02 | Approved", rows[1]);
+        }
+
+        [Fact]
+        public void J21_internal_pending_registrations_show_the_kept_registrations_with_server_statuses_and_open_the_site()
+        {
+            var email = NewUser(Phone.InternalUser);
+            var phone = SignedIn(email);
+            // What J6 keeps after the server accepted a registration as pending.
+            KeepRegistration(email, "Ostrava Rolling Mill", "12");
+            string rejected;
+            lock (_fixture.Server.Store.Sync)
+            {
+                var registration = _fixture.Server.Store.Find("siteRegistrations", "RegistrationId", "12").Copy();
+                rejected = _fixture.Server.Store.NextId("siteRegistrations", "RegistrationId");
+                registration["RegistrationId"] = int.Parse(rejected);
+                registration["SiteId"] = "";
+                registration["SiteName"] = "Ostrava Coke Plant";
+                registration["Status"] = "REJ";
+                registration["UserName"] = email;
+                _fixture.Server.Store.Section("siteRegistrations").Add(registration);
+            }
+            KeepRegistration(email, "Ostrava Coke Plant", rejected);
+
+            phone.Do("menu");
+            phone.Tap("Pending registrations");
+            Assert.Contains("> PendingRegistrationsInternalPage", phone.Screen);
+            Assert.Contains("row: Site name: Ostrava Rolling Mill | ID: 12 | 2025-05-20 | Pending", phone.Screen);
+            Assert.Contains($"row: Site name: Ostrava Coke Plant | ID: {rejected} | 2025-05-20 | Rejected", phone.Screen);
+
+            phone.Tap("Ostrava Coke Plant");
+            Assert.Contains("> PendingRegistrationsInternalPage", phone.Screen);
+            phone.Tap("Ostrava Rolling Mill");
+            Assert.Contains("> SiteDetailsPage", phone.Screen);
         }
 
         // ---- helpers ----
@@ -80,6 +216,19 @@ namespace altavel.Tests
                 store.Section("users").Add(user);
             }
             return email;
+        }
+
+        /// <summary>Stars a site for the user as the sites list does (SettingsService.UpdateFavoriteSite).</summary>
+        private void Star(string email, SiteModel site)
+        {
+            _fixture.Loop.Send(() => App.Container.Resolve<ISettingsService>().UpdateFavoriteSite(site, email));
+        }
+
+        /// <summary>Keeps a pending site registration as J6 (internal) does.</summary>
+        private void KeepRegistration(string email, string siteName, string regId)
+        {
+            _fixture.Loop.Send(() => App.Container.Resolve<ISettingsService>().UpdateArray(
+                new RegisterSiteInternalViewModel.PendingSiteRegistration { SiteName = siteName, RegId = regId }, email, PrefNames.PendingRegistrations));
         }
 
         private JsonObject User(string email)

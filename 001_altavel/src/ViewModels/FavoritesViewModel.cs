@@ -180,6 +180,7 @@ namespace altavel.ViewModels
             if (answer)
             {
                 Items.Remove(site);
+                _sites.Remove(site.Site);
 
                 // Removing a site also removes each of its products from stored favourites.
                 _settingsService.UpdateFavoriteSite(site.Site.Site, UserEmail);

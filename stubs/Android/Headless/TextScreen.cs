@@ -730,7 +730,10 @@ namespace Headless
                 Walk(header, indent, null);
             ITemplatedItemsList<Cell> templated = listView.TemplatedItems;
             var groupIndex = -1;
-            foreach (var (cell, group, index) in Rows(listView).ToList())
+            var rows = Rows(listView).ToList();
+            // A group's header shows whether or not the group has rows (a collapsed group has none).
+            var groups = listView.IsGroupingEnabled ? Enumerable.Range(0, templated.Count).ToList() : new List<int>();
+            foreach (var (cell, group, index) in groups.Where(g => templated.GetGroup(g).Count == 0).Select(g => ((Cell)null, g, -1)).Concat(rows).OrderBy(r => r.Item2).ToList())
             {
                 if (group != groupIndex)
                 {
@@ -739,6 +742,8 @@ namespace Headless
                     var headerText = headerCell == null ? templated.GetGroup(group).Name : CellSummary(headerCell, indent);
                     _text.Append("    ").Append(' ', indent * 2).Append("group: ").Append(headerText).Append('\n');
                 }
+                if (cell == null)
+                    continue;
                 var item = cell.BindingContext;
                 var selected = listView.SelectedItem != null && ReferenceEquals(listView.SelectedItem, item) ? " (selected)" : "";
                 var rowItem = new Item { Kind = "row", Target = cell, Owner = listView, Group = group, Index = index };

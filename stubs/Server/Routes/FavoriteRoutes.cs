@@ -200,7 +200,7 @@ namespace Server
                         .Where(r => ids.Contains(r.Str("RegistrationId")))
                         .Select(r => (object)new
                         {
-                            ID = (int)(r.Num("RegistrationId") ?? 0),
+                            ID = int.Parse(r.Str("RegistrationId")),
                             StatusDate = r.Str("StatusDate"),
                             SiteId = r.Str("SiteId"),
                             Status = r.Str("Status"),
