@@ -3,7 +3,8 @@
 // "me"). The real services are not reachable here. One process serves them all on loopback:
 // HTTPS (Kestrel, a certificate made at start for every host name), plain HTTP, and a CONNECT proxy,
 // so the app runs unchanged with HTTPS_PROXY/HTTP_PROXY=http://127.0.0.1:<proxy> and SSL_CERT_FILE=<pem>.
-// Data lives in memory, seeded from data.json; writes are not saved.
+// Data lives in memory, seeded from data.json; writes are not saved. With --sessions the portal sessions are kept in
+// a file, so they outlive a restart of this stand-in as a real portal's sessions outlive the app's.
 //
 //   Server --port <https port, 0 = any> --proxy-port <port, 0 = any> --cert <pem path>
 //
@@ -30,9 +31,10 @@ namespace Server
                     case "--proxy-port": options.ProxyPort = int.Parse(value); i++; break;
                     case "--cert": options.CertPemPath = value; i++; break;
                     case "--data": options.DataPath = value; i++; break;
+                    case "--sessions": options.SessionsPath = value; i++; break;
                     case "--quiet": options.Log = null; break;
                     default:
-                        Console.Error.WriteLine("usage: Server --port <https port> --proxy-port <port> --cert <pem path> [--data <data.json>] [--quiet]");
+                        Console.Error.WriteLine("usage: Server --port <https port> --proxy-port <port> --cert <pem path> [--data <data.json>] [--sessions <file>] [--quiet]");
                         return 2;
                 }
             }

@@ -30,6 +30,8 @@ namespace Server
         public string DataPath { get; set; }
         /// <summary>Folder of served files; null = files/ beside the assembly.</summary>
         public string FilesDirectory { get; set; }
+        /// <summary>File the portal sessions are kept in; null = memory only.</summary>
+        public string SessionsPath { get; set; }
         /// <summary>One line per request and proxy refusal; null = quiet.</summary>
         public TextWriter Log { get; set; }
     }
@@ -51,7 +53,7 @@ namespace Server
             options = options ?? new ServerOptions();
             var baseDir = AppContext.BaseDirectory;
             var pemPath = options.CertPemPath ?? Path.Combine(Path.GetTempPath(), "altavel-server-" + Environment.ProcessId + "-" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".pem");
-            var store = new Store(options.DataPath ?? Path.Combine(baseDir, "data.json"), options.FilesDirectory ?? Path.Combine(baseDir, "files"));
+            var store = new Store(options.DataPath ?? Path.Combine(baseDir, "data.json"), options.FilesDirectory ?? Path.Combine(baseDir, "files"), options.SessionsPath);
             var (ca, cert) = Certificates.Create(pemPath);
 
             var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = baseDir, Args = Array.Empty<string>() });

@@ -17,10 +17,15 @@ namespace Server
         public static readonly TimeSpan TokenLifetime = TimeSpan.FromSeconds(3600);
 
         private readonly Dictionary<string, Grant> _tokens = new Dictionary<string, Grant>();
-        private readonly Dictionary<string, Grant> _sessions = new Dictionary<string, Grant>();
+        private Dictionary<string, Grant> _sessions = new Dictionary<string, Grant>();
 
-        public Store(string dataPath, string filesDirectory)
+        private readonly string _sessionsPath;
+
+        public Store(string dataPath, string filesDirectory, string sessionsPath = null)
         {
+            _sessionsPath = sessionsPath;
+            if (sessionsPath != null && File.Exists(sessionsPath))
+                _sessions = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, Grant>>(File.ReadAllText(sessionsPath));
             Data = JsonNode.Parse(File.ReadAllText(dataPath)).AsObject();
             FilesDirectory = Path.GetFullPath(filesDirectory);
             Routes = new InnerRoutes(this);
@@ -116,7 +121,11 @@ namespace Server
         public string OpenSession(string email)
         {
             var id = NewId(16).ToUpperInvariant();
-            lock (_sessions) _sessions[id] = new Grant(email, DateTime.UtcNow + SessionLifetime);
+            lock (_sessions)
+            {
+                _sessions[id] = new Grant(email, DateTime.UtcNow + SessionLifetime);
+                if (_sessionsPath != null) File.WriteAllText(_sessionsPath, System.Text.Json.JsonSerializer.Serialize(_sessions));
+            }
             return id;
         }
 
@@ -159,7 +168,7 @@ namespace Server
             return Convert.ToHexString(RandomNumberGenerator.GetBytes(bytes)).ToLowerInvariant();
         }
 
-        private sealed class Grant
+        public sealed class Grant
         {
             public Grant(string email, DateTime expires) { Email = email; Expires = expires; }
             public string Email { get; }

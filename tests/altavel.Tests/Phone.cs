@@ -19,13 +19,22 @@ namespace altavel.Tests
     {
         public PhoneFixture()
         {
-            Server = ServerHost.StartAsync().GetAwaiter().GetResult();
-            Network.UseServer(Server.ProxyUrl, Server.CertPemPath);
+            // The certificate file is named before the server makes its keys: once the process has
+            // loaded its trusted roots, a later SSL_CERT_FILE is not read.
+            var pem = Path.Combine(Path.GetTempPath(), "altavel-tests-" + Guid.NewGuid().ToString("N") + ".pem");
+            Network.UseServer("http://127.0.0.1:9", pem);
+            Server = ServerHost.StartAsync(new ServerOptions { Log = ServerLog, CertPemPath = pem }).GetAwaiter().GetResult();
+            Network.UseServer(Server.ProxyUrl, pem);
             Loop = MainLoop.StartThread();
             Console.SetOut(Printed);
         }
 
         public ServerHandle Server { get; }
+
+        /// <summary>
+        /// One line per request the server stand-in answered.
+        /// </summary>
+        public StringWriter ServerLog { get; } = new StringWriter();
 
         public MainLoop Loop { get; }
 
@@ -103,6 +112,8 @@ namespace altavel.Tests
 
         public string Printed => _fixture.Printed.ToString();
 
+        public string ServerLog => _fixture.ServerLog.ToString();
+
         public ServerHandle Server => _fixture.Server;
 
         public string Do(string command)
@@ -112,11 +123,13 @@ namespace altavel.Tests
         }
 
         /// <summary>
-        /// The number of the first element whose line contains the text.
+        /// The number of the first element whose line ends with the text, else of the first whose
+        /// line contains it.
         /// </summary>
         public int Find(string text)
         {
-            var line = Screen.Split('\n').FirstOrDefault(x => x.StartsWith("[") && x.Contains(text));
+            var lines = Screen.Split('\n').Where(x => x.StartsWith("[")).ToList();
+            var line = lines.FirstOrDefault(x => x.EndsWith(text)) ?? lines.FirstOrDefault(x => x.Contains(text));
             Assert.True(line != null, $"'{text}' is not on the screen:\n{Screen}");
             return int.Parse(Regex.Match(line, @"^\[(\d+)\]").Groups[1].Value);
         }

@@ -172,7 +172,7 @@ namespace altavel.ViewModels
         private void LangsPickerInit()
         {
             _availableLanguages = TranslateExtension.AvailableLanguages;
-            var langNativeNames = _availableLanguages.Select(x => x.NativeName).ToList();
+            LangNativeNames = _availableLanguages.Select(x => x.NativeName).ToList();
         }
 
         /// <summary>
@@ -349,6 +349,11 @@ namespace altavel.ViewModels
             get => "Build: " + _appBuild;
             set => SetProperty(ref _appBuild, value);
         }
+
+        /// <summary>
+        /// The languages the picker offers, by their own names.
+        /// </summary>
+        public IList<string> LangNativeNames { get; private set; }
 
         public Command SaveSettingsCommand { get; set; }
         public Command SelectCountryCommand { get; set; }

@@ -276,6 +276,9 @@ namespace altavel.ViewModels
             if (response.IsSuccessStatusCode)
             {
                 JObject user = JObject.Parse(responseString);
+                // The token works, so it is exchanged for the portal session that GetUserInfo
+                // needs.
+                await _restService.GetJsessionId(20000, token);
             }
             else
             {
@@ -323,9 +326,6 @@ namespace altavel.ViewModels
                             _userDialogsService.Loading(AppResources.PleaseWaitText).Dispose();
                         }
                         authResult = await _adAuth.AuthenticateAsync(App.PCA, App.Scopes);
-                        // As in SignInAsync: the token is exchanged for the portal session that
-                        // GetUserInfo below needs.
-                        await _restService.GetJsessionId(20000, authResult.AccessToken);
                         await RefreshUserDataAsync(authResult.AccessToken);
                     }
                     catch (Exception)

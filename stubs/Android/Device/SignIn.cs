@@ -19,8 +19,20 @@ namespace Headless
     {
         static readonly HttpClient _http = new HttpClient();
 
-        // The account signed in during this run of the app (MSAL would keep it in its token cache).
-        static string _email;
+        // The signed-in account, kept on the device as MSAL keeps it in its token cache.
+        static string AccountFile => System.IO.Path.Combine(Xamarin.Essentials.StandIn.DataDirectory, "msal-account.txt");
+
+        static string _email
+        {
+            get => System.IO.File.Exists(AccountFile) ? System.IO.File.ReadAllText(AccountFile) : null;
+            set
+            {
+                if (value == null)
+                    System.IO.File.Delete(AccountFile);
+                else
+                    System.IO.File.WriteAllText(AccountFile, value);
+            }
+        }
 
         public async Task<AuthenticationInfo> AcquireTokenSilent(IPublicClientApplication _pca, string[] _scopes)
         {

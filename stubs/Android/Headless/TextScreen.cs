@@ -41,6 +41,8 @@ namespace Headless
         {
             _loop = loop;
             Current = this;
+            // Before the app exists: its constructor may already send requests.
+            HttpActivity.Start();
         }
 
         public static TextScreen Current { get; set; }
@@ -68,7 +70,6 @@ namespace Headless
         public void Show(Application app)
         {
             App = app;
-            HttpActivity.Start();
             MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, (page, args) => _formsDialogs.Add(args));
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(this, Page.ActionSheetSignalName, (page, args) => _formsDialogs.Add(args));
             MessagingCenter.Subscribe<Page, PromptArguments>(this, Page.PromptSignalName, (page, args) => _formsDialogs.Add(args));
@@ -666,10 +667,23 @@ namespace Headless
         {
             switch (source)
             {
-                case UrlWebViewSource url: return url.Url;
+                case UrlWebViewSource url: return url.Url + AssetTitle(url.Url);
                 case HtmlWebViewSource html: return $"html ({(html.Html ?? "").Length} chars)";
                 default: return "(empty)";
             }
+        }
+
+        // A web view loads the head's Android assets (file:///android_asset/<name>, copied beside the app): shows the title.
+        static string AssetTitle(string url)
+        {
+            const string prefix = "file:///android_asset/";
+            if (url == null || !url.StartsWith(prefix))
+                return "";
+            var path = System.IO.Path.Combine(AppContext.BaseDirectory, "Assets", url.Substring(prefix.Length));
+            if (!System.IO.File.Exists(path))
+                return " (not found)";
+            var title = System.Text.RegularExpressions.Regex.Match(System.IO.File.ReadAllText(path), "<title>(.*?)</title>");
+            return $" \"{title.Groups[1].Value}\"";
         }
 
         // The file or resource name of an image source: "resource://altavel.Resources.svg.menu.svg" -> "menu.svg".
