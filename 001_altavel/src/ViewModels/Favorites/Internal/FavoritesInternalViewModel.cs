@@ -202,7 +202,7 @@ namespace altavel.ViewModels.Favorites.Internal
                 var indexOf = FavoriteSites.IndexOf(favSite);
                 FavoriteSites[indexOf] = siteItem;
 
-                var siteListItem = new SitesListViewModel.SiteListItemInternal(new NearbySitesInternalOutput.SiteModelInternal { ServisID = siteItem.Site.ServisId, SiteName = siteItem.Site.Name, City = siteItem.Site.CityLocalName, SiteAddress = siteItem.Site.Address }, true, true);
+                var siteListItem = new SitesListViewModel.SiteListItemInternal(new NearbySitesInternalOutput.SiteModelInternal { ServisID = siteItem.Site.ServisId, SiteName = siteItem.Site.Name, City = siteItem.Site.CityLocalName, SiteAddress = siteItem.Site.Address, IsApproved = true }, true, true);
 
                 // This entry must use the same id, name, city and address as the one built in the
                 // delete command, so that the delete can find it in the offline list.
