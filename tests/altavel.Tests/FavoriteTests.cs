@@ -181,6 +181,48 @@ namespace altavel.Tests
             Assert.Contains("> SiteDetailsPage", phone.Screen);
         }
 
+        [Fact]
+        public void A_deleted_favourite_site_stays_gone_when_a_later_deletion_rebuilds_the_list()
+        {
+            var email = NewUser(Phone.ExternalUser);
+            var phone = SignedIn(email);
+            Star(email, new SiteModel { ServisID = "100101", Name = "Steelworks Krakow", CountryCode = "PL", City = "Kraków", SiteAddress = "ul. Ujastek 1" });
+            Star(email, new SiteModel { ServisID = "100103", Name = "Katowice Distribution Centre", CountryCode = "PL", City = "Katowice", SiteAddress = "ul. Porcelanowa 23" });
+            phone.Tap("Favorites");
+            TapIn(phone, "ic_add.png", "dravevio_object_32_white.svg");
+            TapIn(phone, "AVD5-2021-07702", "favorites_icon_abb.svg");
+            phone.Do("back");
+
+            TapIn(phone, "Steelworks Krakow", "dravevio_close_32.svg");
+            phone.Answer("Yes");
+            TapIn(phone, "Katowice Distribution Centre", "PRODUCTS...1");
+            TapIn(phone, "Crane 2 hoist drive", "dravevio_close_32.svg");
+            phone.Answer("Yes");
+
+            Assert.Contains("Katowice Distribution Centre", phone.Screen);
+            Assert.DoesNotContain("Crane 2 hoist drive", phone.Screen);
+            Assert.DoesNotContain("Steelworks Krakow", phone.Screen);
+        }
+
+        [Fact]
+        public void Internal_favourites_need_the_network_and_no_kept_registration_asks_the_server_for_nothing()
+        {
+            var email = NewUser(Phone.InternalUser);
+            var phone = SignedIn(email);
+            phone.Restart(offline: true);
+            phone.Tap("Favorites");
+            Assert.Contains("> MenuPage", phone.Screen);
+            Assert.Contains("label: Online mode only", phone.Screen);
+
+            phone.Restart();
+            var before = phone.ServerLog.Length;
+            phone.Do("menu");
+            phone.Tap("Pending registrations");
+            Assert.Contains("> PendingRegistrationsInternalPage", phone.Screen);
+            Assert.Contains("label: No pending registrations", phone.Screen);
+            Assert.DoesNotContain("myib-site-registration-post-statuses", phone.ServerLog.Substring(before));
+        }
+
         // ---- helpers ----
 
         /// <summary>Taps the first element marked `mark` below the line holding `row`.</summary>
