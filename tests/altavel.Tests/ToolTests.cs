@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using Server;
 using SkiaSharp;
-using Xamarin.Essentials;
 using Xunit;
 using ZXing;
 using ZXing.Common;
@@ -140,17 +139,10 @@ namespace altavel.Tests
 
             var phone = Phone.Start(_fixture);
             phone.SignIn(Phone.InternalUser);
-            StandIn.Offline = true;
-            try
-            {
-                phone.Tap("Special tools");
-                Assert.Contains("> MenuPage", phone.Screen);
-                Assert.Contains("Online mode only", phone.Screen, StringComparison.OrdinalIgnoreCase);
-            }
-            finally
-            {
-                StandIn.Offline = false;
-            }
+            phone.Restart(offline: true);
+            phone.Tap("Special tools");
+            Assert.Contains("> MenuPage", phone.Screen);
+            Assert.Contains("Online mode only", phone.Screen);
         }
 
         [Fact]
@@ -175,22 +167,14 @@ namespace altavel.Tests
         [Fact]
         public void Feedback_refuses_an_empty_text_and_sends_nothing_offline()
         {
-            var phone = Feedback(Phone.InternalUser);
+            var phone = Feedback(Phone.InternalUser, offline: true);
             phone.Tap("button: Send feedback");
             Assert.Contains("Please fill in the feedback", phone.Screen);
 
             phone.Type("editor:", "Sent while offline");
-            StandIn.Offline = true;
-            try
-            {
-                phone.Tap("button: Send feedback");
-            }
-            finally
-            {
-                StandIn.Offline = false;
-            }
+            phone.Tap("button: Send feedback");
             Assert.Contains("> FeedbackPage", phone.Screen);
-            Assert.Contains("internet", phone.Screen, StringComparison.OrdinalIgnoreCase);
+            Assert.Contains("Check your internet connection", phone.Screen);
             lock (phone.Server.Store.Sync)
                 Assert.DoesNotContain(phone.Server.Store.Section("feedback").Objects(), f => f.Str("Content") == "Sent while offline");
         }
@@ -204,10 +188,12 @@ namespace altavel.Tests
             return phone;
         }
 
-        private Phone Feedback(string user)
+        private Phone Feedback(string user, bool offline = false)
         {
             var phone = Phone.Start(_fixture);
             phone.SignIn(user);
+            if (offline)
+                phone.Restart(offline: true);
             phone.Do("menu");
             phone.Tap("| Feedback");
             Assert.Contains("> FeedbackPage", phone.Screen);
