@@ -238,6 +238,9 @@ namespace altavel.Tests
         private Phone SignedIn(string email, bool offline = false)
         {
             var phone = Phone.Start(_fixture, offline);
+            // Alerts an earlier test's phone left open are still pending in the dialogs stand-in.
+            while (phone.Screen.Contains("dialog: alert"))
+                phone.Answer("Ok");
             phone.SignIn(email);
             Assert.True(phone.Screen.Contains("> MenuPage"), phone.Screen);
             return phone;
