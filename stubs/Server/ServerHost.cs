@@ -44,6 +44,8 @@ namespace Server
             DictionaryRoutes.Map(app, store);
             FileRoutes.Map(app, store);
             PlaceRoutes.Map(app, store);
+            SiteRoutes.Map(app, store);
+            SiteProductRoutes.Map(app, store);
         }
 
         public static async Task<ServerHandle> StartAsync(ServerOptions options = null)

@@ -8,10 +8,8 @@ namespace altavel.Resources
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Null, non-numeric or out-of-range input parses to 0, so it shows blank just like a
-            // real zero.
-            int number = int.TryParse(value?.ToString(), out number) ? number : 0;
-            return number == 0 ? "" : value;
+            // Null and a numeric zero show blank; any other value, text included, shows as it is.
+            return value == null || double.TryParse(value.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var number) && number == 0 ? "" : value;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

@@ -145,7 +145,11 @@ namespace altavel.Views
             sitesList.SetBinding(ListViewScrollEvents.LastScrollDirectionProperty, new Binding("ScrollDirection", BindingMode.TwoWay));
             sitesList.SetBinding(ListView.RefreshCommandProperty, "RefreshCommand");
             sitesList.SetBinding(ListView.SelectedItemProperty, new Binding("SelectedSiteItem", BindingMode.TwoWay));
-            sitesList.ItemTemplate = new DataTemplate(CreateSiteItemCell);
+            var siteItemLoader = new SiteItemTemplate();
+            var siteItemTemplate = new DataTemplate(siteItemLoader.LoadDataTemplate);
+            siteItemLoader.parentValues = new object[] { siteItemTemplate, sitesList, contentStack, mainGrid, this };
+            siteItemLoader.root = this;
+            sitesList.ItemTemplate = siteItemTemplate;
             contentStack.Children.Add(sitesList);
 
             // Sites list for internal users
@@ -167,7 +171,11 @@ namespace altavel.Views
             infiniteScroll.SetBinding(InfiniteScrollBehavior.IsLoadingMoreProperty, "IsLoading");
             internalSitesList.Behaviors.Add(infiniteScroll);
 
-            internalSitesList.ItemTemplate = new DataTemplate(CreateSiteItemInternalCell);
+            var internalSiteItemLoader = new aej();
+            var internalSiteItemTemplate = new DataTemplate(internalSiteItemLoader.LoadDataTemplate);
+            internalSiteItemLoader.parentValues = new object[] { internalSiteItemTemplate, internalSitesList, contentStack, mainGrid, this };
+            internalSiteItemLoader.root = this;
+            internalSitesList.ItemTemplate = internalSiteItemTemplate;
 
             var footerGrid = new Grid
             {
