@@ -271,7 +271,8 @@ namespace Server
                         CityName = x.Site.Str("City"),
                         RegionName = x.Site.Str("Region"),
                         SiteType = x.Site.Str("SiteType"),
-                        Distance = Math.Round(x.Km * 1000).ToString(CultureInfo.InvariantCulture),
+                        Distance = x.Km == double.MaxValue ? "0" : Math.Round(x.Km * 1000).ToString(CultureInfo.InvariantCulture),
+                        IsApproved = x.Site.Bool("IsApproved"),
                     }).ToList();
                 return new { Items = items };
             });

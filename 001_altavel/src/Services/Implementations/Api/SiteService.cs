@@ -120,7 +120,8 @@ namespace altavel.Services.Implementations.Api
                         Longitude = site.Longitude,
                         City = site.CityName,
                         Region = site.RegionName,
-                        SiteType = site.SiteType
+                        SiteType = site.SiteType,
+                        IsApproved = site.IsApproved
                     };
                     // The distance string is parsed with "." as the separator. Server metres are
                     // turned into kilometres, so "2500" becomes 2.5.

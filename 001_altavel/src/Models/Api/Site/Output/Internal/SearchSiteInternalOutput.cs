@@ -35,6 +35,8 @@ namespace altavel.Models.Api.Site.Output.Internal
             /// Metres, as text with "." as the decimal separator.
             /// </summary>
             public string Distance { get; set; }
+
+            public bool IsApproved { get; set; }
         }
     }
 }

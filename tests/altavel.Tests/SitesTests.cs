@@ -1,0 +1,363 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.Json.Nodes;
+using Server;
+using Xunit;
+
+namespace altavel.Tests
+{
+    /// <summary>
+    /// Issue 4: the sites list, the sites map, registering a site, picking a place on the map, site details
+    /// and the location tree (jobs J4-J9), for the external and the internal user.
+    /// </summary>
+    [Collection("phone")]
+    public class SitesTests
+    {
+        private readonly PhoneFixture _fixture;
+
+        public SitesTests(PhoneFixture fixture)
+        {
+            _fixture = fixture;
+        }
+
+        [Fact]
+        public void J4_external_list_is_nearest_first_searched_favourited_and_opens_a_site()
+        {
+            var phone = Sites(Phone.ExternalUser);
+
+            Assert.Contains("Steelworks Krakow | Kraków | ul. Ujastek 1 | 100101 | 10.82 km from you", phone.Screen);
+            Assert.True(Line(phone, "Steelworks Krakow") < Line(phone, "Katowice Distribution Centre"));
+            Assert.DoesNotContain("Wieliczka", phone.Screen);
+
+            phone.Type("search 'Search site by name'", "kato");
+            Assert.DoesNotContain("Steelworks Krakow", phone.Screen);
+            Assert.Contains("Katowice Distribution Centre", phone.Screen);
+            phone.Type("search 'Search site by name'", "");
+            Assert.Contains("Steelworks Krakow", phone.Screen);
+
+            TapInRow(phone, "Katowice Distribution Centre", "favorites_icon_abb.svg");
+            Assert.Contains("abb_star_32.svg", Row(phone, "Katowice Distribution Centre"));
+            Assert.Contains("Katowice Distribution Centre", Preferences(phone, "FAVORITES_SITES" + Phone.ExternalUser));
+
+            phone.Tap("tap: Katowice Distribution Centre");
+            Assert.Contains("> SiteDetailsPage", phone.Screen);
+            Assert.Contains("pin: Katowice Distribution Centre at 50.2520,19.0390", phone.Screen);
+        }
+
+        [Fact]
+        public void J4_internal_list_shows_nearby_sites_searches_the_server_and_keeps_favourites_there()
+        {
+            var phone = Sites(Phone.InternalUser);
+
+            Assert.Contains("Current Location: PL, Kraków", phone.Screen);
+            Assert.True(Line(phone, "Steelworks Krakow") < Line(phone, "Wieliczka Water Treatment Plant"));
+            Assert.True(Line(phone, "Wieliczka Water Treatment Plant") < Line(phone, "Tarnów Chemical Plant"));
+            Assert.DoesNotContain("Warsaw", phone.Screen);
+
+            phone.Type("search 'Search by site name or ID'", "warsaw");
+            Assert.Contains("Warsaw Data Centre WAW2 | Warszawa | ul. Konstruktorska 5 | 100105 | 246.50 km from you", phone.Screen);
+            Assert.DoesNotContain("Steelworks Krakow", phone.Screen);
+            phone.Type("search 'Search by site name or ID'", "");
+            Assert.DoesNotContain("Warsaw", phone.Screen);
+
+            TapInRow(phone, "Wieliczka Water Treatment Plant", "favorites_icon_abb.svg");
+            Assert.Contains("100102", Favourites(phone, "FavouriteSites"));
+            TapInRow(phone, "Wieliczka Water Treatment Plant", "abb_star_32.svg");
+            Assert.DoesNotContain("100102", Favourites(phone, "FavouriteSites"));
+
+            phone.Tap("tap: Tarnów Chemical Plant");
+            Assert.Contains("pin: Tarnów Chemical Plant at 50.0190,20.9880", phone.Screen);
+        }
+
+        [Fact]
+        public void J4_select_mode_from_a_new_product_returns_the_tapped_site()
+        {
+            var phone = Phone.Start(_fixture);
+            phone.SignIn(Phone.ExternalUser);
+            phone.Tap("Add product");
+            phone.Tap("tap: Site");
+            Assert.Contains("> SitesListPage", phone.Screen);
+
+            phone.Tap("tap: Katowice Distribution Centre");
+
+            Assert.Contains("> NewProductPage", phone.Screen);
+            Assert.Contains("tap: Site | * | Katowice Distribution Centre", phone.Screen);
+        }
+
+        [Fact]
+        public void J5_map_icon_shows_the_sites_as_pins_and_a_pin_opens_its_site()
+        {
+            var phone = Sites(Phone.ExternalUser);
+            phone.Tap("dravevio_location_32.svg");
+            Assert.Contains("> SitesListMapPage", phone.Screen);
+            Assert.Contains("pin: Steelworks Krakow (ul. Ujastek 1) at 50.0860,20.0930", phone.Screen);
+            phone.Type("search", "kato");
+            Assert.DoesNotContain("pin: Steelworks Krakow", phone.Screen);
+            phone.Tap("pin: Katowice Distribution Centre");
+            Assert.Contains("> SiteDetailsPage", phone.Screen);
+
+            phone = Sites(Phone.InternalUser);
+            phone.Tap("dravevio_location_32.svg");
+            Assert.Contains("> SitesMapInternalPage", phone.Screen);
+            Assert.Contains("Radius = 100.000 km", phone.Screen);
+            Assert.Contains("pin: Tarnów Chemical Plant (ul. Kwiatkowskiego 8) at 50.0190,20.9880", phone.Screen);
+            Assert.DoesNotContain("pin: Warsaw", phone.Screen);
+            phone.Tap("pin: Wieliczka Water Treatment Plant");
+            Assert.Contains("pin: Wieliczka Water Treatment Plant at 49.9870,20.0650", phone.Screen);
+        }
+
+        [Fact]
+        public void J6_external_new_site_is_kept_pending_and_listed()
+        {
+            var phone = Sites(Phone.ExternalUser);
+            phone.Tap("button: +");
+            FillNewSite(phone, "Nowa Huta Plant", "Kraków", "Rynek Główny 1", "31-042");
+
+            phone.Tap("button: Register new site");
+            Assert.Contains("dialog: alert 'Info': Site registration has been started", phone.Screen);
+            phone.Answer("Ok");
+
+            Assert.Contains("> SitesListPage", phone.Screen);
+            Assert.Contains("Nowa Huta Plant | <ico_warning.png> | Site not approved | Kraków | Rynek Główny 1, Kraków, Poland", phone.Screen);
+            Assert.Contains("\"Status\":\"Pending\"", Preferences(phone, "SITES_NOT_CONFIRMED" + Phone.ExternalUser));
+            Assert.Null(phone.Server.Store.Section("sites").Objects().FirstOrDefault(s => s.Str("Name") == "Nowa Huta Plant"));
+        }
+
+        [Fact]
+        public void J6_internal_registration_is_stored_by_the_server_and_kept_pending_for_the_user()
+        {
+            var phone = Sites(Phone.InternalUser);
+            phone.Tap("button: +");
+            phone.Do($"type {phone.Find("label: Site name") + 2} Tarnów Compressor Station 2");
+            PickCountry(phone, "Poland");
+            phone.Do($"type {phone.Find("label: Region") + 1} Małopolskie");
+            phone.Do($"type {phone.Find("label: City") + 2} Tarnów");
+            phone.Do($"type {phone.Find("label: Address") + 2} ul. Kwiatkowskiego 8");
+            phone.Do($"type {phone.Find("label: Operator name") + 2} Azot Tarnów S.A.");
+            phone.Tap("tap: Industry usage");
+            Assert.Contains("item: Water and wastewater", phone.Screen);
+            phone.Tap("item: Chemicals");
+
+            phone.Tap("button: Register site");
+            Assert.Contains("dialog: alert 'Success': Site registration is pending", phone.Screen);
+            phone.Answer("Ok");
+
+            JsonObject registration;
+            lock (phone.Server.Store.Sync)
+                registration = phone.Server.Store.Section("siteRegistrations").Objects().Single(r => r.Str("SiteName") == "Tarnów Compressor Station 2");
+            Assert.Equal("PEN", registration.Str("Status"));
+            Assert.Equal(Phone.InternalUser, registration.Str("UserName"));
+            Assert.Equal("Chemicals", registration.Str("SiteType"));
+            Assert.Equal("20.988", registration.Str("Longitude"));
+            Assert.Contains("\"RegId\":\"" + registration.Str("RegistrationId") + "\"", Preferences(phone, "SITES_PENDING" + Phone.InternalUser));
+            Assert.Contains("Tarnów Compressor Station 2 | <ico_warning.png> | Site not approved", phone.Screen);
+        }
+
+        [Fact]
+        public void J7_a_place_picked_on_the_map_fills_the_address_after_the_confirmation()
+        {
+            var phone = Sites(Phone.ExternalUser);
+            phone.Tap("button: +");
+            phone.Tap("dravevio_map_32.svg");
+            Assert.Contains("map: centre 50.0647,19.9450", phone.Screen);
+
+            phone.Type("map:", "49.9870,20.0620");
+            phone.Tap("button: Save");
+            Assert.Contains("'Is the selected address correct?': Street: Rynek Górny Rynek Górny 1 City: Wieliczka ZipCode: 32-020", phone.Screen);
+            phone.Answer("Try again");
+            Assert.Contains("> SelectFromMapPage", phone.Screen);
+
+            phone.Tap("button: Save");
+            phone.Answer("Correct");
+            Assert.Contains("> NewSitePage", phone.Screen);
+            Assert.Contains("tap: Country | * | Poland", phone.Screen);
+            Assert.Contains("entry: Wieliczka", phone.Screen);
+            Assert.Contains("entry: Rynek Górny Rynek Górny 1", phone.Screen);
+            Assert.Contains("entry: 32-020", phone.Screen);
+        }
+
+        [Fact]
+        public void J8_external_site_details_show_details_documents_contracts_products_and_statistics()
+        {
+            var phone = Sites(Phone.ExternalUser);
+            phone.Tap("tap: Steelworks Krakow");
+            Assert.Equal(new[] { "Site details", "Documents", "Contracts", "Products", "Statistics" }, Tabs(phone));
+            Assert.Contains("pin: Steelworks Krakow at 50.0860,20.0930", phone.Screen);
+
+            phone.Tap("| Documents");
+            Assert.Contains("row: Single line diagram.pdf | Size: | 843 B", phone.Screen);
+            phone.Tap("tap: Single line diagram.pdf");
+            phone.Answer("Yes");
+            Assert.Contains("[android] open ", phone.Printed);
+            Assert.Contains("Singlelinediagram.pdf as application/pdf", phone.Printed);
+
+            phone.Tap("| Contracts");
+            Assert.Contains("SC-2023-0117 | Description | Full service agreement, 8 h response | Expiration date | 2026-12-31", phone.Screen);
+
+            phone.Tap("| Products");
+            Assert.Equal(7, phone.Screen.Split('\n').Count(l => l.Contains("row: <dravevio_object_32.svg>")));
+            phone.Type("search:", "AVB");
+            Assert.Contains("AVB-2017-5521", phone.Screen);
+            Assert.DoesNotContain("AVD8-2019-00417", phone.Screen);
+
+            phone.Tap("| Statistics");
+            Assert.Contains("label: Installations: 7", phone.Screen);
+            Assert.Contains("label: Installations on contract: 6", phone.Screen);
+            Assert.Contains("label: Lifecycle name: Limited", phone.Screen);
+        }
+
+        [Fact]
+        public void J8_internal_site_details_show_details_products_with_filters_locations_and_statistics()
+        {
+            var phone = Sites(Phone.InternalUser);
+            phone.Tap("tap: Steelworks Krakow");
+            Assert.Equal(new[] { "Site details", "Products", "Locations", "Statistics" }, Tabs(phone));
+
+            phone.Tap("| Products");
+            Assert.Contains("AV-Relay 615 feeder protection", phone.Screen);
+            phone.Tap("| Filters");
+            Assert.Contains("popup: ProductsFiltersInternalPopupPage", phone.Screen);
+            phone.Do($"pick {phone.Find("picker:")} 4");
+            phone.Tap("button: Ok");
+            Assert.Contains("tap: Clear filters", phone.Screen);
+            Assert.Equal(2, phone.Screen.Split('\n').Count(l => l.Contains("| Circuit breakers |") && l.Contains("row:")));
+            phone.Tap("tap: Clear filters");
+            Assert.Contains("AV-Relay 615 feeder protection", phone.Screen);
+
+            phone.Tap("| Statistics");
+            phone.Tap("tap: CATEGORIES");
+            Assert.Contains("row: 2 | 2 | Circuit breakers", phone.Screen);
+        }
+
+        [Fact]
+        public void J9_internal_locations_tab_walks_the_tree_and_opens_a_location()
+        {
+            var phone = Sites(Phone.InternalUser);
+            phone.Tap("tap: Steelworks Krakow");
+            phone.Tap("| Locations");
+            Assert.Contains("row: <dravevio_factory.svg> | Location | Hot rolling mill", phone.Screen);
+            Assert.Contains("row: <dravevio_factory.svg> | Location | Substation 1", phone.Screen);
+
+            phone.Tap("row: <dravevio_factory.svg> | Location | Substation 1");
+            Assert.Contains("tap: Steelworks Krakow/Substation 1", phone.Screen);
+            Assert.Contains("Product | AV-Switch ZS 12 kV switchgear line | Medium voltage switchgear | AVS-2017-0042", phone.Screen);
+            phone.Tap("row: <dravevio_object_32.svg> | Product | AV-Switch ZS");
+            Assert.Contains("AVB-2017-5521", phone.Screen);
+            Assert.Contains("AVB-2017-5522", phone.Screen);
+
+            phone.Tap("<dravevio_caret-right_32.svg> | Substation 1");
+            Assert.Contains("AV-Switch ZS 12 kV switchgear line", phone.Screen);
+            Assert.DoesNotContain("AVB-2017-5521", phone.Screen);
+            phone.Tap("tap: Root Site");
+            Assert.Contains("Location | Hot rolling mill", phone.Screen);
+
+            phone.Do("tap " + (phone.Find("Location | Hot rolling mill") + 1));
+            Assert.Contains("> LocationDetailsPage", phone.Screen);
+            Assert.Contains("label: Hot rolling mill", phone.Screen);
+            Assert.Contains("label: Building", phone.Screen);
+            Assert.Contains("label: N-1001", phone.Screen);
+        }
+
+        [Fact]
+        public void Registering_a_site_refuses_an_empty_field_and_an_address_geocoding_cannot_place()
+        {
+            var phone = Sites(Phone.ExternalUser);
+            phone.Tap("button: +");
+            phone.Tap("button: Register new site");
+            Assert.Contains("label: You have to fill all", phone.Screen);
+
+            FillNewSite(phone, "Nowhere Works", "Atlantis", "Deep Street 1", "00-000");
+            phone.Tap("button: Register new site");
+            Assert.Contains("label: Incorrect site address", phone.Screen);
+            Assert.Contains("> NewSitePage", phone.Screen);
+            Assert.Null(Preferences(phone, "SITES_NOT_CONFIRMED" + Phone.ExternalUser));
+
+            phone = Sites(Phone.InternalUser);
+            phone.Tap("button: +");
+            int registrations = phone.Server.Store.Section("siteRegistrations").Count;
+            phone.Do($"type {phone.Find("label: Site name") + 2} No Operator Site");
+            PickCountry(phone, "Poland");
+            phone.Do($"type {phone.Find("label: City") + 2} Tarnów");
+            phone.Do($"type {phone.Find("label: Address") + 2} ul. Kwiatkowskiego 8");
+            phone.Tap("button: Register site");
+            Assert.Contains("label: You have to fill all", phone.Screen);
+            Assert.Equal(registrations, phone.Server.Store.Section("siteRegistrations").Count);
+        }
+
+        [Fact]
+        public void Offline_the_sites_list_offers_neither_search_nor_adding()
+        {
+            var phone = Sites(Phone.ExternalUser);
+            Assert.Contains("button: +", phone.Screen);
+            phone.Restart(offline: true);
+            phone.Tap("Sites");
+            Assert.Contains("> SitesListPage", phone.Screen);
+            Assert.DoesNotContain("button: +", phone.Screen);
+            Assert.DoesNotContain("search", phone.Screen);
+        }
+
+        // ---- helpers ----
+
+        private Phone Sites(string user)
+        {
+            var phone = Phone.Start(_fixture);
+            phone.SignIn(user);
+            phone.Tap("Sites list");
+            Assert.Contains("> SitesListPage", phone.Screen);
+            return phone;
+        }
+
+        private static void FillNewSite(Phone phone, string name, string city, string address, string zip)
+        {
+            phone.Do($"type {phone.Find("label: Name") + 2} {name}");
+            PickCountry(phone, "Poland");
+            phone.Do($"type {phone.Find("label: City") + 2} {city}");
+            phone.Do($"type {phone.Find("label: Address") + 2} {address}");
+            phone.Do($"type {phone.Find("label: Zip code") + 2} {zip}");
+        }
+
+        private static void PickCountry(Phone phone, string country)
+        {
+            phone.Tap("tap: Country");
+            phone.Tap("item: " + country);
+        }
+
+        /// <summary>The number of the first screen line holding the text.</summary>
+        private static int Line(Phone phone, string text) => phone.Find(text);
+
+        /// <summary>A list row and the lines under it, up to the next row.</summary>
+        private static string Row(Phone phone, string rowText)
+        {
+            var lines = phone.Screen.Split('\n');
+            int start = Array.FindIndex(lines, l => l.Contains("row: " + rowText));
+            Assert.True(start >= 0, $"no row '{rowText}':\n{phone.Screen}");
+            return string.Join("\n", lines.Skip(start).TakeWhile((l, i) => i == 0 || !l.Contains("row: ")));
+        }
+
+        private static void TapInRow(Phone phone, string rowText, string part)
+        {
+            var line = Row(phone, rowText).Split('\n').Skip(1).First(l => l.Contains(part));
+            phone.Do("tap " + line.Substring(1, line.IndexOf(']') - 1));
+        }
+
+        private static string[] Tabs(Phone phone)
+        {
+            var names = new[] { "Site details", "Documents", "Contracts", "Products", "Locations", "Statistics" };
+            return phone.Screen.Split('\n').Select(l => l.Split(" | ")).Where(p => p.Length == 2 && p[0].Contains("tap: <") && names.Contains(p[1].Trim()))
+                .Select(p => p[1].Trim()).ToArray();
+        }
+
+        private static string Preferences(Phone phone, string keyStart)
+        {
+            var preferences = JsonNode.Parse(File.ReadAllText(Path.Combine(phone.DataDirectory, "preferences.json"))).AsObject();
+            return preferences.FirstOrDefault(p => p.Key.StartsWith(keyStart)).Value?.GetValue<string>();
+        }
+
+        private static string Favourites(Phone phone, string list)
+        {
+            lock (phone.Server.Store.Sync)
+                return phone.Server.Store.FindUser(Phone.InternalUser)[list].ToJsonString();
+        }
+    }
+}
