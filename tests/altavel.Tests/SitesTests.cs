@@ -164,7 +164,7 @@ namespace altavel.Tests
 
             phone.Type("map:", "49.9870,20.0620");
             phone.Tap("button: Save");
-            Assert.Contains("'Is the selected address correct?': Street: Rynek Górny Rynek Górny 1 City: Wieliczka ZipCode: 32-020", phone.Screen);
+            Assert.Contains("'Is the selected address correct?': Street: Rynek Górny City: Wieliczka ZipCode: 32-020", phone.Screen);
             phone.Answer("Try again");
             Assert.Contains("> SelectFromMapPage", phone.Screen);
 
@@ -173,7 +173,7 @@ namespace altavel.Tests
             Assert.Contains("> NewSitePage", phone.Screen);
             Assert.Contains("tap: Country | * | Poland", phone.Screen);
             Assert.Contains("entry: Wieliczka", phone.Screen);
-            Assert.Contains("entry: Rynek Górny Rynek Górny 1", phone.Screen);
+            Assert.Contains("entry: Rynek Górny", phone.Screen);
             Assert.Contains("entry: 32-020", phone.Screen);
         }
 

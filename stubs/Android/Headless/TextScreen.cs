@@ -1031,7 +1031,9 @@ namespace Headless
                     return null;
                 case SearchBar search:
                     search.Text = text;
-                    search.OnSearchButtonPressed();
+                    // Android's SearchView submits only a query that is not blank.
+                    if (!string.IsNullOrWhiteSpace(text))
+                        search.OnSearchButtonPressed();
                     return null;
                 case DatePicker date:
                     if (!DateTime.TryParse(text, CultureInfo.InvariantCulture, DateTimeStyles.None, out var day))
