@@ -286,6 +286,38 @@ namespace altavel.Tests
         }
 
         [Fact]
+        public void Internal_search_runs_again_around_a_place_picked_on_the_map()
+        {
+            var phone = Sites(Phone.InternalUser);
+            phone.Type("search 'Search by site name or ID'", "warsaw");
+            Assert.Contains("100105 | 246.50 km from you", phone.Screen);
+
+            phone.Tap("tap: Current Location");
+            phone.Type("map:", "52.2477,21.0144");
+            phone.Tap("button: Save");
+            phone.Answer("Correct");
+
+            Assert.Contains("> SitesListPage", phone.Screen);
+            Assert.Contains("Current Location: PL, Warszawa", phone.Screen);
+            Assert.Contains("Warsaw Data Centre WAW2 | Warszawa | ul. Konstruktorska 5 | 100105 | 7.23 km from you", phone.Screen);
+            Assert.DoesNotContain("Steelworks Krakow", phone.Screen);
+        }
+
+        [Fact]
+        public void A_search_that_finds_nothing_says_so()
+        {
+            var phone = Sites(Phone.ExternalUser);
+            phone.Type("search 'Search site by name'", "zzz");
+            Assert.Contains("label: No sites found", phone.Screen);
+            Assert.DoesNotContain("row:", phone.Screen);
+
+            phone = Sites(Phone.InternalUser);
+            phone.Type("search 'Search by site name or ID'", "zzz");
+            Assert.Contains("label: No sites found", phone.Screen);
+            Assert.DoesNotContain("row:", phone.Screen);
+        }
+
+        [Fact]
         public void Offline_the_sites_list_offers_neither_search_nor_adding()
         {
             var phone = Sites(Phone.ExternalUser);

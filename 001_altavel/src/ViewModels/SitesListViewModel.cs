@@ -292,11 +292,10 @@ namespace altavel.ViewModels
             {
                 if (UserIsInternal)
                 {
-                    // With a search query present the external loader is called, and it does not
-                    // use the location it receives.
+                    // With a search query present the search runs again around the new location.
                     if(string.IsNullOrEmpty(SearchQuery))
                         Task.Run(async () => await LoadSitesInternal(SelectedLocation.Location));
-                    else Task.Run(async () => await LoadSitesExternal(SelectedLocation.Location));
+                    else Task.Run(async () => await StartSearchInternal(SelectedLocation.Location));
                 }
             }
         }
