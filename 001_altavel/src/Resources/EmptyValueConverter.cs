@@ -8,8 +8,9 @@ namespace altavel.Resources
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Null and a numeric zero show blank; any other value, text included, shows as it is.
-            return value == null || double.TryParse(value.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out var number) && number == 0 ? "" : value;
+            // Null, empty text and zero show blank; any other value is shown as it is.
+            int number = int.TryParse(value?.ToString(), out number) ? number : (string.IsNullOrEmpty(value?.ToString()) ? 0 : 1);
+            return number == 0 ? "" : value;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
