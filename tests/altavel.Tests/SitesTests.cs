@@ -27,7 +27,7 @@ namespace altavel.Tests
             var phone = Sites(Phone.ExternalUser);
 
             Assert.Contains("Steelworks Krakow | Kraków | ul. Ujastek 1 | 100101 | 10.82 km from you", phone.Screen);
-            Assert.True(Line(phone, "Steelworks Krakow") < Line(phone, "Katowice Distribution Centre"));
+            Assert.True(phone.Find("Steelworks Krakow") < phone.Find("Katowice Distribution Centre"));
             Assert.DoesNotContain("Wieliczka", phone.Screen);
 
             phone.Type("search 'Search site by name'", "kato");
@@ -51,8 +51,8 @@ namespace altavel.Tests
             var phone = Sites(Phone.InternalUser);
 
             Assert.Contains("Current Location: PL, Kraków", phone.Screen);
-            Assert.True(Line(phone, "Steelworks Krakow") < Line(phone, "Wieliczka Water Treatment Plant"));
-            Assert.True(Line(phone, "Wieliczka Water Treatment Plant") < Line(phone, "Tarnów Chemical Plant"));
+            Assert.True(phone.Find("Steelworks Krakow") < phone.Find("Wieliczka Water Treatment Plant"));
+            Assert.True(phone.Find("Wieliczka Water Treatment Plant") < phone.Find("Tarnów Chemical Plant"));
             Assert.DoesNotContain("Warsaw", phone.Screen);
 
             phone.Type("search 'Search by site name or ID'", "warsaw");
@@ -354,9 +354,6 @@ namespace altavel.Tests
             phone.Tap("tap: Country");
             phone.Tap("item: " + country);
         }
-
-        /// <summary>The number of the first screen line holding the text.</summary>
-        private static int Line(Phone phone, string text) => phone.Find(text);
 
         /// <summary>A list row and the lines under it, up to the next row.</summary>
         private static string Row(Phone phone, string rowText)
