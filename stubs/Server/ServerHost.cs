@@ -48,6 +48,8 @@ namespace Server
             PlaceRoutes.Map(app, store);
             SpecialToolRoutes.Map(app, store);
             FeedbackRoutes.Map(app, store);
+            SiteRoutes.Map(app, store);
+            SiteProductRoutes.Map(app, store);
         }
 
         public static async Task<ServerHandle> StartAsync(ServerOptions options = null)
