@@ -2,9 +2,7 @@ using System;
 using System.Linq;
 using System.Text.Json.Nodes;
 using altavel.Models;
-using altavel.Services.Implementations;
 using altavel.Services.Interfaces;
-using altavel.ViewModels.Sites.Internal;
 using Autofac;
 using Server;
 using Xunit;
@@ -38,18 +36,18 @@ namespace altavel.Tests
             Star(email, new SiteModel { ServisID = "100101", Name = "Steelworks Krakow", CountryCode = "PL", City = "Kraków", SiteAddress = "ul. Ujastek 1" });
             TapIn(phone, "ic_add.png", "dravevio_object_32_white.svg");
             Assert.Contains("> UserProductsListPage", phone.Screen);
-            TapIn(phone, "AVD8-2019-00417", "favorites_icon_abb.svg");
+            TapIn(phone, "AVS-2017-0042", "favorites_icon_abb.svg");
             TapIn(phone, "AVD5-2021-07702", "favorites_icon_abb.svg");
-            Assert.Contains("AVD8-2019-00417 | ID: | 700101 | <abb_star_32.svg>", phone.Screen);
+            Assert.Contains("AVS-2017-0042 | ID: | 700103 | <abb_star_32.svg>", phone.Screen);
             phone.Do("back");
 
-            // 700101 stands under its site (collapsed), 700301 (site 100103) among the other products.
+            // 700103 stands under its site (collapsed), 700301 (site 100103) among the other products.
             Assert.Contains("> FavoritesPage", phone.Screen);
             Assert.Contains("group: <site_icon_dravevio.svg> | Steelworks Krakow | PL Kraków ul. Ujastek 1 | <dravevio_close_32.svg> | <ic_arrow_expand.png> | PRODUCTS...1", phone.Screen);
-            Assert.DoesNotContain("Rolling mill cooling fan 1 drive", phone.Screen);
-            Assert.Contains("tap: Low voltage AC drives | Crane 2 hoist drive", phone.Screen);
+            Assert.DoesNotContain("Distribution Solutions | Switchgear", phone.Screen);
+            Assert.Contains("tap: Motion | Drives", phone.Screen);
             phone.Tap("PRODUCTS...1");
-            Assert.Contains("tap: Low voltage AC drives | Rolling mill cooling fan 1 drive", phone.Screen);
+            Assert.Contains("tap: Distribution Solutions | Switchgear", phone.Screen);
 
             TapIn(phone, "Steelworks Krakow", "dravevio_close_32.svg");
             Assert.Contains("dialog: alert 'Confirm': Are you sure you want to delete  Steelworks Krakow From favorites [Yes | No]", phone.Screen);
@@ -58,10 +56,10 @@ namespace altavel.Tests
             TapIn(phone, "Steelworks Krakow", "dravevio_close_32.svg");
             phone.Answer("Yes");
             Assert.DoesNotContain("Steelworks Krakow", phone.Screen);
-            Assert.Contains("Crane 2 hoist drive", phone.Screen);
+            Assert.Contains("tap: Motion | Drives", phone.Screen);
 
-            TapIn(phone, "Crane 2 hoist drive", "dravevio_close_32.svg");
-            Assert.Contains("Are you sure you want to remove  Low voltage AC drives From favorites [Yes | No]", phone.Screen);
+            TapIn(phone, "Motion | Drives", "dravevio_close_32.svg");
+            Assert.Contains("Are you sure you want to remove  Motion From favorites [Yes | No]", phone.Screen);
             phone.Answer("Yes");
             Assert.Contains("You don't have any favorite items", phone.Screen);
             phone.Restart();
@@ -149,36 +147,46 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J21_internal_pending_registrations_show_the_kept_registrations_with_server_statuses_and_open_the_site()
+        public void J21_internal_pending_registrations_show_the_j6_registrations_with_server_statuses_and_open_the_site()
         {
             var email = NewUser(Phone.InternalUser);
             var phone = SignedIn(email);
-            // What J6 keeps after the server accepted a registration as pending.
-            KeepRegistration(email, "Ostrava Rolling Mill", "12");
-            string rejected;
-            lock (_fixture.Server.Store.Sync)
-            {
-                var registration = _fixture.Server.Store.Find("siteRegistrations", "RegistrationId", "12").Copy();
-                rejected = _fixture.Server.Store.NextId("siteRegistrations", "RegistrationId");
-                registration["RegistrationId"] = int.Parse(rejected);
-                registration["SiteId"] = "";
-                registration["SiteName"] = "Ostrava Coke Plant";
-                registration["Status"] = "REJ";
-                registration["UserName"] = email;
-                _fixture.Server.Store.Section("siteRegistrations").Add(registration);
-            }
-            KeepRegistration(email, "Ostrava Coke Plant", rejected);
+            // J6: the server takes the registration as pending and the app keeps it.
+            phone.Tap("Sites list");
+            phone.Tap("button: +");
+            phone.Do($"type {phone.Find("label: Site name") + 2} Tarnów Boiler House");
+            phone.Tap("tap: Country");
+            phone.Tap("item: Poland");
+            phone.Do($"type {phone.Find("label: City") + 2} Tarnów");
+            phone.Do($"type {phone.Find("label: Address") + 2} ul. Kwiatkowskiego 8");
+            phone.Do($"type {phone.Find("label: Operator name") + 2} Azot Tarnów S.A.");
+            phone.Tap("tap: Industry usage");
+            phone.Tap("item: Chemicals");
+            phone.Tap("button: Register site");
+            phone.Answer("Ok");
 
             phone.Do("menu");
             phone.Tap("Pending registrations");
             Assert.Contains("> PendingRegistrationsInternalPage", phone.Screen);
-            Assert.Contains("row: Site name: Ostrava Rolling Mill | ID: 12 | 2025-05-20 | Pending", phone.Screen);
-            Assert.Contains($"row: Site name: Ostrava Coke Plant | ID: {rejected} | 2025-05-20 | Rejected", phone.Screen);
+            JsonObject registration;
+            lock (_fixture.Server.Store.Sync)
+            {
+                registration = _fixture.Server.Store.Section("siteRegistrations").Objects().Single(r => r.Str("UserName") == email);
+            }
+            var row = $"row: Site name: Tarnów Boiler House | ID: {registration.Str("RegistrationId")} | {registration.Str("StatusDate")} | ";
+            Assert.Contains(row + "Pending", phone.Screen);
 
-            phone.Tap("Ostrava Coke Plant");
-            Assert.Contains("> PendingRegistrationsInternalPage", phone.Screen);
-            phone.Tap("Ostrava Rolling Mill");
+            lock (_fixture.Server.Store.Sync)
+            {
+                _fixture.Server.Store.Section("siteRegistrations").Objects().Single(r => r.Str("UserName") == email)["Status"] = "APR";
+            }
+            phone.Do("back");
+            phone.Do("menu");
+            phone.Tap("Pending registrations");
+            Assert.Contains(row + "Approved", phone.Screen);
+            phone.Tap("Tarnów Boiler House");
             Assert.Contains("> SiteDetailsPage", phone.Screen);
+            Assert.Contains("Tarnów Boiler House", phone.Screen);
         }
 
         [Fact]
@@ -195,12 +203,12 @@ namespace altavel.Tests
 
             TapIn(phone, "Steelworks Krakow", "dravevio_close_32.svg");
             phone.Answer("Yes");
-            TapIn(phone, "Katowice Distribution Centre", "PRODUCTS...1");
-            TapIn(phone, "Crane 2 hoist drive", "dravevio_close_32.svg");
+            phone.Tap("PRODUCTS...1");
+            TapIn(phone, "PRODUCTS...1", "dravevio_close_32.svg");
             phone.Answer("Yes");
 
             Assert.Contains("Katowice Distribution Centre", phone.Screen);
-            Assert.DoesNotContain("Crane 2 hoist drive", phone.Screen);
+            Assert.DoesNotContain("Motion | Drives", phone.Screen);
             Assert.DoesNotContain("Steelworks Krakow", phone.Screen);
         }
 
@@ -225,13 +233,13 @@ namespace altavel.Tests
 
         // ---- helpers ----
 
-        /// <summary>Taps the first element marked `mark` below the line holding `row`.</summary>
+        /// <summary>Taps the first image `mark` (a tap of its own) below the line holding `row`.</summary>
         private static string TapIn(Phone phone, string row, string mark)
         {
             var lines = phone.Screen.Split('\n').ToList();
             var start = lines.FindIndex(x => x.StartsWith("[") && x.Contains(row));
             Assert.True(start >= 0, $"'{row}' is not on the screen:\n{phone.Screen}");
-            var line = lines.Skip(start + 1).First(x => x.StartsWith("[") && x.Contains(mark));
+            var line = lines.Skip(start + 1).First(x => x.StartsWith("[") && x.Contains("tap: <" + mark + ">"));
             return phone.Do("tap " + line.Substring(1, line.IndexOf(']') - 1));
         }
 
@@ -267,13 +275,6 @@ namespace altavel.Tests
         private void Star(string email, SiteModel site)
         {
             _fixture.Loop.Send(() => App.Container.Resolve<ISettingsService>().UpdateFavoriteSite(site, email));
-        }
-
-        /// <summary>Keeps a pending site registration as J6 (internal) does.</summary>
-        private void KeepRegistration(string email, string siteName, string regId)
-        {
-            _fixture.Loop.Send(() => App.Container.Resolve<ISettingsService>().UpdateArray(
-                new RegisterSiteInternalViewModel.PendingSiteRegistration { SiteName = siteName, RegId = regId }, email, PrefNames.PendingRegistrations));
         }
 
         private JsonObject User(string email)
