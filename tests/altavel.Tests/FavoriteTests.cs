@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using System.Text.Json.Nodes;
-using altavel.Models;
-using altavel.Services.Interfaces;
-using Autofac;
 using Server;
 using Xunit;
 
@@ -32,8 +29,10 @@ namespace altavel.Tests
             phone.Tap("Favorites");
             Assert.Contains("You don't have any favorite items", phone.Screen);
 
-            // The sites list's star (J4) keeps the site as the app's SiteModel.
-            Star(email, new SiteModel { ServisID = "100101", Name = "Steelworks Krakow", CountryCode = "PL", City = "Kraków", SiteAddress = "ul. Ujastek 1" });
+            TapIn(phone, "ic_add.png", "site_icon_dravevio_white.svg");
+            Assert.Contains("> SitesListPage", phone.Screen);
+            TapIn(phone, "Steelworks Krakow", "favorites_icon_abb.svg");
+            phone.Do("back");
             TapIn(phone, "ic_add.png", "dravevio_object_32_white.svg");
             Assert.Contains("> UserProductsListPage", phone.Screen);
             TapIn(phone, "AVS-2017-0042", "favorites_icon_abb.svg");
@@ -194,8 +193,10 @@ namespace altavel.Tests
         {
             var email = NewUser(Phone.ExternalUser);
             var phone = SignedIn(email);
-            Star(email, new SiteModel { ServisID = "100101", Name = "Steelworks Krakow", CountryCode = "PL", City = "Kraków", SiteAddress = "ul. Ujastek 1" });
-            Star(email, new SiteModel { ServisID = "100103", Name = "Katowice Distribution Centre", CountryCode = "PL", City = "Katowice", SiteAddress = "ul. Porcelanowa 23" });
+            phone.Tap("Sites list");
+            TapIn(phone, "Steelworks Krakow", "favorites_icon_abb.svg");
+            TapIn(phone, "Katowice Distribution Centre", "favorites_icon_abb.svg");
+            phone.Do("back");
             phone.Tap("Favorites");
             TapIn(phone, "ic_add.png", "dravevio_object_32_white.svg");
             TapIn(phone, "AVD5-2021-07702", "favorites_icon_abb.svg");
@@ -269,12 +270,6 @@ namespace altavel.Tests
                 store.Section("users").Add(user);
             }
             return email;
-        }
-
-        /// <summary>Stars a site for the user as the sites list does (SettingsService.UpdateFavoriteSite).</summary>
-        private void Star(string email, SiteModel site)
-        {
-            _fixture.Loop.Send(() => App.Container.Resolve<ISettingsService>().UpdateFavoriteSite(site, email));
         }
 
         private JsonObject User(string email)
