@@ -214,6 +214,25 @@ namespace altavel.Tests
         }
 
         [Fact]
+        public void Offline_external_favourites_open_a_site_from_its_kept_copy_and_a_site_without_one_stays_shut()
+        {
+            var email = NewUser(Phone.ExternalUser);
+            var phone = SignedIn(email);
+            phone.Tap("Sites list");
+            TapIn(phone, "Steelworks Krakow", "favorites_icon_abb.svg");
+            TapIn(phone, "Steelworks Krakow", "dravevio_download_32.svg");
+            TapIn(phone, "Katowice Distribution Centre", "favorites_icon_abb.svg");
+
+            phone.Restart(offline: true);
+            phone.Tap("Favorites");
+            phone.Tap("tap: <site_icon_dravevio.svg> | Katowice Distribution Centre");
+            Assert.Contains("> FavoritesPage", phone.Screen);
+            phone.Tap("tap: <site_icon_dravevio.svg> | Steelworks Krakow");
+            Assert.Contains("> SiteDetailsPage", phone.Screen);
+            Assert.Contains("pin: Steelworks Krakow", phone.Screen);
+        }
+
+        [Fact]
         public void Internal_favourites_need_the_network_and_no_kept_registration_asks_the_server_for_nothing()
         {
             var email = NewUser(Phone.InternalUser);
