@@ -695,6 +695,7 @@ namespace altavel.ViewModels
             {
                 ProductDetailsInternal = productDraftDetails.ProductDetails.Item;
                 RunningProductStatus = productDraftDetails.ProductDetails.StatusText;
+                TechnicalDetailsList = productDraftDetails.TechnicalDetails;
                 
                 EditRunningStatusVisibility = UserIsInternal;
 
@@ -728,6 +729,7 @@ namespace altavel.ViewModels
             {
                 ProductDetails = productExternalDraftDetails.ProductDetails;
                 RunningProductStatus = productExternalDraftDetails.ProductStatus;
+                TechnicalDetailsList = productExternalDraftDetails.TechnicalDetails;
                 
                 EditRunningStatusVisibility = UserIsInternal;
                 
@@ -1297,8 +1299,8 @@ namespace altavel.ViewModels
         
         private async Task ExecuteViewTechnicalDetailsCommand()
         {
-            // Offline, technical details come from TechnicalDetailsList, which this class never
-            // fills. Online, the popup is given the installation id to fetch them.
+            // Offline, technical details come from TechnicalDetailsList, filled from the draft.
+            // Online, the popup is given the installation id to fetch them.
             if (!IsOnline)
             {
                 await NavigationService.PushPopup<TechnicalDetailsPopupViewModel>(TechnicalDetailsList);
