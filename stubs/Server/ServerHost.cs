@@ -46,6 +46,10 @@ namespace Server
             DictionaryRoutes.Map(app, store);
             FileRoutes.Map(app, store);
             PlaceRoutes.Map(app, store);
+            SpecialToolRoutes.Map(app, store);
+            FeedbackRoutes.Map(app, store);
+            SiteRoutes.Map(app, store);
+            SiteProductRoutes.Map(app, store);
             ProductRoutes.Map(app, store);
         }
 

@@ -2,7 +2,8 @@
 // store's "products", "comments" and "documents": installation details for internal (myIB Installation.svc) and
 // external (servis-sites installation/...) users, a user's privileges per site, the svc dictionaries (statuses,
 // payment types), the edits of status, manufacturing date, customer tag, description and coordinates, comments,
-// sub-installations and adding a child installation, technical details and the attachment lists.
+// adding a child installation, technical details and the external product documents. (Sub-installations and the
+// internal attachment lists are SiteRoutes'.)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,12 +16,6 @@ namespace Server
 {
     public static class ProductRoutes
     {
-        // DocumentService.DocumentTypeInternal: the idType codes of the attachment list, by owner type.
-        private static readonly string[] OwnerTypes =
-        {
-            "Site", "ServiceContract", "Installation", "ServiceEvent", "Project", "RecommendedService", "InstallationIssue"
-        };
-
         public static void Map(WebApplication app, Store store)
         {
             // ProductDetailsInternalOutput (ProductService.GetProductDetailsInternal).
@@ -167,30 +162,6 @@ namespace Server
                 return Status("2", "");
             });
 
-            // GetSubinstallationsOutput: the installations directly under an installation, or the top-level
-            // installations of a location or of a site's root location. startRow is 1-based.
-            store.Route("myib-route", "/Installation.svc/subinstallations/{id}/{startRow}/{rows}", call =>
-            {
-                var all = Children(call, call["id"]).ToList();
-                int.TryParse(call["startRow"], out var start);
-                int.TryParse(call["rows"], out var rows);
-                var page = all.Skip(Math.Max(start, 1) - 1).Take(rows > 0 ? rows : all.Count);
-                var items = new JsonArray();
-                foreach (var child in page)
-                {
-                    items.Add(new JsonObject
-                    {
-                        ["Id"] = child.Str("InstallationId"),
-                        ["Cid"] = child.Str("Cid"),
-                        ["SerialNumber"] = child.Str("SerialNumber"),
-                        ["ProductName"] = child.Str("ProductName"),
-                        ["CategoryName"] = Name(call.Store, "categories", child.Str("CategoryCode")),
-                        ["HasSubInstallations"] = call.Store.Section("products").Objects().Any(x => x.Str("ParentInstallationId") == child.Str("InstallationId")),
-                    });
-                }
-                return new JsonObject { ["Total"] = all.Count, ["Items"] = items };
-            });
-
             // AddInstallationInternalOutput: a new installation under an installation, a location or a site.
             store.Route("myib-route", "/Installation.svc/add/{id}", call => AddInstallation(call));
 
@@ -208,30 +179,6 @@ namespace Server
                     items.Add(item);
                 }
                 return new JsonObject { ["Status"] = 0, ["StatusText"] = "OK", ["Description"] = "", ["Total"] = items.Count, ["Page"] = 1, ["Items"] = items };
-            });
-
-            // DocumentInternalOutput (DocumentService.GetDocumentsPerTypeInternal): url=/?idType=<n>&id=<owner id>.
-            store.Route("servis-files-getAttachmentFile", null, call =>
-            {
-                int.TryParse(call["idType"], out var type);
-                if (type < 0 || type >= OwnerTypes.Length)
-                    return new JsonObject { ["Status"] = "ERROR", ["StatusText"] = "ERROR", ["Description"] = "Unknown idType " + call["idType"], ["Total"] = 0, ["Items"] = new JsonArray() };
-                var items = new JsonArray();
-                foreach (var document in Documents(call, OwnerTypes[type], call["id"]))
-                {
-                    items.Add(new JsonObject
-                    {
-                        ["Id"] = document.Str("Id"),
-                        ["FileName"] = document.Str("Name"),
-                        ["Length"] = Size(call.Store, document),
-                        ["FileCategory"] = document.Str("FileCategory"),
-                        ["FileCategoryName"] = Value(call.Store, "fileCategories", document.Str("FileCategory")),
-                        ["FileCreationDate"] = document.Str("CreationDate"),
-                        ["FileUpdateDate"] = document.Str("UpdateDate"),
-                        ["IsExternallyVisible"] = document.Bool("IsExternallyVisible") ? "true" : "false",
-                    });
-                }
-                return new JsonObject { ["Status"] = "OK", ["StatusText"] = "OK", ["Description"] = "", ["Total"] = items.Count, ["Items"] = items };
             });
 
             // DocumentOutput (ProductService.GetDocumentsPerProduct): url=productInformation/#{email}/<id>.
@@ -351,18 +298,6 @@ namespace Server
                 label = product.Str("Cid"),
                 children = store.Section("products").Objects().Where(x => x.Str("ParentInstallationId") == id).Select(x => Structure(store, x)).ToList(),
             };
-        }
-
-        /// <summary>Installations directly under an installation, else the top-level ones of a location or of a site's root location.</summary>
-        private static IEnumerable<JsonObject> Children(RouteCall call, string id)
-        {
-            var products = call.Store.Section("products").Objects().Where(x => Visible(call, x.Str("InstallationId")) != null);
-            if (call.Store.FindProduct(id) != null)
-                return products.Where(x => x.Str("ParentInstallationId") == id);
-            var location = call.Store.Find("locations", "Id", id)
-                           ?? call.Store.Section("locations").Objects().FirstOrDefault(x => x.Str("SiteServisId") == id && x.Str("ParentLocationId") == "0");
-            if (location == null) return Enumerable.Empty<JsonObject>();
-            return products.Where(x => x.Str("LocationId") == location.Str("Id") && string.IsNullOrEmpty(x.Str("ParentInstallationId")));
         }
 
         private static object AddInstallation(RouteCall call)
