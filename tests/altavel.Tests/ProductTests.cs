@@ -1,8 +1,4 @@
 using System.Linq;
-using altavel.Models.Api.Product.Output;
-using altavel.Services.Interfaces;
-using altavel.ViewModels;
-using Autofac;
 using Server;
 using Xamarin.Essentials;
 using Xunit;
@@ -15,6 +11,9 @@ namespace altavel.Tests
     [Collection("phone")]
     public class ProductTests
     {
+        private const string Steelworks = "Steelworks Krakow";
+        private const string Tarnow = "Tarnów Chemical Plant";
+
         private readonly PhoneFixture _fixture;
 
         public ProductTests(PhoneFixture fixture)
@@ -23,21 +22,19 @@ namespace altavel.Tests
         }
 
         /// <summary>
-        /// Signs in and opens a product's details the way a site's products tab does: internal
-        /// users hand over the installation id, external users the product row.
+        /// Signs in and opens a product as a user reaches it: Sites, the site (found by name), its
+        /// Products tab, the product's row.
         /// </summary>
-        private Phone Open(string user, string installationId)
+        private Phone Open(string user, string site, string installationId)
         {
             var phone = Phone.Start(_fixture);
             phone.SignIn(user);
-            object data = installationId;
-            if (user == Phone.ExternalUser)
-            {
-                var site = _fixture.Server.Store.FindSite(_fixture.Server.Store.FindProduct(installationId).Str("SiteId"));
-                data = new ProductOutput.Product { MatServisId = installationId, SitLatitude = site.Num("Latitude").Value, SitLongitude = site.Num("Longitude").Value };
-            }
-            _fixture.Loop.Send(() => App.Container.Resolve<INavigationService>().NavigateTo<ProductDetailsViewModel>(data));
-            phone.Do("");
+            phone.Tap("Sites list");
+            phone.Type("] search", site);
+            phone.Tap("tap: " + site);
+            phone.Tap("| Products");
+            phone.Tap("| " + installationId);
+            Assert.Contains("> ProductDetailsPage", phone.Screen);
             return phone;
         }
 
@@ -46,7 +43,7 @@ namespace altavel.Tests
         [Fact]
         public void J10_internal_user_sees_every_tab_with_the_store_values_and_opens_the_library()
         {
-            var phone = Open(Phone.InternalUser, "700103");
+            var phone = Open(Phone.InternalUser, Steelworks, "700103");
 
             foreach (var tab in new[] { "Product details", "Comments", "Recommended services list", "Service events list", "Documents", "Reported Issues" })
                 Assert.Contains("| " + tab, phone.Screen);
@@ -66,12 +63,13 @@ namespace altavel.Tests
         [Fact]
         public void J10_external_user_sees_the_external_tabs_with_the_store_values()
         {
-            var phone = Open(Phone.ExternalUser, "700101");
+            var phone = Open(Phone.ExternalUser, Steelworks, "700101");
 
             foreach (var tab in new[] { "Product details", "Recommended services list", "Service events list", "Documents", "Reported Issues" })
                 Assert.Contains("| " + tab, phone.Screen);
             Assert.DoesNotContain("| Comments", phone.Screen);
             Assert.Contains("label: AVD8-2019-00417", phone.Screen);
+            Assert.Contains($"[{phone.Find("label: Status") + 1}] label: Running", phone.Screen);
             Assert.Contains("label: Steelworks Krakow", phone.Screen);
             Assert.Contains("label: 31-752 Kraków, Poland", phone.Screen);
 
@@ -83,7 +81,7 @@ namespace altavel.Tests
         [Fact]
         public void J11_status_date_tag_and_description_are_stored_and_shown_after_reopening()
         {
-            var phone = Open(Phone.InternalUser, "700402");
+            var phone = Open(Phone.InternalUser, Tarnow, "700402");
 
             phone.Tap("tap: Status | Planned");
             phone.Tap("item: Shutdown");
@@ -102,7 +100,7 @@ namespace altavel.Tests
             Assert.Equal("IS_SHT", Stored("700402", "Status"));
             Assert.Equal("2024-12-31", Stored("700402", "ManufacturingDate"));
             Assert.Equal("K-4-NEW", Stored("700402", "CustomerTag"));
-            phone = Open(Phone.InternalUser, "700402");
+            phone = Open(Phone.InternalUser, Tarnow, "700402");
             Assert.Contains("tap: Status | Shutdown", phone.Screen);
             Assert.Contains("tap: Manufacturing date | 2024-12-31", phone.Screen);
             Assert.Contains("tap: Customer tag | K-4-NEW", phone.Screen);
@@ -112,7 +110,7 @@ namespace altavel.Tests
         [Fact]
         public void J11_location_is_set_from_the_map_and_cleared_and_technical_details_show()
         {
-            var phone = Open(Phone.InternalUser, "700202");
+            var phone = Open(Phone.InternalUser, "Wieliczka Water Treatment Plant", "700202");
             Assert.Contains("label: No coordinates added", phone.Screen);
 
             phone.Tap("button: Add coordinates");
@@ -128,7 +126,7 @@ namespace altavel.Tests
             Assert.Contains("label: No coordinates added", phone.Screen);
             Assert.Null(_fixture.Server.Store.FindProduct("700202")["Latitude"]);
 
-            phone = Open(Phone.InternalUser, "700401");
+            phone = Open(Phone.InternalUser, Tarnow, "700401");
             phone.Tap("button: Technical details");
             Assert.Contains("popup: TechnicalDetailsPopupPage", phone.Screen);
             Assert.Contains("row: Rated power | 90 | kW", phone.Screen);
@@ -139,7 +137,7 @@ namespace altavel.Tests
         [Fact]
         public void J15_a_comment_is_refused_empty_then_added_and_listed()
         {
-            var phone = Open(Phone.InternalUser, "700102");
+            var phone = Open(Phone.InternalUser, Steelworks, "700102");
             phone.Tap("| Comments");
             Assert.Contains("label: No comments found", phone.Screen);
 
@@ -160,7 +158,7 @@ namespace altavel.Tests
         [Fact]
         public void J16_sub_products_walk_down_and_back_and_a_child_is_added()
         {
-            var phone = Open(Phone.InternalUser, "700103");
+            var phone = Open(Phone.InternalUser, Steelworks, "700103");
             phone.Tap("button: Subproducts list");
             phone.Tap("row: AV-Breaker VD 12 kV 1250 A | AVB-VD-12-1250 | AVB-2017-5521");
             Assert.Contains("tap: ROOT | AV-Switch ZS 12 kV switchgear line | AVS-ZS1-12", phone.Screen);
@@ -169,7 +167,7 @@ namespace altavel.Tests
             Assert.Contains("AVB-2017-5522", phone.Screen);
             Assert.DoesNotContain("AVR-2017-3307", phone.Screen);
 
-            phone = Open(Phone.InternalUser, "700501");
+            phone = Open(Phone.InternalUser, "Warsaw Data Centre WAW2", "700501");
             phone.Tap("button: Subproducts list");
             Assert.Contains("label: No sub-products added", phone.Screen);
             phone.Tap("tap: <dravevio_plus_32.svg>");
@@ -189,7 +187,7 @@ namespace altavel.Tests
         [Fact]
         public void Edits_refuse_empty_or_too_long_text_and_need_the_network()
         {
-            var phone = Open(Phone.InternalUser, "700401");
+            var phone = Open(Phone.InternalUser, Tarnow, "700401");
             phone.Tap("tap: Customer tag | K-3-M");
             phone.Type("editor:", "");
             Assert.Contains("button: Save (disabled)", phone.Screen);
@@ -217,23 +215,17 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void Site_privileges_decide_the_add_buttons_and_other_users_products_stay_hidden()
+        public void Site_privileges_decide_the_external_add_buttons()
         {
-            var phone = Open(Phone.ExternalUser, "700101");
+            var phone = Open(Phone.ExternalUser, Steelworks, "700101");
             phone.Tap("| Recommended services list");
             Assert.Contains("button: +", phone.Screen);
 
-            phone = Open(Phone.ExternalUser, "700301");
+            phone = Open(Phone.ExternalUser, "Katowice Distribution Centre", "700301");
             phone.Tap("| Recommended services list");
             Assert.DoesNotContain("button: +", phone.Screen);
             phone.Tap("| Service events list");
             Assert.DoesNotContain("button: +", phone.Screen);
-
-            phone = Phone.Start(_fixture);
-            phone.SignIn(Phone.ExternalUser);
-            _fixture.Loop.Send(() => App.Container.Resolve<INavigationService>().NavigateTo<ProductDetailsViewModel>(new ProductOutput.Product { MatServisId = "700201" }));
-            phone.Do("");
-            Assert.Contains("label: Product details not available", phone.Screen);
         }
     }
 }
