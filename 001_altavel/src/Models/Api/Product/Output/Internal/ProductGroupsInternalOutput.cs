@@ -11,6 +11,8 @@ namespace altavel.Models.Api.Product.Output.Internal
 
         public class ProductGroup
         {
+            public string Code { get; set; }
+
             public string Name { get; set; }
         }
     }
