@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
+using Server;
 using SkiaSharp;
 using Xunit;
 using ZXing;
@@ -92,6 +93,207 @@ namespace altavel.Tests
             phone.Answer("Yes");
             Assert.Contains("label: No drafts saved", phone.Screen);
             Assert.DoesNotContain("AVX-2025-00042", File.ReadAllText(Path.Combine(phone.DataDirectory, "preferences.json")));
+        }
+
+        [Fact]
+        public void External_user_registers_a_product_found_by_serial_on_a_site_and_the_site_lists_it()
+        {
+            var phone = AddProduct(Phone.ExternalUser);
+            TypeAfter(phone, "label: Serial number", "AVD5-2023-05511");
+            phone.Tap("tap: <ico_findfc.png>");
+            Assert.Contains("label: AV-Drive 580, 5.5 kW, 400 V", phone.Screen);
+            Assert.Equal("2023", EntryAfter(phone, "label: Production year"));
+            phone.Tap("tap: Site");
+            phone.Tap("tap: Katowice Distribution Centre");
+            phone.Tap("button: Save product");
+
+            Assert.Contains("is waiting for approval", phone.Screen);
+            phone.Answer("Ok");
+            Assert.Contains("> MenuPage", phone.Screen);
+            var product = phone.Server.Store.Section("products").Objects().Single(x => x.Str("SerialNumber") == "AVD5-2023-05511");
+            Assert.Equal("100103", product.Str("SiteId"));
+            Assert.Equal("AVD580-12A7-4", product.Str("Cid"));
+            var registration = phone.Server.Store.Find("productRegistrations", "InstallationID", product.Str("InstallationId"));
+            Assert.Equal("PEN", registration.Str("Status"));
+            Assert.Equal(Phone.ExternalUser, registration.Str("UserName"));
+            using (var db = new SQLite.SQLiteConnection(Path.Combine(phone.DataDirectory, "Documents", "App.db3")))
+            {
+                Assert.Contains(db.Table<altavel.Models.Sqlite.ProductSqlModel>().ToList(), x => x.CID == "AVD580-12A7-4");
+            }
+
+            phone.Tap("Sites list");
+            phone.Tap("tap: Katowice Distribution Centre");
+            phone.Tap("| Products");
+            Assert.Contains("| AVD5-2023-05511 |", phone.Screen);
+        }
+
+        [Fact]
+        public void Several_catalogue_hits_open_the_choice_and_Edit_offers_the_categories_allowed_for_registration()
+        {
+            var phone = AddProduct(Phone.ExternalUser);
+            TypeAfter(phone, "label: Serial number", "AV-2024-7731");
+            phone.Tap("tap: <ico_findfc.png>");
+            Assert.Contains("popup: ProductsInFCPopupPage", phone.Screen);
+            phone.Tap("item: AV-UPS 500 kVA");
+            Assert.Contains("label: AV-UPS 500 kVA", phone.Screen);
+            Assert.Equal("2024", EntryAfter(phone, "label: Production year"));
+
+            phone.Tap("tap: Edit");
+            Assert.Contains("popup: ProductCategoriesPopupPage", phone.Screen);
+            Assert.DoesNotContain("Medium voltage switchgear", phone.Screen);
+            phone.Tap("item: Circuit breakers");
+            Assert.Contains("label: Circuit breakers", phone.Screen);
+        }
+
+        [Fact]
+        public void A_missing_field_or_a_production_year_outside_1000_to_this_year_is_refused()
+        {
+            var phone = AddProduct(Phone.ExternalUser);
+            int registrations = phone.Server.Store.Section("productRegistrations").Count;
+            TypeAfter(phone, "label: Serial number", "AVD8-2024-00871");
+            phone.Tap("button: Save product");
+            Assert.Contains("label: You have to fill all", phone.Screen);
+
+            phone.Tap("tap: <ico_findfc.png>");
+            phone.Tap("tap: Site");
+            phone.Tap("tap: Steelworks Krakow");
+            TypeAfter(phone, "label: Production year", (DateTime.Now.Year + 1).ToString());
+            phone.Tap("button: Save product");
+            Assert.Contains("label: Production year is invalid", phone.Screen);
+            TypeAfter(phone, "label: Production year", "999");
+            phone.Tap("button: Save product");
+            Assert.Contains("label: Production year is invalid", phone.Screen);
+            Assert.Equal(registrations, phone.Server.Store.Section("productRegistrations").Count);
+        }
+
+        [Fact]
+        public void A_product_already_on_the_site_is_refused_with_the_servers_reason_and_the_form_stays()
+        {
+            var phone = AddProduct(Phone.ExternalUser);
+            TypeAfter(phone, "label: Serial number", "AVD5-2021-07702");
+            phone.Tap("tap: <ico_findfc.png>");
+            phone.Tap("tap: Site");
+            phone.Tap("tap: Katowice Distribution Centre");
+            phone.Tap("button: Save product");
+
+            Assert.Contains("dialog: alert: Product AVD5-2021-07702 is already registered on Katowice Distribution Centre", phone.Screen);
+            phone.Answer("Ok");
+            Assert.Contains("> NewProductPage", phone.Screen);
+            Assert.Single(phone.Server.Store.Section("products").Objects(), x => x.Str("SerialNumber") == "AVD5-2021-07702");
+        }
+
+        [Fact]
+        public void A_product_on_a_site_pending_on_the_phone_registers_the_site_with_it()
+        {
+            var phone = AddProduct(Phone.ExternalUser);
+            phone.Tap("tap: Site");
+            phone.Tap("button: +");
+            phone.Do($"type {phone.Find("label: Name") + 2} Nowa Huta Works");
+            phone.Tap("tap: Country");
+            phone.Tap("item: Poland");
+            phone.Do($"type {phone.Find("label: City") + 2} Kraków");
+            phone.Do($"type {phone.Find("label: Address") + 2} Rynek Główny 1");
+            phone.Do($"type {phone.Find("label: Zip code") + 2} 31-042");
+            phone.Tap("button: Register new site");
+            phone.Answer("Ok");
+            phone.Tap("tap: Nowa Huta Works");
+            Assert.Contains("tap: Site | * | Nowa Huta Works", phone.Screen);
+
+            TypeAfter(phone, "label: Serial number", "AVD8-2024-00871");
+            phone.Tap("tap: <ico_findfc.png>");
+            phone.Tap("button: Save product");
+            Assert.Contains("is waiting for approval", phone.Screen);
+            phone.Answer("Ok");
+
+            var site = phone.Server.Store.Find("sites", "Name", "Nowa Huta Works");
+            Assert.False(site.Bool("IsApproved"));
+            Assert.Equal("PEN", phone.Server.Store.Find("siteRegistrations", "SiteId", site.Str("ServisId")).Str("Status"));
+            Assert.Contains(phone.Server.Store.Section("products").Objects(), x => x.Str("SerialNumber") == "AVD8-2024-00871" && x.Str("SiteId") == site.Str("ServisId"));
+        }
+
+        [Fact]
+        public void Internal_user_adds_several_products_of_a_looked_up_CID_on_an_approved_site()
+        {
+            var phone = AddProduct(Phone.InternalUser);
+            phone.Type("entry 'Serial number'", "AVD5-2025-0100");
+            phone.Type("entry 'Production year'", "2025");
+            phone.Type("entry 'CID'", "AVD580");
+            phone.Tap("button: Search...");
+            Assert.Contains("popup: FoundProductsCidsPopupPage", phone.Screen);
+            phone.Tap("item: AV-Drive 580, 11 kW, 400 V");
+            Assert.Contains("entry 'CID': AVD580-25A0-4", phone.Screen);
+            Assert.Contains("tap: Product groups | Drives", phone.Screen);
+            phone.Tap("tap: Site");
+            phone.Tap("tap: Tarnów Chemical Plant");
+            phone.Type("entry 'QUANTITY'", "3");
+            phone.Tap("button: Save product");
+
+            Assert.Contains("popup: AddManyProductsPopupPage", phone.Screen);
+            Assert.Contains("entry: AVD5-2025-0100-2", phone.Screen);
+            phone.Tap("button: Save products");
+            Assert.Contains("dialog: alert 'Success': All products added", phone.Screen);
+            phone.Answer("Ok");
+            Assert.Contains("Product has been saved", phone.Screen);
+            phone.Answer("Ok");
+            Assert.Contains("> MenuPage", phone.Screen);
+
+            var added = phone.Server.Store.Section("products").Objects().Where(x => x.Str("SerialNumber").StartsWith("AVD5-2025-0100")).ToList();
+            Assert.Equal(new[] { "AVD5-2025-0100", "AVD5-2025-0100-1", "AVD5-2025-0100-2" }, added.Select(x => x.Str("SerialNumber")).OrderBy(x => x));
+            Assert.All(added, x => Assert.Equal("100104", x.Str("SiteId")));
+            Assert.All(added, x => Assert.Equal("AVD580-25A0-4", x.Str("Cid")));
+            var registration = phone.Server.Store.Find("productRegistrations", "SerialNumber", "AVD5-2025-0100");
+            Assert.Equal("APR", registration.Str("Status"));
+        }
+
+        [Fact]
+        public void Internal_user_registers_a_QR_scanned_product_of_a_group_and_category_together_with_a_pending_site()
+        {
+            var phone = AddProduct(Phone.InternalUser);
+            phone.Tap("button: QR / barcode");
+            phone.Do("scan " + QrImage("AV1;SN=AVU-2021-00158;CID=AVU-500K;Y=2021;M=UPS-CTRL"));
+            Assert.Contains("entry 'Serial number': AVU-2021-00158", phone.Screen);
+            Assert.Contains("entry 'Production year': 2021", phone.Screen);
+            Assert.Contains("entry 'CID': AVU-500K", phone.Screen);
+
+            phone.Tap("tap: Category");
+            Assert.Contains("label: Choose product group", phone.Screen);
+            phone.Tap("tap: Product groups");
+            phone.Tap("item: Switchgear");
+            Assert.DoesNotContain("entry 'CID': AVU-500K", phone.Screen);
+            phone.Tap("tap: Category");
+            Assert.DoesNotContain("Low voltage AC drives", phone.Screen);
+            phone.Tap("item: Circuit breakers");
+            phone.Tap("tap: Site");
+            phone.Type("search 'Search by site name or ID'", "ostrava");
+            phone.Tap("tap: Ostrava Rolling Mill");
+            phone.Tap("button: Save product");
+
+            Assert.Contains("on Ostrava Rolling Mill is waiting for approval", phone.Screen);
+            phone.Answer("Ok");
+            Assert.Contains("> MenuPage", phone.Screen);
+            var product = phone.Server.Store.Section("products").Objects().Single(x => x.Str("SerialNumber") == "AVU-2021-00158" && x.Str("SiteId") == "100106");
+            Assert.Equal("CB", product.Str("CategoryCode"));
+            Assert.Equal("PEN", phone.Server.Store.Find("productRegistrations", "InstallationID", product.Str("InstallationId")).Str("Status"));
+        }
+
+        [Fact]
+        public void Internal_drafts_are_saved_offline_and_reopen_in_the_internal_screen()
+        {
+            var phone = Phone.Start(_fixture);
+            phone.SignIn(Phone.InternalUser);
+            phone.Restart(offline: true);
+            phone.Tap("Add product");
+            Assert.Contains("label: You are offline: switched to draft mode", phone.Screen);
+            phone.Type("entry 'Serial number'", "AVX-2025-00077");
+            phone.Tap("button: Save draft");
+            phone.Answer("Ok");
+
+            phone.Do("menu");
+            phone.Tap("row: <home_myproducts.png> | Drafts");
+            Assert.Contains("> DraftsInternalPage", phone.Screen);
+            phone.Tap("SN: AVX-2025-00077");
+            Assert.Contains("> NewProductInternalPage", phone.Screen);
+            Assert.Contains("entry 'Serial number': AVX-2025-00077", phone.Screen);
         }
 
         // ---- helpers ----

@@ -286,8 +286,9 @@ namespace Server
             }
             else
             {
+                // External users name the category, internal users send its code.
                 category = call.Store.Dictionary("categories").Objects()
-                    .FirstOrDefault(x => Json.Same(x.Str("Name"), call["category"]) && x.Bool("AllowedForRegistration"));
+                    .FirstOrDefault(x => (Json.Same(x.Str("Name"), call["category"]) || Json.Same(x.Str("Code"), call["category"])) && x.Bool("AllowedForRegistration"));
                 if (category == null)
                     return "Category " + call["category"] + " cannot be registered";
             }
