@@ -226,10 +226,12 @@ namespace altavel.Tests
             phone.Tap("tap: Site");
             phone.Tap("tap: Tarnów Chemical Plant");
             phone.Type("entry 'QUANTITY'", "3");
+            phone.Tap("tap: Separator");
+            phone.Tap("tap: /");
             phone.Tap("button: Save product");
 
             Assert.Contains("popup: AddManyProductsPopupPage", phone.Screen);
-            Assert.Contains("entry: AVD5-2025-0100-2", phone.Screen);
+            Assert.Contains("entry: AVD5-2025-0100/2", phone.Screen);
             phone.Tap("button: Save products");
             Assert.Contains("dialog: alert 'Success': All products added", phone.Screen);
             phone.Answer("Ok");
@@ -238,7 +240,7 @@ namespace altavel.Tests
             Assert.Contains("> MenuPage", phone.Screen);
 
             var added = phone.Server.Store.Section("products").Objects().Where(x => x.Str("SerialNumber").StartsWith("AVD5-2025-0100")).ToList();
-            Assert.Equal(new[] { "AVD5-2025-0100", "AVD5-2025-0100-1", "AVD5-2025-0100-2" }, added.Select(x => x.Str("SerialNumber")).OrderBy(x => x));
+            Assert.Equal(new[] { "AVD5-2025-0100", "AVD5-2025-0100/1", "AVD5-2025-0100/2" }, added.Select(x => x.Str("SerialNumber")).OrderBy(x => x));
             Assert.All(added, x => Assert.Equal("100104", x.Str("SiteId")));
             Assert.All(added, x => Assert.Equal("AVD580-25A0-4", x.Str("Cid")));
             var registration = phone.Server.Store.Find("productRegistrations", "SerialNumber", "AVD5-2025-0100");
