@@ -64,7 +64,7 @@ namespace altavel.Tests
         [Fact]
         public void Offline_the_product_is_saved_as_a_draft_that_Drafts_lists_opens_and_deletes_after_asking()
         {
-            var phone = Phone.Start(_fixture);
+            var phone = Start();
             phone.SignIn(Phone.ExternalUser);
             phone.Restart(offline: true);
             phone.Tap("Add product");
@@ -281,7 +281,7 @@ namespace altavel.Tests
         [Fact]
         public void Internal_drafts_are_saved_offline_and_reopen_in_the_internal_screen()
         {
-            var phone = Phone.Start(_fixture);
+            var phone = Start();
             phone.SignIn(Phone.InternalUser);
             phone.Restart(offline: true);
             phone.Tap("Add product");
@@ -300,9 +300,23 @@ namespace altavel.Tests
 
         // ---- helpers ----
 
-        private Phone AddProduct(string user)
+        /// <summary>
+        /// A new phone. Alerts that an earlier test left open stay on the dialog stand-in, which all phones
+        /// share: they are dismissed first.
+        /// </summary>
+        private Phone Start()
         {
             var phone = Phone.Start(_fixture);
+            while (phone.Screen.Contains("dialog: alert"))
+            {
+                phone.Answer("Ok");
+            }
+            return phone;
+        }
+
+        private Phone AddProduct(string user)
+        {
+            var phone = Start();
             phone.SignIn(user);
             phone.Tap("Add product");
             return phone;
