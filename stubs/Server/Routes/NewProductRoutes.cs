@@ -1,9 +1,9 @@
 // Stand-in for the back end: the routes of registering a new product (jobs J12 J23), answered from and written to the
-// store: the search in the factory catalogue by serial ("factorySerials" and the installed "products"), the QR code
-// lookup ("qrCodes"), the categories allowed for registration, an external registration on an approved site and one
-// together with a pending site (stored in "productRegistrations", "siteRegistrations", "sites" and "products"), and
-// the internal dictionaries (product groups, categories, CID lookup), the internal add on a site and the registration
-// of an installation on a site. Each registered product is a "products" record of its site, so the site lists it.
+// store: the search in the factory catalogue by serial ("factorySerials" and the installed "products"), the categories
+// allowed for registration, an external registration on an approved site and one together with a pending site (stored
+// in "productRegistrations", "siteRegistrations", "sites" and "products"), and the internal dictionaries (product
+// groups, categories, CID lookup), the internal add on a site and the registration of an installation on a site. Each
+// registered product is a "products" record of its site, so the site lists it. (The QR code lookup is SpecialToolRoutes'.)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -47,21 +47,6 @@ namespace Server
                     ["Items"] = new JsonArray(items.ToArray()),
                 };
             });
-
-            // QrCodeProductOutput (ReportProductIssueService.GetQrCodeProduct): the QR text comes as data=; 404 for a
-            // code the store does not know.
-            store.Route("stage/myIB/api/QrCode", null, call =>
-            {
-                var code = call.Store.Find("qrCodes", "Text", call["data"]?.Trim());
-                if (code == null) return null;
-                return new JsonObject
-                {
-                    ["SerialNumber"] = code.Str("SerialNumber"),
-                    ["ProductionYear"] = code.Str("ProductionYear"),
-                    ["Cid"] = code.Str("Cid"),
-                    ["ModuleName"] = code.Str("ModuleName"),
-                };
-            }, hosts: new[] { Hosts.Portal });
 
             // ProductCategoriesOutput (ProductService.GetAllowedCategories): the category names a product may be
             // registered with.
