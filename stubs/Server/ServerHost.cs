@@ -50,6 +50,7 @@ namespace Server
             FeedbackRoutes.Map(app, store);
             SiteRoutes.Map(app, store);
             SiteProductRoutes.Map(app, store);
+            ProductRoutes.Map(app, store);
             NewProductRoutes.Map(app, store);
         }
 

@@ -248,7 +248,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void Internal_user_registers_a_QR_scanned_product_of_a_group_and_category_together_with_a_pending_site()
+        public void Internal_user_registers_a_QR_scanned_product_together_with_a_pending_site()
         {
             var phone = AddProduct(Phone.InternalUser);
             phone.Tap("button: QR / barcode");
@@ -256,15 +256,6 @@ namespace altavel.Tests
             Assert.Contains("entry 'Serial number': AVU-2021-00158", phone.Screen);
             Assert.Contains("entry 'Production year': 2021", phone.Screen);
             Assert.Contains("entry 'CID': AVU-500K", phone.Screen);
-
-            phone.Tap("tap: Category");
-            Assert.Contains("label: Choose product group", phone.Screen);
-            phone.Tap("tap: Product groups");
-            phone.Tap("item: Switchgear");
-            Assert.DoesNotContain("entry 'CID': AVU-500K", phone.Screen);
-            phone.Tap("tap: Category");
-            Assert.DoesNotContain("Low voltage AC drives", phone.Screen);
-            phone.Tap("item: Circuit breakers");
             phone.Tap("tap: Site");
             phone.Type("search 'Search by site name or ID'", "ostrava");
             phone.Tap("tap: Ostrava Rolling Mill");
@@ -274,8 +265,41 @@ namespace altavel.Tests
             phone.Answer("Ok");
             Assert.Contains("> MenuPage", phone.Screen);
             var product = phone.Server.Store.Section("products").Objects().Single(x => x.Str("SerialNumber") == "AVU-2021-00158" && x.Str("SiteId") == "100106");
-            Assert.Equal("CB", product.Str("CategoryCode"));
+            Assert.Equal("AVU-500K", product.Str("Cid"));
             Assert.Equal("PEN", phone.Server.Store.Find("productRegistrations", "InstallationID", product.Str("InstallationId")).Str("Status"));
+        }
+
+        [Fact]
+        public void Internal_user_adds_a_product_of_a_group_and_category_from_the_site_details()
+        {
+            var phone = Start();
+            phone.SignIn(Phone.InternalUser);
+            phone.Tap("Sites list");
+            phone.Tap("tap: Tarnów Chemical Plant");
+            phone.Tap("| Products");
+            phone.Tap("button: +");
+            Assert.Contains("tap: Site | Tarnów Chemical Plant", phone.Screen);
+            phone.Type("entry 'Serial number'", "AVB-2025-0007");
+            phone.Type("entry 'Production year'", "2025");
+
+            phone.Tap("tap: Category");
+            Assert.Contains("label: Choose product group", phone.Screen);
+            phone.Tap("tap: Product groups");
+            phone.Tap("item: Switchgear");
+            phone.Tap("tap: Category");
+            Assert.DoesNotContain("Low voltage AC drives", phone.Screen);
+            phone.Tap("item: Circuit breakers");
+            phone.Tap("tap: Status");
+            Assert.Contains("popup: SelectListSearchPopupPage", phone.Screen);
+            phone.Tap("item: Standby");
+            phone.Tap("button: Save product");
+
+            Assert.Contains("Product has been saved", phone.Screen);
+            phone.Answer("Ok");
+            Assert.Contains("> SiteDetailsPage", phone.Screen);
+            var product = phone.Server.Store.Section("products").Objects().Single(x => x.Str("SerialNumber") == "AVB-2025-0007");
+            Assert.Equal(("100104", "CB", "SWG", "IS_SBY"), (product.Str("SiteId"), product.Str("CategoryCode"), product.Str("ProductGroup"), product.Str("Status")));
+            Assert.Equal("APR", phone.Server.Store.Find("productRegistrations", "InstallationID", product.Str("InstallationId")).Str("Status"));
         }
 
         [Fact]

@@ -2,8 +2,9 @@
 // store: the search in the factory catalogue by serial ("factorySerials" and the installed "products"), the categories
 // allowed for registration, an external registration on an approved site and one together with a pending site (stored
 // in "productRegistrations", "siteRegistrations", "sites" and "products"), and the internal dictionaries (product
-// groups, categories, CID lookup), the internal add on a site and the registration of an installation on a site. Each
-// registered product is a "products" record of its site, so the site lists it. (The QR code lookup is SpecialToolRoutes'.)
+// groups, categories, CID lookup) and the registration of an installation on a site. Each registered product is a
+// "products" record of its site, so the site lists it. (The QR code lookup is SpecialToolRoutes', the internal add on a
+// site ProductRoutes'.)
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -15,10 +16,6 @@ namespace Server
 {
     public static class NewProductRoutes
     {
-        // The database error the app recognises (AddManyProductsPopupViewModel) when a product group and category
-        // do not belong together: no unit can be found for the material.
-        private const string NoUnitError = "ORA-01400: cannot insert NULL into (\"SERVIS\".\"MATERIALS\".\"MAT_DBU_UNIT\")";
-
         public static void Map(WebApplication app, Store store)
         {
             // SearchProductInFCBySerialNumberOutput (ProductService.SearchProductBySerialNumber): every product of the
@@ -155,54 +152,6 @@ namespace Server
                     ["StatusText"] = "OK", ["Status"] = "OK", ["Description"] = "", ["Code"] = "0", ["CodeText"] = "",
                     ["Items"] = new JsonArray(items),
                 };
-            });
-
-            // AddInstallationInternalOutput (ProductService.AddInstallationInternal): an installation added on an
-            // approved site, named by its CID or by a product group and a category of that group.
-            store.Route("myib-route", "/Installation.svc/add/{siteId}", call =>
-            {
-                var site = call.Store.FindSite(call["siteId"]);
-                if (site == null)
-                    return Added(null, "ERROR", "Site " + call["siteId"] + " not found");
-                if (!site.Bool("IsApproved"))
-                    return Added(null, "ERROR", "Site " + site.Str("Name") + " is not approved");
-                var serial = (call["serialNumber"] ?? "").Trim();
-                if (serial.Length == 0)
-                    return Added(null, "ERROR", "Serial number is required");
-
-                var cid = call["productCid"];
-                JsonObject catalogue = null;
-                string categoryCode, groupCode;
-                if (!string.IsNullOrEmpty(cid))
-                {
-                    catalogue = call.Store.Dictionary("productCatalogue").Objects().FirstOrDefault(x => Json.Same(x.Str("Cid"), cid));
-                    if (catalogue == null)
-                        return Added(null, "ERROR", "Unknown product CID " + cid);
-                    categoryCode = catalogue.Str("CategoryCode");
-                    groupCode = catalogue.Str("ProductGroup");
-                }
-                else
-                {
-                    var category = call.Store.Dictionary("categories").Objects().FirstOrDefault(x => Json.Same(x.Str("Code"), call["categoryCode"]));
-                    if (category == null || !Json.Same(category.Str("ProductGroup"), call["productGroup"]))
-                        return Added(null, "ERROR", NoUnitError);
-                    categoryCode = category.Str("Code");
-                    groupCode = category.Str("ProductGroup");
-                }
-
-                var status = call["status"];
-                if (string.IsNullOrEmpty(status))
-                    status = "IS_UNK";
-                else if (!call.Store.Dictionary("installationStatuses").Objects().Any(x => x.Str("Key") == status))
-                    return Added(null, "ERROR", "Unknown status " + status);
-
-                var product = NewProduct(call.Store, site, serial, catalogue?.Str("Cid") ?? "",
-                    catalogue?.Str("ProductName") ?? CategoryName(call.Store, categoryCode), categoryCode, groupCode,
-                    call["manufacturingDate"], call["description"], status);
-                product["CommissioningDate"] = call["commissionDate"] ?? "";
-                product["Latitude"] = Coordinate(call["latitude"]);
-                product["Longitude"] = Coordinate(call["longitude"]);
-                return Added(product.Str("InstallationId"), "OK", "Installation " + product.Str("InstallationId") + " added on " + site.Str("Name"));
             });
 
             // RegisterInstallationOnSiteInternal: the installation becomes a registered product of the site; 404 when
@@ -454,12 +403,6 @@ namespace Server
         {
             ["MatId"] = 0, ["SiteId"] = 0, ["RegistrationStatus"] = "INV", ["StatusText"] = "ERROR", ["Status"] = "ERROR",
             ["CodeText"] = "NOT_REGISTERED", ["Description"] = description, ["Code"] = "1",
-        };
-
-        private static object Added(string installationId, string status, string description) => new JsonObject
-        {
-            ["InstallationId"] = installationId, ["StatusText"] = status, ["Status"] = status, ["Description"] = description,
-            ["Code"] = status == "OK" ? "0" : "1", ["CodeText"] = status,
         };
 
         private static string GroupName(Store store, string code) =>

@@ -482,8 +482,8 @@ namespace Server
                     .Select(d => new
                     {
                         Id = d.Str("Id"),
-                        Name = d.Str("Name"),
-                        Size = SizeOf(call.Store, d),
+                        FileName = d.Str("Name"),
+                        Length = SizeOf(call.Store, d),
                         FileCategory = d.Str("FileCategory"),
                         FileCategoryName = NameOf(call.Store.Dictionary("fileCategories"), "Key", d.Str("FileCategory"), "Value"),
                         FileCreationDate = d.Str("CreationDate"),
