@@ -330,7 +330,16 @@ namespace Server
             var cid = call.Form?["productCid"].ToString();
             var serial = call.Form?["serialNumber"].ToString();
             var catalogue = store.Dictionary("productCatalogue").Objects().FirstOrDefault(x => Json.Same(x.Str("Cid"), cid));
-            if (catalogue == null) return Added(null, "ERROR", "Unknown product CID " + cid);
+            // Without a CID the product is named by a product group and one of its categories (NewProductInternal); a
+            // pair that does not belong together fails as the database does, with no unit for the material.
+            JsonObject category = null;
+            if (catalogue == null && string.IsNullOrEmpty(cid))
+            {
+                category = store.Dictionary("categories").Objects().FirstOrDefault(x => Json.Same(x.Str("Code"), call.Form?["categoryCode"].ToString()));
+                if (category == null || !Json.Same(category.Str("ProductGroup"), call.Form?["productGroup"].ToString()))
+                    return Added(null, "ERROR", "ORA-01400: cannot insert NULL into (\"SERVIS\".\"MATERIALS\".\"MAT_DBU_UNIT\")");
+            }
+            else if (catalogue == null) return Added(null, "ERROR", "Unknown product CID " + cid);
             if (string.IsNullOrWhiteSpace(serial)) return Added(null, "ERROR", "Serial number is required");
 
             var id = store.NextId("products", "InstallationId");
@@ -339,11 +348,11 @@ namespace Server
             {
                 ["InstallationId"] = id,
                 ["SerialNumber"] = serial.Trim(),
-                ["Cid"] = catalogue.Str("Cid"),
-                ["ProductName"] = catalogue.Str("ProductName"),
-                ["TypeCode"] = catalogue.Str("TypeCode"),
-                ["CategoryCode"] = catalogue.Str("CategoryCode"),
-                ["ProductGroup"] = catalogue.Str("ProductGroup"),
+                ["Cid"] = catalogue?.Str("Cid") ?? "",
+                ["ProductName"] = catalogue?.Str("ProductName") ?? category.Str("Name"),
+                ["TypeCode"] = catalogue?.Str("TypeCode") ?? "INST",
+                ["CategoryCode"] = catalogue?.Str("CategoryCode") ?? category.Str("Code"),
+                ["ProductGroup"] = catalogue?.Str("ProductGroup") ?? category.Str("ProductGroup"),
                 ["Status"] = string.IsNullOrEmpty(status) ? "IS_UNK" : status,
                 ["SiteId"] = siteId,
                 ["LocationId"] = long.TryParse(locationId, out var l) ? JsonValue.Create(l) : null,
