@@ -64,7 +64,7 @@ namespace altavel.Tests
         [Fact]
         public void Offline_the_product_is_saved_as_a_draft_that_Drafts_lists_opens_and_deletes_after_asking()
         {
-            var phone = Start();
+            var phone = Phone.Start(_fixture);
             phone.SignIn(Phone.ExternalUser);
             phone.Restart(offline: true);
             phone.Tap("Add product");
@@ -272,7 +272,7 @@ namespace altavel.Tests
         [Fact]
         public void Internal_user_adds_a_product_of_a_group_and_category_from_the_site_details()
         {
-            var phone = Start();
+            var phone = Phone.Start(_fixture);
             phone.SignIn(Phone.InternalUser);
             phone.Tap("Sites list");
             phone.Tap("tap: Tarnów Chemical Plant");
@@ -305,7 +305,7 @@ namespace altavel.Tests
         [Fact]
         public void Internal_drafts_are_saved_offline_and_reopen_in_the_internal_screen()
         {
-            var phone = Start();
+            var phone = Phone.Start(_fixture);
             phone.SignIn(Phone.InternalUser);
             phone.Restart(offline: true);
             phone.Tap("Add product");
@@ -324,23 +324,9 @@ namespace altavel.Tests
 
         // ---- helpers ----
 
-        /// <summary>
-        /// A new phone. Alerts that an earlier test left open stay on the dialog stand-in, which all phones
-        /// share: they are dismissed first.
-        /// </summary>
-        private Phone Start()
-        {
-            var phone = Phone.Start(_fixture);
-            while (phone.Screen.Contains("dialog: alert"))
-            {
-                phone.Answer("Ok");
-            }
-            return phone;
-        }
-
         private Phone AddProduct(string user)
         {
-            var phone = Start();
+            var phone = Phone.Start(_fixture);
             phone.SignIn(user);
             phone.Tap("Add product");
             return phone;

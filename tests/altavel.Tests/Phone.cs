@@ -98,6 +98,9 @@ namespace altavel.Tests
                 _fixture.Loop.Send(() => _screen.App?.SendSleep());
             }
 
+            // A new run of the app shows no dialog or popup left open by the one before.
+            Acr.UserDialogs.UserDialogs.Instance = new Acr.UserDialogs.StandInUserDialogs();
+            _fixture.Loop.Send(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false));
             HeadlessForms.UseDataDirectory(DataDirectory);
             StandIn.Offline = offline;
             _fixture.Printed.GetStringBuilder().Clear();
