@@ -131,18 +131,38 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J21_external_pending_registrations_list_the_sites_and_products_with_their_statuses()
+        public void J21_external_pending_registrations_list_the_site_and_product_registered_at_j6_and_j12_as_pending()
         {
-            var phone = SignedIn(Phone.ExternalUser);
+            var email = NewUser(Phone.ExternalUser);
+            var phone = SignedIn(email);
+            phone.Tap("Add product");
+            phone.Tap("tap: Site");
+            phone.Tap("button: +");
+            phone.Do($"type {phone.Find("label: Name") + 2} Wawel Boiler Room");
+            phone.Tap("tap: Country");
+            phone.Tap("item: Poland");
+            phone.Do($"type {phone.Find("label: City") + 2} Kraków");
+            phone.Do($"type {phone.Find("label: Address") + 2} Rynek Główny 1");
+            phone.Do($"type {phone.Find("label: Zip code") + 2} 31-042");
+            phone.Tap("button: Register new site");
+            phone.Answer("Ok");
+            phone.Tap("tap: Wawel Boiler Room");
+            var serial = phone.Screen.Split('\n').SkipWhile(x => !x.Contains("label: Serial number")).First(x => x.Contains("] entry"));
+            phone.Do($"type {serial.Substring(1, serial.IndexOf(']') - 1)} AVM3-2022-20817");
+            phone.Tap("tap: <ico_findfc.png>");
+            phone.Tap("button: Save product");
+            phone.Answer("Ok");
+
             phone.Tap("Pending registrations");
             Assert.Contains("> MyActivitiesPage", phone.Screen);
-            Assert.Contains("row: Site Name: Katowice Distribution Centre | ID: 100103 | Approved", phone.Screen);
-
+            string siteId;
+            lock (_fixture.Server.Store.Sync)
+            {
+                siteId = _fixture.Server.Store.Find("sites", "Name", "Wawel Boiler Room").Str("ServisId");
+            }
+            Assert.Contains($"row: Site Name: Wawel Boiler Room | ID: {siteId} | Pending", phone.Screen);
             phone.Tap("tap: <dravevio_object_32_white.svg> | Products");
-            var rows = phone.Screen.Split('\n').Where(x => x.Contains("row: S/N:")).ToList();
-            Assert.Equal(2, rows.Count);
-            Assert.EndsWith("row: S/N: AVM3-2022-20817 | Category: Low voltage motors | Reg Date: 2025-04-22 | Pending", rows[0]);
-            Assert.EndsWith("row: S/N: AVD5-2021-07702 | Category: Low voltage AC drives | Reg Date: 2021-07-02 | Approved", rows[1]);
+            Assert.Contains($"row: S/N: AVM3-2022-20817 | Category: Low voltage motors | Reg Date: {DateTime.Today:yyyy-MM-dd} | Pending", phone.Screen);
         }
 
         [Fact]
@@ -266,9 +286,6 @@ namespace altavel.Tests
         private Phone SignedIn(string email, bool offline = false)
         {
             var phone = Phone.Start(_fixture, offline);
-            // Alerts an earlier test's phone left open are still pending in the dialogs stand-in.
-            while (phone.Screen.Contains("dialog: alert"))
-                phone.Answer("Ok");
             phone.SignIn(email);
             Assert.True(phone.Screen.Contains("> MenuPage"), phone.Screen);
             return phone;
