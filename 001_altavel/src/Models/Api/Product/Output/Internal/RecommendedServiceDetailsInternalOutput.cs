@@ -1,7 +1,7 @@
 namespace altavel.Models.Api.Product.Output.Internal
 {
     /// <summary>
-    /// Details of one recommended service. No field of the item is read by the app yet.
+    /// Details of one recommended service, shown by RecommendedServicePage.
     /// </summary>
     public class RecommendedServiceDetailsInternalOutput
     {
@@ -11,6 +11,17 @@ namespace altavel.Models.Api.Product.Output.Internal
 
         public class RecommendedServiceDetailsInternal
         {
+            public string Type { get; set; }
+
+            public string PlannedDate { get; set; }
+
+            public string Status { get; set; }
+
+            public string Description { get; set; }
+
+            public string ManualPrice { get; set; }
+
+            public string ManualHours { get; set; }
         }
     }
 }
