@@ -8,9 +8,8 @@ namespace altavel.Resources
     {
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            // Null, non-numeric or out-of-range input parses to 0, so it shows blank just like a
-            // real zero.
-            int number = int.TryParse(value?.ToString(), out number) ? number : 0;
+            // Null, empty text and zero show blank; any other value is shown as it is.
+            int number = int.TryParse(value?.ToString(), out number) ? number : (string.IsNullOrEmpty(value?.ToString()) ? 0 : 1);
             return number == 0 ? "" : value;
         }
 
