@@ -922,10 +922,10 @@ namespace Headless
                     {
                         if (selectable.SelectionMode == SelectionMode.Multiple)
                         {
-                            var selected = selectable.SelectedItems.ToList();
+                            // As Android's adapter does: change the list in place, so a bound collection sees it.
+                            var selected = selectable.SelectedItems;
                             if (!selected.Remove(item.Target))
                                 selected.Add(item.Target);
-                            selectable.SelectedItems = selected;
                         }
                         else
                         {
