@@ -36,7 +36,7 @@ namespace altavel.Views {
 
             var nameLabel = new Label {
                 FontAttributes = FontAttributes.Bold,
-                TextColor = (Color)FindTemplateResource("ABBBlack")
+                TextColor = (Color)FindTemplateResource("DRAVEVIOBlack")
             };
             nameLabel.SetBinding(Label.TextProperty, new Binding("Name"));
             textStack.Children.Add(nameLabel);

@@ -40,7 +40,7 @@ namespace altavel.Views
                 var nameLabel = new Label
                 {
                     FontAttributes = FontAttributes.Bold,
-                    TextColor = (Color)FindTemplateResource("ABBBlack")
+                    TextColor = (Color)FindTemplateResource("DRAVEVIOBlack")
                 };
                 nameLabel.SetBinding(Label.TextProperty, new Binding("Name"));
                 details.Children.Add(nameLabel);

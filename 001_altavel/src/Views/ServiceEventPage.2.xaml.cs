@@ -15,7 +15,7 @@ namespace altavel.Views
                 var nameLabel = new Label
                 {
                     FontAttributes = FontAttributes.Bold,
-                    TextColor = (Color)FindResource("ABBBlack")
+                    TextColor = (Color)FindResource("DRAVEVIOBlack")
                 };
                 nameLabel.SetBinding(Label.TextProperty, "Name");
 
