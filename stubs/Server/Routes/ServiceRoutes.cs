@@ -2,7 +2,8 @@
 // installation (registration for external and internal users, lists and details), the dictionaries their
 // forms use (service and problem types per CID, payment types, people lookup, CID names), the notification
 // posts, and attachments (list per owner, upload, download). Answers from and writes to data.json
-// "recommendedServices", "serviceEvents", "documents", "notifications" and "dictionaries".
+// "recommendedServices", "serviceEvents", "documents", "notifications" and "dictionaries"; an uploaded file is
+// written to a temporary folder of the server process and its document names it by full path.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,6 +18,9 @@ namespace Server
     public static class ServiceRoutes
     {
         // DocumentService.DocumentTypeInternal: the idType numbers of the attachment routes.
+        /// <summary>Where uploaded files go (one folder per server process; data.json's files stay untouched).</summary>
+        private static readonly string UploadDirectory = Path.Combine(Path.GetTempPath(), "altavel-server-uploads-" + Environment.ProcessId);
+
         private static readonly string[] OwnerTypes =
         {
             "Site", "ServiceContract", "Installation", "ServiceEvent", "Project", "RecommendedService", "InstallationIssue",
@@ -427,19 +431,21 @@ namespace Server
                 if (!MayUpload(call.User, ownerType, siteId))
                     return new { Code = 1, CodeText = "NO_RIGHTS", Status = 1, StatusText = "WARNING", Description = "No right to upload files here" };
 
-                byte[] bytes;
-                using (var stream = new MemoryStream())
-                {
-                    file.CopyTo(stream);
-                    bytes = stream.ToArray();
-                }
                 var name = Path.GetFileName(file.FileName.Trim('"'));
                 var id = call.Store.NextId("documents", "Id");
+                // Kept in a folder of this run, named by its full path: Store.FilePath and Reply.File serve it like
+                // the seed files.
+                var path = Path.Combine(UploadDirectory, id + "-" + name);
+                Directory.CreateDirectory(UploadDirectory);
+                using (var stream = File.Create(path))
+                {
+                    file.CopyTo(stream);
+                }
                 call.Store.Section("documents").Add(new JsonObject
                 {
                     ["Id"] = id,
                     ["Name"] = name,
-                    ["Content"] = Convert.ToBase64String(bytes),
+                    ["File"] = path,
                     ["FileCategory"] = Reply.ContentTypeOf(name).StartsWith("image/") ? "PHO" : "OTH",
                     ["CreationDate"] = Today(),
                     ["UpdateDate"] = Today(),
@@ -452,7 +458,7 @@ namespace Server
                 return new
                 {
                     Code = 2, CodeText = "OK", Status = 0, StatusText = "OK", Description = "File uploaded",
-                    AttachmentId = id, FileName = name, FileSize = bytes.Length, ContentType = Reply.ContentTypeOf(name),
+                    AttachmentId = id, FileName = name, FileSize = (int)file.Length, ContentType = Reply.ContentTypeOf(name),
                 };
             });
 
@@ -461,8 +467,6 @@ namespace Server
             {
                 var document = call.Store.Find("documents", "Id", call["id"]);
                 if (document == null || (!call.User.Bool("Internal") && !document.Bool("IsExternallyVisible"))) return null;
-                if (document.Str("Content") != null)
-                    return Results.File(Convert.FromBase64String(document.Str("Content")), Reply.ContentTypeOf(document.Str("Name")), document.Str("Name"));
                 return Reply.File(call.Store, document.Str("File"), document.Str("Name"));
             });
         }
@@ -574,7 +578,6 @@ namespace Server
 
         private static long Length(Store store, JsonObject document)
         {
-            if (document.Str("Content") != null) return Convert.FromBase64String(document.Str("Content")).LongLength;
             var path = document.Str("File") == null ? null : store.FilePath(document.Str("File"));
             return path != null && File.Exists(path) ? new FileInfo(path).Length : 0;
         }
