@@ -47,6 +47,8 @@ namespace Server
             FileRoutes.Map(app, store);
             PlaceRoutes.Map(app, store);
             ServiceRoutes.Map(app, store);
+            SpecialToolRoutes.Map(app, store);
+            FeedbackRoutes.Map(app, store);
         }
 
         public static async Task<ServerHandle> StartAsync(ServerOptions options = null)
