@@ -4,12 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
-using altavel.Services.Interfaces;
-using altavel.ViewModels;
-using Autofac;
 using Server;
 using Xunit;
-using Product = altavel.Models.Api.Product.Output.ProductOutput.Product;
 
 namespace altavel.Tests
 {
@@ -233,7 +229,7 @@ namespace altavel.Tests
 
         // ---- helpers ----
 
-        /// <summary>Signs in and opens a product's details on one of its tabs (the products lists pass the same data).</summary>
+        /// <summary>Signs in and opens a product of Steelworks Krakow on one of its tabs: Sites, the site, its Products tab.</summary>
         private Phone OpenProduct(string user, string installationId, string tab)
         {
             var phone = Phone.Start(_fixture);
@@ -243,9 +239,11 @@ namespace altavel.Tests
             while (phone.Screen.Contains("popup: "))
                 phone.Do("back");
             phone.SignIn(user);
-            object data = user == Phone.InternalUser ? installationId : new Product { MatServisId = installationId };
-            _fixture.Loop.Send(() => App.Container.Resolve<INavigationService>().NavigateTo<ProductDetailsViewModel>(data));
-            phone.Do("");
+            phone.Tap("Sites list");
+            phone.Type("] search", "Steelworks Krakow");
+            phone.Tap("tap: Steelworks Krakow");
+            phone.Tap("| Products");
+            phone.Tap("| " + installationId);
             phone.Tap(tab);
             return phone;
         }
