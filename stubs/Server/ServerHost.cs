@@ -51,6 +51,8 @@ namespace Server
             FeedbackRoutes.Map(app, store);
             SiteRoutes.Map(app, store);
             SiteProductRoutes.Map(app, store);
+            ProductRoutes.Map(app, store);
+            NewProductRoutes.Map(app, store);
         }
 
         public static async Task<ServerHandle> StartAsync(ServerOptions options = null)
