@@ -1,7 +1,8 @@
 // Stand-in for the back end's service routes: recommended services (RS) and service events (SE) of an
 // installation (registration for external and internal users, lists and details), the dictionaries their
-// forms use (service and problem types per CID, payment types, people lookup, CID names), the notification
-// posts, and attachments (list per owner, upload, download). Answers from and writes to data.json
+// forms use (service and problem types per CID, people lookup, CID names), the notification posts, and the
+// attachment upload (the payment dictionary, attachment lists and downloads are ProductRoutes' and
+// SiteRoutes'). Answers from and writes to data.json
 // "recommendedServices", "serviceEvents", "documents", "notifications" and "dictionaries"; an uploaded file is
 // written to a temporary folder of the server process and its document names it by full path.
 using System;
@@ -360,24 +361,6 @@ namespace Server
                 return new { Code = 2, Description = "", Items = items };
             });
 
-            // DictionaryOutput by dictionaryType (the names of DictionaryOutput.DictionaryType).
-            store.Route("servis-dictionaries-svc-dictionary", "/", call =>
-            {
-                string section;
-                switch (call["dictionaryType"])
-                {
-                    case "PAYMENT": section = "paymentTypes"; break;
-                    case "INSTALL_STATUS": section = "installationStatuses"; break;
-                    default: return new { Code = 1, Description = "Unknown dictionary " + call["dictionaryType"], Items = new List<object>() };
-                }
-                return new
-                {
-                    Code = 2,
-                    Description = "",
-                    Items = call.Store.Dictionary(section).Objects().Select(x => (object)new { Key = x.Str("Key"), Value = x.Str("Value") }).ToList(),
-                };
-            });
-
             // ---- notifications (JSON bodies, kept in "notifications") ----
 
             foreach (var kind in new[] { "recommendedService", "issue" })
@@ -397,25 +380,6 @@ namespace Server
             }
 
             // ---- attachments ----
-
-            // DocumentInternalOutput: the files of an owner (idType, id); external users see the visible ones.
-            store.Route("servis-files-getAttachmentFile", "/", call =>
-            {
-                var ownerType = OwnerType(call["idType"]);
-                if (ownerType == null) return new { Status = "ERROR", StatusText = "ERROR", Description = "Unknown idType " + call["idType"], Total = 0, Items = new List<object>() };
-                var items = Documents(call, ownerType, call["id"]).Select(d => new
-                {
-                    Id = d.Str("Id"),
-                    FileName = d.Str("Name"),
-                    Length = Length(call.Store, d).ToString(CultureInfo.InvariantCulture),
-                    FileCategory = d.Str("FileCategory"),
-                    FileCategoryName = Name(call.Store, "fileCategories", d.Str("FileCategory")),
-                    FileCreationDate = d.Str("CreationDate"),
-                    FileUpdateDate = d.Str("UpdateDate"),
-                    IsExternallyVisible = d.Bool("IsExternallyVisible") ? "true" : "false",
-                }).ToList();
-                return new { Status = "OK", StatusText = "OK", Description = "", Total = items.Count, Items = items };
-            });
 
             // UploadAttachmentFileOutput (Code 2 = stored, 1 = no right to upload to this owner, 0 = refused);
             // multipart: email, isLocalId, description, isExternallyVisible, file.
@@ -462,13 +426,6 @@ namespace Server
                 };
             });
 
-            // The bytes of a document by id (url=<id>); external users get only visible documents.
-            store.Route("servis-file-download", "{id}", call =>
-            {
-                var document = call.Store.Find("documents", "Id", call["id"]);
-                if (document == null || (!call.User.Bool("Internal") && !document.Bool("IsExternallyVisible"))) return null;
-                return Reply.File(call.Store, document.Str("File"), document.Str("Name"));
-            });
         }
 
         // ---- registration checks ----
