@@ -205,7 +205,6 @@ namespace altavel.Tests
             phone.Tap("button: Add new contact");
             Assert.Contains("toast: Email is not valid", phone.Screen);
             Assert.Contains("popup: AddEmailPopupPage", phone.Screen);
-            phone.Do("back");
             Assert.DoesNotContain(phone.Server.Store.Section("recommendedServices").Objects(), x => x.Str("InstallationId") == "700104");
         }
 
@@ -233,11 +232,6 @@ namespace altavel.Tests
         private Phone OpenProduct(string user, string installationId, string tab)
         {
             var phone = Phone.Start(_fixture);
-            // Alerts and popups live in static stand-ins: an earlier test's may still be open.
-            while (phone.Screen.Contains("dialog: alert"))
-                phone.Answer("Ok");
-            while (phone.Screen.Contains("popup: "))
-                phone.Do("back");
             phone.SignIn(user);
             phone.Tap("Sites list");
             phone.Type("] search", "Steelworks Krakow");
