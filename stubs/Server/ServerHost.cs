@@ -46,6 +46,7 @@ namespace Server
             DictionaryRoutes.Map(app, store);
             FileRoutes.Map(app, store);
             PlaceRoutes.Map(app, store);
+            ServiceRoutes.Map(app, store);
             SpecialToolRoutes.Map(app, store);
             FeedbackRoutes.Map(app, store);
             SiteRoutes.Map(app, store);
