@@ -44,6 +44,7 @@ namespace Server
             DictionaryRoutes.Map(app, store);
             FileRoutes.Map(app, store);
             PlaceRoutes.Map(app, store);
+            IssueRoutes.Map(app, store);
         }
 
         public static async Task<ServerHandle> StartAsync(ServerOptions options = null)

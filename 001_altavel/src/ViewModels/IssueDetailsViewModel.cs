@@ -89,8 +89,8 @@ namespace altavel.ViewModels
                     }
                 }
                 // "2" is the only code accepted here; any other code stops before the attachments
-                // are loaded.
-                if (result.Code != "2")
+                // are loaded. A null result is left to the guard below.
+                if (result != null && result.Code != "2")
                 {
                     ShowToast(result.Description, ToastDRAVEVIO.ToastType.Error);
                     return;

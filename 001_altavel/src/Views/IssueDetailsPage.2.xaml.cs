@@ -10,6 +10,8 @@ namespace altavel.Views
 {
     public partial class IssueDetailsPage : BasePage
     {
+        private IssueDetailsPage current;
+
         /// <summary>
         /// Builds the whole page in code: a header and five caption/value pairs for the issue, then
         /// the messages and attachments lists, each sharing a Grid cell with its empty notice so

@@ -61,6 +61,7 @@ namespace altavel.ViewModels.Base
                 new MasterMenuItem(AppResources.SitesText, StaticImageManager.SitePointerGray, GotoSiteList),
                 new MasterMenuItem(AppResources.FavoritesText, StaticImageManager.Favorites, OpenFavorites),
                 new MasterMenuItem(AppResources.DraftsText, StaticImageManager.NewProductIcon, OpenDrafts),
+                new MasterMenuItem("Check issues", StaticImageManager.QrCodeIcon, () => NavigationService.NavigateTo<CheckIssues.CheckProductIssuesViewModel>()),
                 new MasterMenuItem(AppResources.AppInfoText, StaticImageManager.SettingsIcon, () => NavigationService.NavigateTo<SettingsViewModel>()),
                 new MasterMenuItem(AppResources.FeedbackText, StaticImageManager.HomeCall, () => NavigationService.NavigateTo<FeedbackViewModel>()),
             };

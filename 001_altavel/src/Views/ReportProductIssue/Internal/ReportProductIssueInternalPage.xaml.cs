@@ -10,6 +10,8 @@ namespace altavel.Views.ReportProductIssue.Internal
         {
             // Loads the XAML layout; named controls stay null until this runs.
             InitializeComponent();
+            BindableLayout.SetItemTemplate(ErrorsLayout, CreateRedTextTemplate());
+            BindableLayout.SetItemTemplate(WarningsLayout, CreateOrangeTextTemplate());
         }
     }
 }
