@@ -201,6 +201,8 @@ namespace altavel.Tests
 
         private Phone SignedIn(string email)
         {
+            // Popups live in a static stack: one left open by an earlier failing test would cover this phone.
+            _fixture.Loop.Send(() => Rg.Plugins.Popup.Services.PopupNavigation.Instance.PopAllAsync(false));
             var phone = Phone.Start(_fixture);
             phone.SignIn(email);
             Assert.Contains("> MenuPage", phone.Screen);
