@@ -51,6 +51,7 @@ namespace Server
             SiteRoutes.Map(app, store);
             SiteProductRoutes.Map(app, store);
             ProductRoutes.Map(app, store);
+            NewProductRoutes.Map(app, store);
             IssueRoutes.Map(app, store);
         }
 
