@@ -53,6 +53,7 @@ namespace Server
             SiteProductRoutes.Map(app, store);
             ProductRoutes.Map(app, store);
             NewProductRoutes.Map(app, store);
+            IssueRoutes.Map(app, store);
         }
 
         public static async Task<ServerHandle> StartAsync(ServerOptions options = null)
