@@ -46,12 +46,14 @@ namespace Server
             DictionaryRoutes.Map(app, store);
             FileRoutes.Map(app, store);
             PlaceRoutes.Map(app, store);
+            ServiceRoutes.Map(app, store);
             SpecialToolRoutes.Map(app, store);
             FeedbackRoutes.Map(app, store);
             SiteRoutes.Map(app, store);
             SiteProductRoutes.Map(app, store);
             ProductRoutes.Map(app, store);
             NewProductRoutes.Map(app, store);
+            IssueRoutes.Map(app, store);
             FavoriteRoutes.Map(app, store);
         }
 
