@@ -93,6 +93,44 @@ namespace altavel.Tests
         }
 
         [Fact]
+        public void J18_internal_favourites_keep_a_site_and_a_product_that_open_offline_until_the_copy_is_removed()
+        {
+            var email = NewUser(Phone.InternalUser);
+            var phone = SignedIn(email);
+            phone.Tap("Favorites");
+            TapIn(phone, "Steelworks Krakow", "dravevio_download_32.svg");
+            Assert.Contains("label: Site has been saved", phone.Screen);
+            phone.Tap("Favorite products");
+            TapIn(phone, "AVD8-2019-00417", "abb_download_32.svg");
+            Assert.Contains("label: Product has been saved", phone.Screen);
+
+            phone.Restart(offline: true);
+            phone.Tap("Sites list");
+            Assert.Contains("row: <dravevio_offline_32.svg> | Steelworks Krakow | Kraków | ul. Ujastek 1 | 100101 |", phone.Screen);
+            phone.Tap("tap: Steelworks Krakow");
+            Assert.Contains("> SiteDetailsPage", phone.Screen);
+            phone.Tap("| Products");
+            phone.Tap("tap: <dravevio_object_32.svg> | AV-Drive 880, 22 kW, 400 V | <ico_smallsn.png> | AVD8-2019-00417");
+            Assert.Contains("> ProductDetailsPage", phone.Screen);
+            Assert.Contains("Rolling mill cooling fan 1 drive", phone.Screen);
+
+            phone.Restart();
+            phone.Tap("Favorites");
+            TapIn(phone, "Steelworks Krakow", "delete_icon_dravevio.svg");
+            Assert.Contains("dialog: confirm 'Confirm': Are you sure you want to remove  Steelworks Krakow From the saved list [Yes | No]", phone.Screen);
+            phone.Answer("No");
+            Assert.Contains("row: <dravevio_offline_32.svg> | Steelworks Krakow", phone.Screen);
+            TapIn(phone, "Steelworks Krakow", "delete_icon_dravevio.svg");
+            phone.Answer("Yes");
+            Assert.Contains("label: Site has been deleted from the saved list", phone.Screen);
+            Assert.Contains("row: Steelworks Krakow", phone.Screen);
+
+            phone.Restart(offline: true);
+            phone.Tap("Sites list");
+            Assert.DoesNotContain("Steelworks Krakow", phone.Screen);
+        }
+
+        [Fact]
         public void J19b_my_products_load_page_after_page_search_and_lead_to_a_new_product()
         {
             // 16 products: one page of 15 and a second of 1.
