@@ -54,6 +54,7 @@ namespace Server
             ProductRoutes.Map(app, store);
             NewProductRoutes.Map(app, store);
             IssueRoutes.Map(app, store);
+            FavoriteRoutes.Map(app, store);
         }
 
         public static async Task<ServerHandle> StartAsync(ServerOptions options = null)
