@@ -1,24 +1,18 @@
 // Stand-in for Rg.Plugins.Popup (not served by any registry): the popup animations. Nothing is drawn here, so they
 // only carry their settings.
-using System.Threading.Tasks;
 using Rg.Plugins.Popup.Enums;
 using Rg.Plugins.Popup.Interfaces.Animations;
-using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms;
 
 namespace Rg.Plugins.Popup.Enums
 {
-    public enum MoveAnimationOptions { Center, Left, Right, Top, Bottom }
+    public enum MoveAnimationOptions { Center, Bottom }
 }
 
 namespace Rg.Plugins.Popup.Interfaces.Animations
 {
     public interface IPopupAnimation
     {
-        void Preparing(View content, PopupPage page);
-        void Disposing(View content, PopupPage page);
-        Task Appearing(View content, PopupPage page);
-        Task Disappearing(View content, PopupPage page);
     }
 }
 
@@ -30,11 +24,6 @@ namespace Rg.Plugins.Popup.Animations
         public uint DurationOut { get; set; } = 200;
         public Easing EasingIn { get; set; } = Easing.Linear;
         public Easing EasingOut { get; set; } = Easing.Linear;
-
-        public virtual void Preparing(View content, PopupPage page) { }
-        public virtual void Disposing(View content, PopupPage page) { }
-        public virtual Task Appearing(View content, PopupPage page) => Task.CompletedTask;
-        public virtual Task Disappearing(View content, PopupPage page) => Task.CompletedTask;
     }
 
     public class FadeAnimation : BaseAnimation

@@ -67,18 +67,8 @@ namespace Rg.Plugins.Popup.Services
 
 namespace Rg.Plugins.Popup.Extensions
 {
+    // The package's navigation extensions; the app only imports the namespace (nothing in it is called).
     public static class NavigationExtension
     {
-        public static Task PushPopupAsync(this INavigation sender, PopupPage page, bool animate = true) =>
-            PopupNavigation.Instance.PushAsync(page, animate);
-
-        public static Task PopPopupAsync(this INavigation sender, bool animate = true) =>
-            PopupNavigation.Instance.PopAsync(animate);
-
-        public static Task PopAllPopupAsync(this INavigation sender, bool animate = true) =>
-            PopupNavigation.Instance.PopAllAsync(animate);
-
-        public static Task RemovePopupPageAsync(this INavigation sender, PopupPage page, bool animate = true) =>
-            PopupNavigation.Instance.RemovePageAsync(page, animate);
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for Rg.Plugins.Popup (not served by any registry): PopupPage, shown over the app's pages by PopupNavigation.
-using System;
 using System.Threading.Tasks;
 using Rg.Plugins.Popup.Interfaces.Animations;
 using Rg.Plugins.Popup.Services;
@@ -12,16 +11,8 @@ namespace Rg.Plugins.Popup.Pages
         public static readonly BindableProperty CloseWhenBackgroundIsClickedProperty =
             BindableProperty.Create(nameof(CloseWhenBackgroundIsClicked), typeof(bool), typeof(PopupPage), true);
 
-        public static readonly BindableProperty HasSystemPaddingProperty =
-            BindableProperty.Create(nameof(HasSystemPadding), typeof(bool), typeof(PopupPage), true);
-
         public static readonly BindableProperty AnimationProperty =
             BindableProperty.Create(nameof(Animation), typeof(IPopupAnimation), typeof(PopupPage));
-
-        public static readonly BindableProperty IsAnimationEnabledProperty =
-            BindableProperty.Create(nameof(IsAnimationEnabled), typeof(bool), typeof(PopupPage), true);
-
-        public event EventHandler BackgroundClicked;
 
         public bool CloseWhenBackgroundIsClicked
         {
@@ -29,22 +20,10 @@ namespace Rg.Plugins.Popup.Pages
             set => SetValue(CloseWhenBackgroundIsClickedProperty, value);
         }
 
-        public bool HasSystemPadding
-        {
-            get => (bool)GetValue(HasSystemPaddingProperty);
-            set => SetValue(HasSystemPaddingProperty, value);
-        }
-
         public IPopupAnimation Animation
         {
             get => (IPopupAnimation)GetValue(AnimationProperty);
             set => SetValue(AnimationProperty, value);
-        }
-
-        public bool IsAnimationEnabled
-        {
-            get => (bool)GetValue(IsAnimationEnabledProperty);
-            set => SetValue(IsAnimationEnabledProperty, value);
         }
 
         // Back closes the popup unless a page overrides this and returns true (the platform then pops it).
@@ -56,7 +35,6 @@ namespace Rg.Plugins.Popup.Pages
         // What the platform does on a tap outside the content (the text screen calls it).
         public async Task SendBackgroundClick()
         {
-            BackgroundClicked?.Invoke(this, EventArgs.Empty);
             if (OnBackgroundClicked())
                 await PopupNavigation.Instance.RemovePageAsync(this);
         }
