@@ -1,12 +1,10 @@
-// Stand-in for ZXing.Net.Mobile.Forms (not served by any registry): the 2.4 API of the scanner view, page and overlay; the host (text screen) decodes an image and hands the result to RaiseScanResult.
+// Stand-in for ZXing.Net.Mobile.Forms (not served by any registry): the 2.4 API of the scanner view and overlay; the host (text screen) decodes an image and hands the result to RaiseScanResult.
 using System.Windows.Input;
 using Xamarin.Forms;
 using ZXing;
 
 namespace ZXing.Net.Mobile.Forms
 {
-    public delegate void ScanResultDelegate(Result result);
-
     public class ZXingScannerView : View
     {
         public static readonly BindableProperty IsScanningProperty =
@@ -20,8 +18,6 @@ namespace ZXing.Net.Mobile.Forms
 
         public static readonly BindableProperty ScanResultCommandProperty =
             BindableProperty.Create(nameof(ScanResultCommand), typeof(ICommand), typeof(ZXingScannerView), null);
-
-        public event ScanResultDelegate OnScanResult;
 
         // The camera is on while scanning; results are only taken while also analyzing. The host checks both.
         public bool IsScanning
@@ -52,7 +48,6 @@ namespace ZXing.Net.Mobile.Forms
         public void RaiseScanResult(Result result)
         {
             Result = result;
-            OnScanResult?.Invoke(Result);
             ScanResultCommand?.Execute(Result);
         }
     }
@@ -75,47 +70,6 @@ namespace ZXing.Net.Mobile.Forms
         {
             get => (string)GetValue(BottomTextProperty);
             set => SetValue(BottomTextProperty, value);
-        }
-    }
-
-    // A page holding a scanner view and the default overlay; scanning runs while the page is shown.
-    public class ZXingScannerPage : ContentPage
-    {
-        readonly ZXingScannerView _scanner;
-
-        public ZXingScannerPage()
-        {
-            _scanner = new ZXingScannerView
-            {
-                HorizontalOptions = LayoutOptions.FillAndExpand,
-                VerticalOptions = LayoutOptions.FillAndExpand
-            };
-            _scanner.OnScanResult += result => OnScanResult?.Invoke(result);
-
-            var grid = new Grid { HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.FillAndExpand };
-            grid.Children.Add(_scanner);
-            grid.Children.Add(new ZXingDefaultOverlay());
-            Content = grid;
-        }
-
-        public event ScanResultDelegate OnScanResult;
-
-        public bool IsScanning
-        {
-            get => _scanner.IsScanning;
-            set => _scanner.IsScanning = value;
-        }
-
-        protected override void OnAppearing()
-        {
-            base.OnAppearing();
-            _scanner.IsScanning = true;
-        }
-
-        protected override void OnDisappearing()
-        {
-            _scanner.IsScanning = false;
-            base.OnDisappearing();
         }
     }
 }
