@@ -16,8 +16,6 @@ namespace Acr.UserDialogs
         Task<bool> ConfirmAsync(string message, string title = null, string okText = null, string cancelText = null, CancellationToken? cancelToken = null);
         Task<string> ActionSheetAsync(string title, string cancel, string destructive, CancellationToken? cancelToken = null, params string[] buttons);
         IDisposable Loading(string text = null, Action onCancel = null, string cancelText = null, bool show = true);
-        void ShowLoading(string title = null);
-        void HideLoading();
         IDisposable Toast(string title, TimeSpan? dismissTimer = null);
     }
 
@@ -51,9 +49,6 @@ namespace Acr.UserDialogs
             if (Owner.Remove(this))
                 _complete(button);
         }
-
-        public override string ToString() =>
-            $"{Kind} '{Title}': {Message} [{string.Join(" | ", Buttons)}]";
     }
 
     public class StandInUserDialogs : IUserDialogs
@@ -62,18 +57,11 @@ namespace Acr.UserDialogs
         readonly List<StandInDialog> _dialogs = new List<StandInDialog>();
         readonly List<string> _loading = new List<string>();
         readonly List<string> _toasts = new List<string>();
-        string _sharedLoading;
-
-        // Raised (on any thread) when a dialog, loading title or toast appears or goes.
-        public event Action Changed;
 
         // Oldest first; the last one is on top.
         public IReadOnlyList<StandInDialog> Dialogs { get { lock (_lock) return _dialogs.ToList(); } }
 
-        public IReadOnlyList<string> LoadingTitles
-        {
-            get { lock (_lock) return _sharedLoading == null ? _loading.ToList() : _loading.Concat(new[] { _sharedLoading }).ToList(); }
-        }
+        public IReadOnlyList<string> LoadingTitles { get { lock (_lock) return _loading.ToList(); } }
 
         // Toasts shown since the last call.
         public IReadOnlyList<string> TakeToasts()
@@ -91,18 +79,13 @@ namespace Acr.UserDialogs
             dialog.Owner = this;
             lock (_lock)
                 _dialogs.Add(dialog);
-            Changed?.Invoke();
             return dialog;
         }
 
         internal bool Remove(StandInDialog dialog)
         {
-            bool removed;
             lock (_lock)
-                removed = _dialogs.Remove(dialog);
-            if (removed)
-                Changed?.Invoke();
-            return removed;
+                return _dialogs.Remove(dialog);
         }
 
         public IDisposable Alert(string message, string title = null, string okText = null)
@@ -141,34 +124,17 @@ namespace Acr.UserDialogs
                 return new Disposer(() => { });
             lock (_lock)
                 _loading.Add(title);
-            Changed?.Invoke();
             return new Disposer(() =>
             {
                 lock (_lock)
                     _loading.Remove(title);
-                Changed?.Invoke();
             });
-        }
-
-        public void ShowLoading(string title = null)
-        {
-            lock (_lock)
-                _sharedLoading = title ?? "Loading";
-            Changed?.Invoke();
-        }
-
-        public void HideLoading()
-        {
-            lock (_lock)
-                _sharedLoading = null;
-            Changed?.Invoke();
         }
 
         public IDisposable Toast(string title, TimeSpan? dismissTimer = null)
         {
             lock (_lock)
                 _toasts.Add(title);
-            Changed?.Invoke();
             return new Disposer(() => { });
         }
 

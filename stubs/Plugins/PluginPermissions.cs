@@ -47,7 +47,6 @@ namespace Plugin.Permissions.Abstractions
 
     public enum PermissionStatus
     {
-        Unknown,
         Granted
     }
 }

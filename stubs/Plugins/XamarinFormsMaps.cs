@@ -149,8 +149,6 @@ namespace Xamarin.Forms.Maps
 
         public double Kilometers => Meters / MetersPerKilometer;
 
-        public static Distance FromMeters(double meters) => new Distance(meters);
-
         public static Distance FromKilometers(double kilometers) => new Distance(kilometers * MetersPerKilometer);
     }
 
