@@ -6,9 +6,9 @@ using System.Threading.Tasks;
 
 namespace Xamarin.Essentials
 {
-    public enum BrowserLaunchMode { SystemPreferred = 0, External = 1 }
+    public enum BrowserLaunchMode { SystemPreferred = 0 }
 
-    public enum BrowserTitleMode { Default = 0, Show = 1, Hide = 2 }
+    public enum BrowserTitleMode { Show = 1 }
 
     public class BrowserLaunchOptions
     {
@@ -21,7 +21,6 @@ namespace Xamarin.Essentials
         public static Task OpenAsync(string uri) => OpenAsync(new Uri(uri), new BrowserLaunchOptions());
         public static Task OpenAsync(string uri, BrowserLaunchMode launchMode) => OpenAsync(new Uri(uri), new BrowserLaunchOptions { LaunchMode = launchMode });
         public static Task OpenAsync(string uri, BrowserLaunchOptions options) => OpenAsync(new Uri(uri), options);
-        public static Task OpenAsync(Uri uri) => OpenAsync(uri, new BrowserLaunchOptions());
         public static Task OpenAsync(Uri uri, BrowserLaunchMode launchMode) => OpenAsync(uri, new BrowserLaunchOptions { LaunchMode = launchMode });
 
         public static Task<bool> OpenAsync(Uri uri, BrowserLaunchOptions options)
@@ -45,32 +44,16 @@ namespace Xamarin.Essentials
 
     public static class Clipboard
     {
-        static string _text;
-
-        public static bool HasText => !string.IsNullOrEmpty(_text);
-
         public static Task SetTextAsync(string text)
         {
-            _text = text;
             StandIn.Print("[device] Clipboard " + text);
             return Task.CompletedTask;
         }
-
-        public static Task<string> GetTextAsync() => Task.FromResult(_text);
     }
 
     public static class Vibration
     {
-        public static void Vibrate() => Vibrate(TimeSpan.FromMilliseconds(500));
-
         public static void Vibrate(TimeSpan duration) => StandIn.Print("[device] Vibrate " + (int)duration.TotalMilliseconds);
-
-        public static void Cancel() { }
-    }
-
-    public class PickOptions
-    {
-        public string PickerTitle { get; set; }
     }
 
     public class FileResult
@@ -82,33 +65,19 @@ namespace Xamarin.Essentials
         }
 
         public string FullPath { get; }
-        public string FileName { get; set; }
-        public string ContentType { get; set; }
-
-        public Task<Stream> OpenReadAsync() => Task.FromResult<Stream>(File.OpenRead(FullPath));
+        public string FileName { get; }
     }
 
     public static class FilePicker
     {
         // Asks the host (the text screen: `photo <file>`); null when cancelled or nobody can answer.
-        public static async Task<FileResult> PickAsync(PickOptions options = null)
+        public static async Task<FileResult> PickAsync()
         {
             var ask = StandIn.AskForFile;
             if (ask == null)
                 return null;
-            var path = await ask(options?.PickerTitle ?? "pick a file");
+            var path = await ask("pick a file");
             return string.IsNullOrEmpty(path) ? null : new FileResult(Path.GetFullPath(path));
-        }
-    }
-
-    // The real package has a static class Map (opens the maps app); the name must exist because callers meet it next to
-    // Xamarin.Forms.Maps.Map.
-    public static class Map
-    {
-        public static Task OpenAsync(Location location)
-        {
-            StandIn.Print($"[device] Map {location}");
-            return Task.CompletedTask;
         }
     }
 }

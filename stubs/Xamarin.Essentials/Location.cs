@@ -15,20 +15,14 @@ namespace Xamarin.Essentials
 {
     public class Location
     {
-        public Location() { }
-
         public Location(double latitude, double longitude)
         {
             Latitude = latitude;
             Longitude = longitude;
-            Timestamp = DateTimeOffset.UtcNow;
         }
 
-        public double Latitude { get; set; }
-        public double Longitude { get; set; }
-        public double? Altitude { get; set; }
-        public double? Accuracy { get; set; }
-        public DateTimeOffset Timestamp { get; set; }
+        public double Latitude { get; }
+        public double Longitude { get; }
 
         // Great-circle distance in kilometres.
         public static double CalculateDistance(Location a, Location b)
@@ -41,9 +35,6 @@ namespace Xamarin.Essentials
                 + Math.Cos(Rad(a.Latitude)) * Math.Cos(Rad(b.Latitude)) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
             return 2 * R * Math.Asin(Math.Min(1, Math.Sqrt(h)));
         }
-
-        public override string ToString() =>
-            string.Format(CultureInfo.InvariantCulture, "Latitude: {0}, Longitude: {1}", Latitude, Longitude);
     }
 
     public class Placemark
@@ -53,12 +44,10 @@ namespace Xamarin.Essentials
         public string CountryName { get; set; }
         public string FeatureName { get; set; }
         public string PostalCode { get; set; }
-        public string SubLocality { get; set; }
         public string Thoroughfare { get; set; }
         public string SubThoroughfare { get; set; }
         public string Locality { get; set; }
         public string AdminArea { get; set; }
-        public string SubAdminArea { get; set; }
     }
 
     public static class Geolocation
@@ -139,9 +128,6 @@ namespace Xamarin.Essentials
                 },
             };
         }
-
-        public static Task<IEnumerable<Placemark>> GetPlacemarksAsync(double latitude, double longitude) =>
-            GetPlacemarksAsync(new Location(latitude, longitude));
 
         // Places whose text fields hold every word of the address ("Main St 1, Lyon, France").
         public static async Task<IEnumerable<Location>> GetLocationsAsync(string address)

@@ -59,23 +59,5 @@ namespace Xamarin.Essentials
                 Save();
             }
         }
-
-        public static void Remove(string key)
-        {
-            lock (_lock)
-            {
-                if (Values.Remove(key))
-                    Save();
-            }
-        }
-
-        public static void Clear()
-        {
-            lock (_lock)
-            {
-                Values.Clear();
-                Save();
-            }
-        }
     }
 }

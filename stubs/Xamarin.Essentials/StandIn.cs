@@ -33,7 +33,7 @@ namespace Xamarin.Essentials
         // Set by the text screen: asked with a short prompt, completes with a file path or null (cancelled).
         public static Func<string, Task<string>> AskForFile { get; set; }
 
-        // Lines the device prints (browser, dialer, clipboard, vibration); the host may redirect them.
-        public static Action<string> Print { get; set; } = line => Console.WriteLine(line);
+        // Lines the device prints (browser, dialer, clipboard, vibration).
+        internal static void Print(string line) => Console.WriteLine(line);
     }
 }
