@@ -3,23 +3,12 @@
 using System;
 using System.IO;
 
-namespace Android.Runtime
-{
-    // Marks Android-side registration in real bindings; kept so head code naming it compiles.
-    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Method | AttributeTargets.Property)]
-    public sealed class PreserveAttribute : Attribute
-    {
-        public bool AllMembers { get; set; }
-    }
-}
-
 namespace Android.Content
 {
     [Flags]
     public enum ActivityFlags
     {
         GrantReadUriPermission = 0x1,
-        GrantWriteUriPermission = 0x2,
         ClearTop = 0x4000000,
         NewTask = 0x10000000,
         NewDocument = 0x80000,
@@ -27,8 +16,8 @@ namespace Android.Content
 
     public class Context
     {
-        public virtual Context ApplicationContext => Android.App.Application.Context;
-        public virtual string PackageName => Android.App.Application.PackageNameValue;
+        public Context ApplicationContext => Android.App.Application.Context;
+        public string PackageName => Android.App.Application.PackageNameValue;
 
         // Only ACTION_VIEW of a file exists here: it prints what would be opened.
         public virtual void StartActivity(Intent intent)
@@ -53,19 +42,11 @@ namespace Android.Content
         public string Action { get; }
         public Android.Net.Uri Data { get; private set; }
         public string Type { get; private set; }
-        public ActivityFlags Flags { get; private set; }
 
-        public Intent SetFlags(ActivityFlags flags)
-        {
-            Flags = flags;
-            return this;
-        }
+        // Flags change nothing here: StartActivity only prints what would open.
+        public Intent SetFlags(ActivityFlags flags) => this;
 
-        public Intent AddFlags(ActivityFlags flags)
-        {
-            Flags |= flags;
-            return this;
-        }
+        public Intent AddFlags(ActivityFlags flags) => this;
 
         public Intent SetDataAndType(Android.Net.Uri data, string type)
         {
@@ -90,8 +71,6 @@ namespace Android.App
 
         // The process-wide application context.
         public static Context Context => _instance;
-
-        public override Context ApplicationContext => _instance;
     }
 
     public class Activity : Context
@@ -106,8 +85,6 @@ namespace Android.App
     public sealed class ActivityAttribute : Attribute
     {
         public string Label { get; set; }
-        public string Icon { get; set; }
-        public string Theme { get; set; }
         public bool MainLauncher { get; set; }
     }
 }
@@ -120,9 +97,7 @@ namespace Android.OS
 
     public static class Environment
     {
-        public const string MediaMounted = "mounted";
-
-        public static string ExternalStorageState => MediaMounted;
+        public static string ExternalStorageState => "mounted";
 
         public static string DirectoryDownloads => "Download";
 
@@ -153,9 +128,6 @@ namespace Android.Net
         }
 
         public string FilePath { get; }
-        public string Path => new System.Uri(_text).AbsolutePath;
-
-        public static Uri Parse(string text) => new Uri(text);
 
         public override string ToString() => _text;
     }
@@ -165,7 +137,7 @@ namespace Android.Widget
 {
     using Android.Content;
 
-    public enum ToastLength { Short = 0, Long = 1 }
+    public enum ToastLength { Short = 0 }
 
     public class Toast
     {
@@ -198,8 +170,6 @@ namespace Java.IO
         public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
 
         public bool SetReadable(bool readable) => Exists();
-
-        public override string ToString() => Path;
     }
 }
 

@@ -9,7 +9,7 @@ namespace Plugin.CurrentActivity
 {
     public interface ICurrentActivity
     {
-        Activity Activity { get; set; }
+        Activity Activity { get; }
         Context AppContext { get; }
         void Init(Activity activity, Bundle bundle);
     }
@@ -20,7 +20,7 @@ namespace Plugin.CurrentActivity
 
         class CurrentActivityImplementation : ICurrentActivity
         {
-            public Activity Activity { get; set; }
+            public Activity Activity { get; private set; }
             public Context AppContext => Application.Context;
             public void Init(Activity activity, Bundle bundle) => Activity = activity;
         }

@@ -11,16 +11,11 @@ namespace Xamarin.Forms
     // Real heads call it as `global::Xamarin.Forms.Forms.Init(this, savedInstanceState)`.
     public static class Forms
     {
-        public static bool IsInitialized { get; private set; }
-        public static Context Context { get; private set; }
-
         // Runs on the UI thread: the MainLoop that runs it (the launcher's or a test's) becomes Forms' main thread.
         public static void Init(Context activity, Bundle bundle)
         {
-            Context = activity;
             var loop = SynchronizationContext.Current as MainLoop ?? HeadlessForms.Loop ?? new MainLoop();
             HeadlessForms.Init(loop);
-            IsInitialized = true;
         }
     }
 }
@@ -29,12 +24,9 @@ namespace Xamarin.Forms.Platform.Android
 {
     public class FormsAppCompatActivity : Activity
     {
-        public Application Application { get; private set; }
-
         // Shows the app on the text screen (TextScreen.Current, made here when the host made none) and starts it.
         protected void LoadApplication(Application application)
         {
-            Application = application;
             var screen = TextScreen.Current ?? new TextScreen(HeadlessForms.Loop);
             screen.Show(application);
         }

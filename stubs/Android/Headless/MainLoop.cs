@@ -114,19 +114,6 @@ namespace Headless
             }
         }
 
-        // Runs queued work on the calling (UI) thread until the task completes ("await" for tests on the UI thread).
-        public void RunUntil(Task task, int maxMs = 10000)
-        {
-            SetSynchronizationContext(this);
-            var end = Environment.TickCount64 + maxMs;
-            while (!task.IsCompleted && Environment.TickCount64 < end)
-            {
-                if (_queue.TryTake(out var item, 10))
-                    RunOne(item);
-            }
-            task.GetAwaiter().GetResult();
-        }
-
         // Runs queued work until the token is cancelled (the launcher's main thread).
         public void RunForever(CancellationToken token)
         {

@@ -24,8 +24,8 @@ namespace Headless
     public partial class TextScreen
     {
         // How long the UI thread must be quiet before the screen prints, and the longest wait for it.
-        public int IdleMs { get; set; } = 150;
-        public int MaxWaitMs { get; set; } = 20000;
+        const int IdleMs = 150;
+        const int MaxWaitMs = 20000;
 
         readonly MainLoop _loop;
         readonly List<object> _formsDialogs = new List<object>();
@@ -45,8 +45,7 @@ namespace Headless
             HttpActivity.Start();
         }
 
-        public static TextScreen Current { get; set; }
-        public MainLoop Loop => _loop;
+        public static TextScreen Current { get; private set; }
         public Application App { get; private set; }
 
         class FileRequest
