@@ -11,8 +11,8 @@ namespace Server
 {
     public static class Certificates
     {
-        /// <summary>Makes the CA and the server certificate; writes the CA PEM to pemPath.</summary>
-        public static (X509Certificate2 Ca, X509Certificate2 Server) Create(string pemPath)
+        /// <summary>Makes the CA and the server certificate; writes the CA PEM to pemPath and returns the server certificate.</summary>
+        public static X509Certificate2 Create(string pemPath)
         {
             var now = DateTimeOffset.UtcNow;
 
@@ -44,13 +44,13 @@ namespace Server
 
             // Kestrel on Linux wants a certificate loaded from PKCS#12 rather than an ephemeral key.
             var server = X509CertificateLoader.LoadPkcs12(withKey.Export(X509ContentType.Pfx), null);
-            var caPublic = X509CertificateLoader.LoadCertificate(ca.Export(X509ContentType.Cert));
+            var caPem = ca.ExportCertificatePem();
             ca.Dispose();
 
             var dir = Path.GetDirectoryName(Path.GetFullPath(pemPath));
             if (!string.IsNullOrEmpty(dir)) Directory.CreateDirectory(dir);
-            File.WriteAllText(pemPath, caPublic.ExportCertificatePem() + "\n");
-            return (caPublic, server);
+            File.WriteAllText(pemPath, caPem + "\n");
+            return server;
         }
     }
 }

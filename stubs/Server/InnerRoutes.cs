@@ -118,7 +118,7 @@ namespace Server
                 body = await reader.ReadToEndAsync();
             }
 
-            var call = new RouteCall(http, _store, outer, innerPath, values, query, form, body, user);
+            var call = new RouteCall(http, _store, values, query, form, body, user);
             object result;
             lock (_store.Sync)
             {
@@ -168,20 +168,15 @@ namespace Server
     {
         private JsonNode _bodyJson;
 
-        public RouteCall(HttpContext http, Store store, string outer, string innerPath, Dictionary<string, string> values,
+        public RouteCall(HttpContext http, Store store, Dictionary<string, string> values,
             Dictionary<string, string> query, IFormCollection form, string body, JsonObject user)
         {
-            Http = http; Store = store; Outer = outer; InnerPath = innerPath; Values = values; Query = query;
+            Http = http; Store = store; Values = values; Query = query;
             Form = form; Body = body; User = user;
         }
 
         public HttpContext Http { get; }
         public Store Store { get; }
-        public string Method => Http.Request.Method;
-        /// <summary>The request path without "/", e.g. "myib-route".</summary>
-        public string Outer { get; }
-        /// <summary>Path part of url= (decoded once), e.g. "/Site.svc/details/100101"; null without url=.</summary>
-        public string InnerPath { get; }
         /// <summary>Pattern captures, e.g. Values["id"].</summary>
         public Dictionary<string, string> Values { get; }
         /// <summary>Query of the inner url plus the outer query (without url=), e.g. email, format, lang, data.</summary>

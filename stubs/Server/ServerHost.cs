@@ -4,9 +4,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Http;
-using System.Net.Security;
-using System.Security.Cryptography.X509Certificates;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -28,8 +25,6 @@ namespace Server
         public string CertPemPath { get; set; }
         /// <summary>Seed data; null = data.json beside the assembly.</summary>
         public string DataPath { get; set; }
-        /// <summary>Folder of served files; null = files/ beside the assembly.</summary>
-        public string FilesDirectory { get; set; }
         /// <summary>File the portal sessions are kept in; null = memory only.</summary>
         public string SessionsPath { get; set; }
         /// <summary>One line per request and proxy refusal; null = quiet.</summary>
@@ -62,8 +57,8 @@ namespace Server
             options = options ?? new ServerOptions();
             var baseDir = AppContext.BaseDirectory;
             var pemPath = options.CertPemPath ?? Path.Combine(Path.GetTempPath(), "altavel-server-" + Environment.ProcessId + "-" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".pem");
-            var store = new Store(options.DataPath ?? Path.Combine(baseDir, "data.json"), options.FilesDirectory ?? Path.Combine(baseDir, "files"), options.SessionsPath);
-            var (ca, cert) = Certificates.Create(pemPath);
+            var store = new Store(options.DataPath ?? Path.Combine(baseDir, "data.json"), Path.Combine(baseDir, "files"), options.SessionsPath);
+            var cert = Certificates.Create(pemPath);
 
             var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = baseDir, Args = Array.Empty<string>() });
             builder.Logging.ClearProviders();
@@ -95,7 +90,7 @@ namespace Server
 
             var proxy = new ConnectProxy(options.ProxyPort, httpsPort, httpPort, log);
             proxy.Start();
-            return new ServerHandle(app, proxy, store, ca, pemPath, options.CertPemPath == null, httpsPort, httpPort, proxy.Port);
+            return new ServerHandle(app, proxy, store, pemPath, options.CertPemPath == null, httpsPort, proxy.Port);
         }
     }
 
@@ -105,38 +100,19 @@ namespace Server
         private readonly ConnectProxy _proxy;
         private readonly bool _deletePem;
 
-        internal ServerHandle(WebApplication app, ConnectProxy proxy, Store store, X509Certificate2 ca, string pemPath, bool deletePem, int httpsPort, int httpPort, int proxyPort)
+        internal ServerHandle(WebApplication app, ConnectProxy proxy, Store store, string pemPath, bool deletePem, int httpsPort, int proxyPort)
         {
-            _app = app; _proxy = proxy; Store = store; CaCertificate = ca; CertPemPath = pemPath; _deletePem = deletePem;
-            HttpsPort = httpsPort; HttpPort = httpPort; ProxyPort = proxyPort;
+            _app = app; _proxy = proxy; Store = store; CertPemPath = pemPath; _deletePem = deletePem;
+            HttpsPort = httpsPort; ProxyPort = proxyPort;
         }
 
         public Store Store { get; }
-        public X509Certificate2 CaCertificate { get; }
         /// <summary>The trust anchor for clients (SSL_CERT_FILE).</summary>
         public string CertPemPath { get; }
         public int HttpsPort { get; }
-        public int HttpPort { get; }
         public int ProxyPort { get; }
         /// <summary>For HTTPS_PROXY / HTTP_PROXY.</summary>
         public string ProxyUrl => "http://127.0.0.1:" + ProxyPort;
-
-        /// <summary>An HttpClient that goes through the proxy and trusts the stand-in CA (for tests calling routes directly).</summary>
-        public HttpClient CreateClient()
-        {
-            var handler = new SocketsHttpHandler { Proxy = new WebProxy(ProxyUrl), UseProxy = true, UseCookies = false };
-            handler.SslOptions.RemoteCertificateValidationCallback = (sender, certificate, chain, errors) =>
-            {
-                if (errors == SslPolicyErrors.None) return true;
-                if ((errors & ~SslPolicyErrors.RemoteCertificateChainErrors) != 0 || certificate == null) return false;
-                using var custom = new X509Chain();
-                custom.ChainPolicy.TrustMode = X509ChainTrustMode.CustomRootTrust;
-                custom.ChainPolicy.CustomTrustStore.Add(CaCertificate);
-                custom.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
-                return custom.Build(certificate as X509Certificate2 ?? X509CertificateLoader.LoadCertificate(certificate.GetRawCertData()));
-            };
-            return new HttpClient(handler);
-        }
 
         public async ValueTask DisposeAsync()
         {
