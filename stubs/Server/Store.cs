@@ -66,6 +66,17 @@ namespace Server
             return array;
         }
 
+        /// <summary>The entry of a list under "dictionaries" whose keyField equals key (case-insensitive), or null.</summary>
+        public JsonObject DictionaryEntry(string name, string keyField, string key)
+        {
+            if (key == null) return null;
+            return Dictionary(name).Objects().FirstOrDefault(x => Json.Same(x.Str(keyField), key));
+        }
+
+        /// <summary>A field of that entry, e.g. DictionaryValue("categories", "Code", code, "Name"); null when none.</summary>
+        public string DictionaryValue(string name, string keyField, string key, string valueField) =>
+            DictionaryEntry(name, keyField, key)?.Str(valueField);
+
         /// <summary>The first object in a section whose field equals value (case-insensitive), or null.</summary>
         public JsonObject Find(string section, string field, string value)
         {

@@ -29,11 +29,11 @@ namespace Server
                         SerialNumber = p.Str("SerialNumber"),
                         Description = p.Str("Description"),
                         CategoryCode = p.Str("CategoryCode"),
-                        CategoryName = DictionaryName(call.Store, "categories", p.Str("CategoryCode")),
+                        CategoryName = call.Store.DictionaryValue("categories", "Code", p.Str("CategoryCode"), "Name"),
                         Cid = p.Str("Cid"),
                         ProductName = p.Str("ProductName"),
                         ProductGroup = p.Str("ProductGroup"),
-                        ProductGroupName = DictionaryName(call.Store, "productGroups", p.Str("ProductGroup")),
+                        ProductGroupName = call.Store.DictionaryValue("productGroups", "Code", p.Str("ProductGroup"), "Name"),
                         Status = p.Str("Status"),
                         IsFavourite = true,
                         Path = (string)null,
@@ -88,11 +88,6 @@ namespace Server
                     }).ToList(),
                 };
             });
-        }
-
-        private static string DictionaryName(Store store, string dictionary, string code)
-        {
-            return store.Dictionary(dictionary).Objects().FirstOrDefault(x => Json.Same(x.Str("Code"), code))?.Str("Name");
         }
     }
 }

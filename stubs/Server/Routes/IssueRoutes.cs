@@ -66,7 +66,7 @@ namespace Server
 
         private static object AddIssue(RouteCall call, bool internalRoute)
         {
-            var product = Visible(call, call["id"]);
+            var product = ProductRoutes.Visible(call, call["id"]);
             if (product == null) return Failed("Installation " + call["id"] + " not found");
 
             // The app escapes the texts once before form-encoding them (the external route leaves qrCodeRaw as it is).
@@ -76,7 +76,7 @@ namespace Server
             if (internalRoute) raw = Uri.UnescapeDataString(raw);
 
             var externallyVisible = Json.Same(call["isExternallyVisible"], "true");
-            if (internalRoute && externallyVisible && !Rights(call.User, product.Str("SiteId")).Contains("SET_EXTERNAL_VISIBILITY"))
+            if (internalRoute && externallyVisible && !ProductRoutes.Privileges(call.User, product.Str("SiteId")).Contains("SET_EXTERNAL_VISIBILITY"))
             {
                 return new JsonObject
                 {
@@ -104,7 +104,7 @@ namespace Server
 
         private static object ListIssues(RouteCall call)
         {
-            var product = Visible(call, call["id"]);
+            var product = ProductRoutes.Visible(call, call["id"]);
             if (product == null) return new JsonObject { ["Code"] = "1", ["Description"] = "Installation " + call["id"] + " not found", ["Items"] = new JsonArray() };
             var items = new JsonArray();
             foreach (var issue in call.Store.Section("issues").Objects()
@@ -120,7 +120,7 @@ namespace Server
         private static object IssueDetails(RouteCall call)
         {
             var issue = call.Store.Find("issues", "Id", call["id"]);
-            if (issue == null || Visible(call, issue.Str("InstallationId")) == null || !MaySee(call, issue))
+            if (issue == null || ProductRoutes.Visible(call, issue.Str("InstallationId")) == null || !MaySee(call, issue))
                 return new JsonObject { ["Code"] = "1", ["Description"] = "Issue " + call["id"] + " not found" };
             var messages = new JsonArray();
             foreach (var message in issue["Messages"].Objects())
@@ -151,7 +151,7 @@ namespace Server
                 ["UserFirstName"] = first,
                 ["UserLastName"] = last,
                 ["UserFullName"] = user == null ? issue.Str("UserEmail") : (first + " " + last).Trim(),
-                ["AttachmentsCount"] = Attachments(call, issue).Count().ToString(CultureInfo.InvariantCulture),
+                ["AttachmentsCount"] = SiteRoutes.Documents(call, "InstallationIssue", issue.Str("Id")).Count().ToString(CultureInfo.InvariantCulture),
                 ["MessagesCount"] = issue["Messages"].Objects().Count().ToString(CultureInfo.InvariantCulture),
                 ["IsForCase"] = issue.Bool("IsForCase") ? "true" : "false",
                 ["IsExternallyVisible"] = issue.Bool("IsExternallyVisible") ? "true" : "false",
@@ -163,7 +163,7 @@ namespace Server
         {
             var store = call.Store;
             var site = store.FindSite(product.Str("SiteId"));
-            var rights = Rights(call.User, product.Str("SiteId"));
+            var rights = ProductRoutes.Privileges(call.User, product.Str("SiteId"));
             return new JsonObject
             {
                 ["TypeCode"] = product.Str("TypeCode"),
@@ -173,17 +173,17 @@ namespace Server
                 ["SiteAddress"] = site == null ? null : site.Str("Address") + ", " + site.Str("ZipCode") + " " + site.Str("City"),
                 ["IsFactoryContainer"] = false,
                 ["SerialNumber"] = product.Str("SerialNumber"),
-                ["Status"] = DictionaryValue(store, "installationStatuses", "Key", product.Str("Status"), "Value"),
+                ["Status"] = store.DictionaryValue("installationStatuses", "Key", product.Str("Status"), "Value"),
                 ["Quantity"] = "1",
                 ["Description"] = product.Str("Description"),
                 ["Key"] = product.Str("InstallationId"),
                 ["CountryCode"] = site?.Str("CountryCode"),
                 ["CategoryCode"] = product.Str("CategoryCode"),
-                ["CategoryName"] = DictionaryValue(store, "categories", "Code", product.Str("CategoryCode"), "Name"),
+                ["CategoryName"] = store.DictionaryValue("categories", "Code", product.Str("CategoryCode"), "Name"),
                 ["Cid"] = product.Str("Cid"),
                 ["ProductName"] = product.Str("ProductName"),
                 ["ProductGroup"] = product.Str("ProductGroup"),
-                ["ProductGroupName"] = DictionaryValue(store, "productGroups", "Code", product.Str("ProductGroup"), "Name"),
+                ["ProductGroupName"] = store.DictionaryValue("productGroups", "Code", product.Str("ProductGroup"), "Name"),
                 ["CustomerTag"] = product.Str("CustomerTag"),
                 ["GlobalId"] = product.Str("InstallationId"),
                 ["HasDetailsAccess"] = "true",
@@ -197,41 +197,10 @@ namespace Server
             };
         }
 
-        /// <summary>The product if the caller may see it: internal users see all, external users those of their sites or list.</summary>
-        private static JsonObject Visible(RouteCall call, string installationId)
-        {
-            var product = call.Store.FindProduct(installationId);
-            if (product == null || call.User.Bool("Internal")) return product;
-            var mine = call.User["Sites"].Strings().Contains(product.Str("SiteId")) || call.User["Products"].Strings().Contains(product.Str("InstallationId"));
-            return mine ? product : null;
-        }
-
         /// <summary>Internal users see every issue; external users the externally visible ones and their own.</summary>
         private static bool MaySee(RouteCall call, JsonObject issue)
         {
             return call.User.Bool("Internal") || issue.Bool("IsExternallyVisible") || Json.Same(issue.Str("UserEmail"), call.Email);
-        }
-
-        private static IEnumerable<JsonObject> Attachments(RouteCall call, JsonObject issue)
-        {
-            var internalUser = call.User.Bool("Internal");
-            return call.Store.Section("documents").Objects()
-                .Where(d => d.Str("OwnerType") == "InstallationIssue" && Json.Same(d.Str("OwnerId"), issue.Str("Id")))
-                .Where(d => internalUser || d.Bool("IsExternallyVisible"));
-        }
-
-        /// <summary>The privilege codes of a user on a site ("*" holds an internal user's rights everywhere).</summary>
-        private static List<string> Rights(JsonObject user, string siteId)
-        {
-            var all = user?["Privileges"] as JsonObject;
-            if (all == null) return new List<string>();
-            if (siteId != null && all[siteId] != null) return all[siteId].Strings();
-            return all["*"].Strings();
-        }
-
-        private static string DictionaryValue(Store store, string dictionary, string keyField, string key, string valueField)
-        {
-            return store.Dictionary(dictionary).Objects().FirstOrDefault(x => x.Str(keyField) == key)?.Str(valueField);
         }
 
         /// <summary>A JSON array of strings sent as form text ("" = none).</summary>

@@ -136,8 +136,8 @@ namespace Server
                     .Where(x => keyword.Length > 0 && (Contains(x.Str("Cid"), keyword) || Contains(x.Str("ProductName"), keyword)))
                     .Select(x =>
                     {
-                        var group = GroupName(call.Store, x.Str("ProductGroup"));
-                        var category = CategoryName(call.Store, x.Str("CategoryCode"));
+                        var group = call.Store.DictionaryValue("productGroups", "Code", x.Str("ProductGroup"), "Name") ?? "";
+                        var category = call.Store.DictionaryValue("categories", "Code", x.Str("CategoryCode"), "Name") ?? "";
                         return (JsonNode)new JsonObject
                         {
                             ["Cid"] = x.Str("Cid"),
@@ -177,7 +177,7 @@ namespace Server
 
         private static JsonObject Hit(RouteCall call, string serial, string cid, string date, string installationId, string hasAccess)
         {
-            var catalogue = call.Store.Dictionary("productCatalogue").Objects().FirstOrDefault(x => Json.Same(x.Str("Cid"), cid));
+            var catalogue = call.Store.DictionaryEntry("productCatalogue", "Cid", cid);
             return new JsonObject
             {
                 ["Cid"] = cid,
@@ -185,7 +185,7 @@ namespace Server
                 ["InstallationId"] = installationId,
                 ["ManufacturingDate"] = string.IsNullOrEmpty(date) ? "-" : date.Substring(0, Math.Min(4, date.Length)),
                 ["ProductName"] = catalogue?.Str("ProductName") ?? "",
-                ["ProductType"] = CategoryName(call.Store, catalogue?.Str("CategoryCode")),
+                ["ProductType"] = call.Store.DictionaryValue("categories", "Code", catalogue?.Str("CategoryCode"), "Name") ?? "",
                 ["SerialNumber"] = serial,
             };
         }
@@ -213,10 +213,10 @@ namespace Server
             JsonObject category;
             if (!string.IsNullOrEmpty(cid))
             {
-                catalogue = call.Store.Dictionary("productCatalogue").Objects().FirstOrDefault(x => Json.Same(x.Str("Cid"), cid));
+                catalogue = call.Store.DictionaryEntry("productCatalogue", "Cid", cid);
                 if (catalogue == null)
                     return "Unknown product CID " + cid;
-                category = call.Store.Dictionary("categories").Objects().FirstOrDefault(x => x.Str("Code") == catalogue.Str("CategoryCode"));
+                category = call.Store.DictionaryEntry("categories", "Code", catalogue.Str("CategoryCode"));
             }
             else
             {
@@ -247,7 +247,7 @@ namespace Server
         private static JsonObject RegistrationOf(RouteCall call, JsonObject product, JsonObject site, string sreId, string comment)
         {
             var id = call.Store.NextId("productRegistrations", "RegistrationId");
-            var category = call.Store.Dictionary("categories").Objects().FirstOrDefault(x => x.Str("Code") == product.Str("CategoryCode"));
+            var category = call.Store.DictionaryEntry("categories", "Code", product.Str("CategoryCode"));
             var registration = new JsonObject
             {
                 ["RegistrationId"] = int.Parse(id),
@@ -404,12 +404,6 @@ namespace Server
             ["MatId"] = 0, ["SiteId"] = 0, ["RegistrationStatus"] = "INV", ["StatusText"] = "ERROR", ["Status"] = "ERROR",
             ["CodeText"] = "NOT_REGISTERED", ["Description"] = description, ["Code"] = "1",
         };
-
-        private static string GroupName(Store store, string code) =>
-            store.Dictionary("productGroups").Objects().FirstOrDefault(x => Json.Same(x.Str("Code"), code))?.Str("Name") ?? "";
-
-        private static string CategoryName(Store store, string code) =>
-            store.Dictionary("categories").Objects().FirstOrDefault(x => Json.Same(x.Str("Code"), code))?.Str("Name") ?? "";
 
         private static bool Contains(string value, string text) =>
             value != null && value.IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0;

@@ -7,7 +7,6 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Builder;
@@ -188,14 +187,14 @@ namespace Server
                 var items = new JsonArray();
                 if (product != null)
                 {
-                    foreach (var document in Documents(call, "Installation", call["id"]))
+                    foreach (var document in SiteRoutes.Documents(call, "Installation", call["id"]))
                     {
                         items.Add(new JsonObject
                         {
                             ["SiteId"] = product.Str("SiteId"),
                             ["Id"] = document.Str("Id"),
                             ["Name"] = document.Str("Name"),
-                            ["Size"] = Size(call.Store, document),
+                            ["Size"] = SiteRoutes.SizeOf(call.Store, document),
                             ["FileCategory"] = document.Str("FileCategory"),
                             ["FileCreationDate"] = document.Str("CreationDate"),
                             ["FileUpdateDate"] = document.Str("UpdateDate"),
@@ -206,19 +205,17 @@ namespace Server
             });
         }
 
-        /// <summary>The product if the caller may see it: internal users see all, external users those of their sites or list.</summary>
-        private static JsonObject Visible(RouteCall call, string installationId)
+        /// <summary>The product if the caller may see it (SiteProductRoutes.MaySee), else null.</summary>
+        internal static JsonObject Visible(RouteCall call, string installationId)
         {
             var product = call.Store.FindProduct(installationId);
-            if (product == null || call.User.Bool("Internal")) return product;
-            var mine = call.User["Sites"].Strings().Contains(product.Str("SiteId")) || call.User["Products"].Strings().Contains(installationId);
-            return mine ? product : null;
+            return product != null && SiteProductRoutes.MaySee(call, product) ? product : null;
         }
 
         /// <summary>The privilege codes of a user on a site ("*" holds an internal user's rights everywhere).</summary>
-        private static List<string> Privileges(JsonObject user, string siteId)
+        internal static List<string> Privileges(JsonObject user, string siteId)
         {
-            var all = user["Privileges"] as JsonObject;
+            var all = user?["Privileges"] as JsonObject;
             if (all == null) return new List<string>();
             if (siteId != null && all[siteId] != null) return all[siteId].Strings();
             return all["*"].Strings();
@@ -240,12 +237,12 @@ namespace Server
                 ["ProductName"] = product.Str("ProductName"),
                 ["TypeCode"] = product.Str("TypeCode"),
                 ["CategoryCode"] = product.Str("CategoryCode"),
-                ["CategoryName"] = Name(store, "categories", product.Str("CategoryCode")),
+                ["CategoryName"] = store.DictionaryValue("categories", "Code", product.Str("CategoryCode"), "Name"),
                 ["ProductGroup"] = product.Str("ProductGroup"),
-                ["ProductGroupName"] = Name(store, "productGroups", product.Str("ProductGroup")),
+                ["ProductGroupName"] = store.DictionaryValue("productGroups", "Code", product.Str("ProductGroup"), "Name"),
                 ["SerialNumber"] = product.Str("SerialNumber"),
                 ["Status"] = product.Str("Status"),
-                ["StatusName"] = Value(store, "installationStatuses", product.Str("Status")),
+                ["StatusName"] = store.DictionaryValue("installationStatuses", "Key", product.Str("Status"), "Value"),
                 ["Manufacturer"] = product.Str("Manufacturer"),
                 ["DeliveryDate"] = product.Str("DeliveryDate"),
                 ["ManufacturingDate"] = product.Str("ManufacturingDate"),
@@ -273,9 +270,9 @@ namespace Server
                 ["Description"] = product.Str("Description"),
                 ["TypeCode"] = product.Str("TypeCode"),
                 ["CategoryCode"] = product.Str("CategoryCode"),
-                ["ProductGroupName"] = Name(store, "productGroups", product.Str("ProductGroup")),
+                ["ProductGroupName"] = store.DictionaryValue("productGroups", "Code", product.Str("ProductGroup"), "Name"),
                 ["SerialNumber"] = product.Str("SerialNumber"),
-                ["Status"] = Value(store, "installationStatuses", product.Str("Status")),
+                ["Status"] = store.DictionaryValue("installationStatuses", "Key", product.Str("Status"), "Value"),
                 ["DRAVEVIOManufacturer"] = product.Str("Manufacturer"),
                 ["DeliveryDate"] = product.Str("DeliveryDate"),
                 ["CommisioningDate"] = product.Str("CommissioningDate"),
@@ -329,13 +326,13 @@ namespace Server
 
             var cid = call.Form?["productCid"].ToString();
             var serial = call.Form?["serialNumber"].ToString();
-            var catalogue = store.Dictionary("productCatalogue").Objects().FirstOrDefault(x => Json.Same(x.Str("Cid"), cid));
+            var catalogue = store.DictionaryEntry("productCatalogue", "Cid", cid);
             // Without a CID the product is named by a product group and one of its categories (NewProductInternal); a
             // pair that does not belong together fails as the database does, with no unit for the material.
             JsonObject category = null;
             if (catalogue == null && string.IsNullOrEmpty(cid))
             {
-                category = store.Dictionary("categories").Objects().FirstOrDefault(x => Json.Same(x.Str("Code"), call.Form?["categoryCode"].ToString()));
+                category = store.DictionaryEntry("categories", "Code", call.Form?["categoryCode"].ToString());
                 if (category == null || !Json.Same(category.Str("ProductGroup"), call.Form?["productGroup"].ToString()))
                     return Added(null, "ERROR", "ORA-01400: cannot insert NULL into (\"SERVIS\".\"MATERIALS\".\"MAT_DBU_UNIT\")");
             }
@@ -413,34 +410,11 @@ namespace Server
             return new JsonObject { ["Code"] = code, ["Description"] = description };
         }
 
-        private static IEnumerable<JsonObject> Documents(RouteCall call, string ownerType, string ownerId)
-        {
-            var internalUser = call.User.Bool("Internal");
-            return call.Store.Section("documents").Objects()
-                .Where(x => x.Str("OwnerType") == ownerType && x.Str("OwnerId") == ownerId && (internalUser || x.Bool("IsExternallyVisible")));
-        }
-
-        private static string Size(Store store, JsonObject document)
-        {
-            var path = store.FilePath(document.Str("File") ?? "");
-            return File.Exists(path) ? new FileInfo(path).Length.ToString(CultureInfo.InvariantCulture) : "0";
-        }
-
-        private static string Name(Store store, string dictionary, string code)
-        {
-            return store.Dictionary(dictionary).Objects().FirstOrDefault(x => x.Str("Code") == code)?.Str("Name");
-        }
-
-        private static string Value(Store store, string dictionary, string key)
-        {
-            return store.Dictionary(dictionary).Objects().FirstOrDefault(x => x.Str("Key") == key)?.Str("Value");
-        }
-
         private static string FullName(Store store, string email)
         {
             var user = store.FindUser(email);
             if (user != null) return (user.Str("Name") + " " + user.Str("LastName")).Trim();
-            return store.Dictionary("people").Objects().FirstOrDefault(x => Json.Same(x.Str("Email"), email))?.Str("FullName") ?? email;
+            return store.DictionaryValue("people", "Email", email, "FullName") ?? email;
         }
     }
 }

@@ -18,14 +18,8 @@ namespace Server
 {
     public static class ServiceRoutes
     {
-        // DocumentService.DocumentTypeInternal: the idType numbers of the attachment routes.
         /// <summary>Where uploaded files go (one folder per server process; data.json's files stay untouched).</summary>
         private static readonly string UploadDirectory = Path.Combine(Path.GetTempPath(), "altavel-server-uploads-" + Environment.ProcessId);
-
-        private static readonly string[] OwnerTypes =
-        {
-            "Site", "ServiceContract", "Installation", "ServiceEvent", "Project", "RecommendedService", "InstallationIssue",
-        };
 
         public static void Map(WebApplication app, Store store)
         {
@@ -117,7 +111,7 @@ namespace Server
                         ServiceDate = se.Str("Date"),
                         ServiceType = TypeName(call.Store, se.Str("TypeCode")),
                         ServiceCid = product.Str("Cid"),
-                        ServiceEngineer = Person(call.Store, se.Str("ServiceEngineerId"))?.Str("FullName") ?? "",
+                        ServiceEngineer = call.Store.DictionaryValue("people", "Id", se.Str("ServiceEngineerId"), "FullName") ?? "",
                         ServiceOrder = se.Str("OrderNumber"),
                         PaymentType = Name(call.Store, "paymentTypes", se.Str("PaymentCode")),
                         ServiceReport = se.Str("Report"),
@@ -173,7 +167,7 @@ namespace Server
                 if (refusal != null) return refusal;
                 if (!call.Store.Dictionary("paymentTypes").Objects().Any(x => x.Str("Key") == call["paymentCode"]))
                     return Refused("Unknown payment type " + call["paymentCode"]);
-                if (Person(call.Store, call["serviceEngineerId"]) == null)
+                if (call.Store.DictionaryEntry("people", "Id", call["serviceEngineerId"]) == null)
                     return Refused("Unknown service engineer " + call["serviceEngineerId"]);
                 if (!ForCid(call.Store.Dictionary("problemTypes"), product.Str("Cid")).Any(x => x.Str("Key") == call["problemTypeCode"]))
                     return Refused("Problem type " + call["problemTypeCode"] + " does not apply to " + product.Str("Cid"));
@@ -292,7 +286,7 @@ namespace Server
                         TypeCode = se.Str("TypeCode"),
                         Payment = Name(call.Store, "paymentTypes", se.Str("PaymentCode")),
                         PaymentCode = se.Str("PaymentCode"),
-                        ServiceEngineer = Person(call.Store, se.Str("ServiceEngineerId"))?.Str("FullName") ?? "",
+                        ServiceEngineer = call.Store.DictionaryValue("people", "Id", se.Str("ServiceEngineerId"), "FullName") ?? "",
                         Cid = product?.Str("Cid"),
                         ServiceName = product?.Str("ProductName"),
                         ServiceHours = se.Str("ServiceHours"),
@@ -300,7 +294,7 @@ namespace Server
                         Report = se.Str("Report"),
                         ProblemType = Name(call.Store, "problemTypes", se.Str("ProblemTypeCode")),
                         ProblemTypeCode = se.Str("ProblemTypeCode"),
-                        DocumentCount = Documents(call, "ServiceEvent", se.Str("Id")).Count().ToString(CultureInfo.InvariantCulture),
+                        DocumentCount = SiteRoutes.Documents(call, "ServiceEvent", se.Str("Id")).Count().ToString(CultureInfo.InvariantCulture),
                         ContractId = se.Str("ContractNumber"),
                         ContractName = agreement?.Str("Description") ?? "",
                         IsExternallyVisible = se.Bool("IsExternallyVisible") ? "true" : "false",
@@ -356,7 +350,7 @@ namespace Server
                         Cid = p.Str("Cid"),
                         ProductName = p.Str("ProductName"),
                         CategoryCode = p.Str("CategoryCode"),
-                        CategoryName = call.Store.Dictionary("categories").Objects().FirstOrDefault(c => c.Str("Code") == p.Str("CategoryCode"))?.Str("Name"),
+                        CategoryName = call.Store.DictionaryValue("categories", "Code", p.Str("CategoryCode"), "Name"),
                     }).ToList();
                 return new { Code = 2, Description = "", Items = items };
             });
@@ -385,7 +379,7 @@ namespace Server
             // multipart: email, isLocalId, description, isExternallyVisible, file.
             store.Route("servis-files-uploadAttachmentFiles", "/", call =>
             {
-                var ownerType = OwnerType(call["idType"]);
+                var ownerType = SiteRoutes.OwnerType(call["idType"]);
                 var file = call.Form?.Files.FirstOrDefault();
                 if (ownerType == null || file == null || file.Length == 0)
                     return new { Code = 0, CodeText = "ERROR", Status = 2, StatusText = "ERROR", Description = "Expected an idType and a file" };
@@ -506,37 +500,18 @@ namespace Server
 
         // ---- reading the store ----
 
-        private static string OwnerType(string idType)
-        {
-            return int.TryParse(idType, NumberStyles.Integer, CultureInfo.InvariantCulture, out var n) && n >= 0 && n < OwnerTypes.Length ? OwnerTypes[n] : null;
-        }
-
-        private static IEnumerable<JsonObject> Documents(RouteCall call, string ownerType, string ownerId)
-        {
-            var external = !call.User.Bool("Internal");
-            return call.Store.Section("documents").Objects()
-                .Where(d => d.Str("OwnerType") == ownerType && Json.Same(d.Str("OwnerId"), ownerId))
-                .Where(d => !external || d.Bool("IsExternallyVisible"));
-        }
-
         /// <summary>RecommendedService.Attachment / ServiceEvent.Attachment of the external lists.</summary>
         private static List<object> Attachments(RouteCall call, string ownerType, string ownerId)
         {
-            return Documents(call, ownerType, ownerId).Select(d => (object)new
+            return SiteRoutes.Documents(call, ownerType, ownerId).Select(d => (object)new
             {
                 CreationDate = d.Str("CreationDate"),
                 FileCategory = d.Str("FileCategory"),
                 Id = d.Str("Id"),
                 LastModificationDate = d.Str("UpdateDate"),
                 Name = d.Str("Name"),
-                Size = Length(call.Store, d).ToString(CultureInfo.InvariantCulture),
+                Size = SiteRoutes.SizeOf(call.Store, d),
             }).ToList();
-        }
-
-        private static long Length(Store store, JsonObject document)
-        {
-            var path = document.Str("File") == null ? null : store.FilePath(document.Str("File"));
-            return path != null && File.Exists(path) ? new FileInfo(path).Length : 0;
         }
 
         /// <summary>Entries of a per-CID dictionary: those for every CID (no Cids) and those naming this one.</summary>
@@ -547,18 +522,13 @@ namespace Server
 
         private static string Name(Store store, string dictionary, string key)
         {
-            return store.Dictionary(dictionary).Objects().FirstOrDefault(x => x.Str("Key") == key)?.Str("Value") ?? key ?? "";
+            return store.DictionaryValue(dictionary, "Key", key, "Value") ?? key ?? "";
         }
 
         /// <summary>A service type's name; services a customer registered have no type ("User service").</summary>
         private static string TypeName(Store store, string code)
         {
             return string.IsNullOrEmpty(code) ? "User service" : Name(store, "serviceTypes", code);
-        }
-
-        private static JsonObject Person(Store store, string id)
-        {
-            return id == null ? null : store.Dictionary("people").Objects().FirstOrDefault(p => p.Str("Id") == id);
         }
 
         private static IEnumerable<JsonObject> Page(List<JsonObject> all, RouteCall call)

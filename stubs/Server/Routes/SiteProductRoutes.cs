@@ -74,7 +74,7 @@ namespace Server
                         ServisId = p.Str("InstallationId"),
                         Cid = p.Str("Cid"),
                         ProductName = p.Str("ProductName"),
-                        CategoryName = SiteRoutes.NameOf(call.Store.Dictionary("categories"), "Code", p.Str("CategoryCode"), "Name"),
+                        CategoryName = call.Store.DictionaryValue("categories", "Code", p.Str("CategoryCode"), "Name"),
                         SerialNumber = p.Str("SerialNumber"),
                         IsFavorite = favourites.Contains(p.Str("InstallationId")),
                         IsDownloaded = false,
@@ -86,7 +86,8 @@ namespace Server
             store.Route("myib-route", "/Installation.svc/favourite/delete/{id}", call => SiteRoutes.Favourite(call, "FavouriteProducts", call.Store.FindProduct(call["id"]) != null, false));
         }
 
-        private static bool MaySee(RouteCall call, JsonObject product)
+        /// <summary>Internal users see every product; external users those of their sites and their own.</summary>
+        internal static bool MaySee(RouteCall call, JsonObject product)
         {
             return call.User.Bool("Internal")
                    || call.User["Sites"].Strings().Contains(product.Str("SiteId"))
@@ -105,12 +106,12 @@ namespace Server
         private static object Product(Store store, JsonObject p)
         {
             var site = store.FindSite(p.Str("SiteId"));
-            var group = store.Dictionary("productGroups").Objects().FirstOrDefault(g => g.Str("Code") == p.Str("ProductGroup"));
+            var group = store.DictionaryEntry("productGroups", "Code", p.Str("ProductGroup"));
             return new
             {
                 MatServisId = p.Str("InstallationId"),
                 MatSerialNumber = p.Str("SerialNumber"),
-                MatStatusName = SiteRoutes.NameOf(store.Dictionary("installationStatuses"), "Key", p.Str("Status"), "Value"),
+                MatStatusName = store.DictionaryValue("installationStatuses", "Key", p.Str("Status"), "Value"),
                 CID = p.Str("Cid"),
                 ProductName = p.Str("ProductName"),
                 DBUName = group?.Str("BusinessUnit"),

@@ -332,9 +332,9 @@ namespace Server
                 var products = call.Store.Section("products").Objects().Where(p => p.Str("SiteId") == call["siteId"]).ToList();
                 return new
                 {
-                    Categories = Group(products, "CategoryCode", code => NameOf(call.Store.Dictionary("categories"), "Code", code, "Name")),
-                    Pgs = Group(products, "ProductGroup", code => NameOf(call.Store.Dictionary("productGroups"), "Code", code, "Name")),
-                    Products = Group(products, "Cid", cid => NameOf(call.Store.Dictionary("productCatalogue"), "Cid", cid, "ProductName")),
+                    Categories = Group(products, "CategoryCode", code => call.Store.DictionaryValue("categories", "Code", code, "Name")),
+                    Pgs = Group(products, "ProductGroup", code => call.Store.DictionaryValue("productGroups", "Code", code, "Name")),
+                    Products = Group(products, "Cid", cid => call.Store.DictionaryValue("productCatalogue", "Cid", cid, "ProductName")),
                 };
             });
 
@@ -403,7 +403,7 @@ namespace Server
                         Node = l.Str("Node"),
                         Name = l.Str("Name"),
                         TypeCode = l.Str("TypeCode"),
-                        TypeName = NameOf(call.Store.Dictionary("locationTypes"), "Key", l.Str("TypeCode"), "Value"),
+                        TypeName = call.Store.DictionaryValue("locationTypes", "Key", l.Str("TypeCode"), "Value"),
                         ParentLocationId = (long)Number(l.Str("ParentLocationId")),
                         Latitude = l.Num("Latitude"),
                         Longitude = l.Num("Longitude"),
@@ -433,7 +433,7 @@ namespace Server
                         LocalName = location.Str("LocalName"),
                         CustomerName = location.Str("CustomerName"),
                         TypeCode = location.Str("TypeCode"),
-                        TypeName = NameOf(call.Store.Dictionary("locationTypes"), "Key", location.Str("TypeCode"), "Value"),
+                        TypeName = call.Store.DictionaryValue("locationTypes", "Key", location.Str("TypeCode"), "Value"),
                         ParentLocationId = (long)Number(location.Str("ParentLocationId")),
                         SiteTypeName = site?.Str("SiteType"),
                         Latitude = location.Num("Latitude"),
@@ -464,7 +464,7 @@ namespace Server
                         Cid = p.Str("Cid"),
                         SerialNumber = p.Str("SerialNumber"),
                         ProductName = p.Str("ProductName"),
-                        CategoryName = NameOf(call.Store.Dictionary("categories"), "Code", p.Str("CategoryCode"), "Name"),
+                        CategoryName = call.Store.DictionaryValue("categories", "Code", p.Str("CategoryCode"), "Name"),
                         HasSubInstallations = products.Any(c => c.Str("ParentInstallationId") == p.Str("InstallationId")),
                     }).ToList(),
                 };
@@ -475,17 +475,14 @@ namespace Server
             // DocumentInternalOutput: the documents of one owner (idType = DocumentTypeInternal).
             store.Route("servis-files-getAttachmentFile", "/", call =>
             {
-                int type = (int)Number(call["idType"]);
-                var ownerType = type >= 0 && type < OwnerTypes.Length ? OwnerTypes[type] : null;
-                var items = Documents(call)
-                    .Where(d => d.Str("OwnerType") == ownerType && d.Str("OwnerId") == call["id"])
+                var items = Documents(call, OwnerType(call["idType"]), call["id"])
                     .Select(d => new
                     {
                         Id = d.Str("Id"),
                         FileName = d.Str("Name"),
                         Length = SizeOf(call.Store, d),
                         FileCategory = d.Str("FileCategory"),
-                        FileCategoryName = NameOf(call.Store.Dictionary("fileCategories"), "Key", d.Str("FileCategory"), "Value"),
+                        FileCategoryName = call.Store.DictionaryValue("fileCategories", "Key", d.Str("FileCategory"), "Value"),
                         FileCreationDate = d.Str("CreationDate"),
                         FileUpdateDate = d.Str("UpdateDate"),
                         IsExternallyVisible = d.Bool("IsExternallyVisible") ? "true" : "false",
@@ -531,7 +528,20 @@ namespace Server
             return call.Store.Section("documents").Objects().Where(d => call.User.Bool("Internal") || d.Bool("IsExternallyVisible"));
         }
 
-        private static string SizeOf(Store store, JsonObject document)
+        /// <summary>The documents of one owner (e.g. "Installation", its id) that the caller may see.</summary>
+        internal static IEnumerable<JsonObject> Documents(RouteCall call, string ownerType, string ownerId)
+        {
+            return Documents(call).Where(d => d.Str("OwnerType") == ownerType && Json.Same(d.Str("OwnerId"), ownerId));
+        }
+
+        /// <summary>The owner type an idType number names (DocumentService.DocumentTypeInternal), or null.</summary>
+        internal static string OwnerType(string idType)
+        {
+            return int.TryParse(idType, NumberStyles.Integer, CultureInfo.InvariantCulture, out var n) && n >= 0 && n < OwnerTypes.Length ? OwnerTypes[n] : null;
+        }
+
+        /// <summary>The size in bytes of a document's file ("0" when it has none).</summary>
+        internal static string SizeOf(Store store, JsonObject document)
         {
             var path = document.Str("File") == null ? null : store.FilePath(document.Str("File"));
             return path != null && System.IO.File.Exists(path) ? new System.IO.FileInfo(path).Length.ToString(CultureInfo.InvariantCulture) : "0";
@@ -598,11 +608,6 @@ namespace Server
                 .Select(g => (object)new { Id = g.Key, Name = name(g.Key) ?? g.Key, Count = g.Count(), Quantity = g.Count() }).ToList();
         }
 
-        internal static string NameOf(JsonArray list, string keyField, string key, string nameField)
-        {
-            return list.Objects().FirstOrDefault(x => x.Str(keyField) == key)?.Str(nameField);
-        }
-
         /// <summary>The location a site stands for (its location without a parent).</summary>
         private static JsonObject RootLocation(Store store, JsonObject site)
         {
@@ -630,7 +635,7 @@ namespace Server
                 Name = location.Str("Name"),
                 CustomerName = location.Str("CustomerName"),
                 Type = location.Str("TypeCode"),
-                TypeName = NameOf(store.Dictionary("locationTypes"), "Key", location.Str("TypeCode"), "Value"),
+                TypeName = store.DictionaryValue("locationTypes", "Key", location.Str("TypeCode"), "Value"),
                 Level = level.ToString(CultureInfo.InvariantCulture),
                 HasInstalls = store.Section("products").Objects().Any(p => p.Str("LocationId") == location.Str("Id")) ? "Y" : "N",
                 Locations = store.Section("locations").Objects().Where(l => l.Str("ParentLocationId") == location.Str("Id"))
