@@ -185,19 +185,27 @@ namespace altavel.Tests
             phone.Tap("button: Register new site");
             phone.Answer("Ok");
             phone.Tap("tap: Wawel Boiler Room");
+            Assert.Contains("tap: Site | * | Wawel Boiler Room", phone.Screen);
             var serial = phone.Screen.Split('\n').SkipWhile(x => !x.Contains("label: Serial number")).First(x => x.Contains("] entry"));
             phone.Do($"type {serial.Substring(1, serial.IndexOf(']') - 1)} AVM3-2022-20817");
             phone.Tap("tap: <ico_findfc.png>");
             phone.Tap("button: Save product");
+            Assert.Contains("is waiting for approval", phone.Screen);
             phone.Answer("Ok");
 
-            phone.Tap("Pending registrations");
-            Assert.Contains("> MyActivitiesPage", phone.Screen);
+            // The product registered the phone's pending site with it: both wait for approval on the server.
             string siteId;
             lock (_fixture.Server.Store.Sync)
             {
-                siteId = _fixture.Server.Store.Find("sites", "Name", "Wawel Boiler Room").Str("ServisId");
+                var site = _fixture.Server.Store.Find("sites", "Name", "Wawel Boiler Room");
+                siteId = site.Str("ServisId");
+                Assert.False(site.Bool("IsApproved"));
+                Assert.Equal("PEN", _fixture.Server.Store.Find("siteRegistrations", "SiteId", siteId).Str("Status"));
+                Assert.Contains(_fixture.Server.Store.Section("products").Objects(), x => x.Str("SerialNumber") == "AVM3-2022-20817" && x.Str("SiteId") == siteId);
             }
+
+            phone.Tap("Pending registrations");
+            Assert.Contains("> MyActivitiesPage", phone.Screen);
             Assert.Contains($"row: Site Name: Wawel Boiler Room | ID: {siteId} | Pending", phone.Screen);
             phone.Tap("tap: <dravevio_object_32_white.svg> | Products");
             Assert.Contains($"row: S/N: AVM3-2022-20817 | Category: Low voltage motors | Reg Date: {DateTime.Today:yyyy-MM-dd} | Pending", phone.Screen);

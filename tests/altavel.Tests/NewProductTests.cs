@@ -104,7 +104,10 @@ namespace altavel.Tests
             Assert.Contains("label: AV-Drive 580, 5.5 kW, 400 V", phone.Screen);
             Assert.Equal("2023", EntryAfter(phone, "label: Production year"));
             phone.Tap("tap: Site");
+            Assert.Contains("> SitesListPage", phone.Screen);
             phone.Tap("tap: Katowice Distribution Centre");
+            Assert.Contains("> NewProductPage", phone.Screen);
+            Assert.Contains("tap: Site | * | Katowice Distribution Centre", phone.Screen);
             phone.Tap("button: Save product");
 
             Assert.Contains("is waiting for approval", phone.Screen);
@@ -180,35 +183,6 @@ namespace altavel.Tests
             phone.Answer("Ok");
             Assert.Contains("> NewProductPage", phone.Screen);
             Assert.Single(phone.Server.Store.Section("products").Objects(), x => x.Str("SerialNumber") == "AVD5-2021-07702");
-        }
-
-        [Fact]
-        public void A_product_on_a_site_pending_on_the_phone_registers_the_site_with_it()
-        {
-            var phone = AddProduct(Phone.ExternalUser);
-            phone.Tap("tap: Site");
-            phone.Tap("button: +");
-            phone.Do($"type {phone.Find("label: Name") + 2} Nowa Huta Works");
-            phone.Tap("tap: Country");
-            phone.Tap("item: Poland");
-            phone.Do($"type {phone.Find("label: City") + 2} Kraków");
-            phone.Do($"type {phone.Find("label: Address") + 2} Rynek Główny 1");
-            phone.Do($"type {phone.Find("label: Zip code") + 2} 31-042");
-            phone.Tap("button: Register new site");
-            phone.Answer("Ok");
-            phone.Tap("tap: Nowa Huta Works");
-            Assert.Contains("tap: Site | * | Nowa Huta Works", phone.Screen);
-
-            TypeAfter(phone, "label: Serial number", "AVD8-2024-00871");
-            phone.Tap("tap: <ico_findfc.png>");
-            phone.Tap("button: Save product");
-            Assert.Contains("is waiting for approval", phone.Screen);
-            phone.Answer("Ok");
-
-            var site = phone.Server.Store.Find("sites", "Name", "Nowa Huta Works");
-            Assert.False(site.Bool("IsApproved"));
-            Assert.Equal("PEN", phone.Server.Store.Find("siteRegistrations", "SiteId", site.Str("ServisId")).Str("Status"));
-            Assert.Contains(phone.Server.Store.Section("products").Objects(), x => x.Str("SerialNumber") == "AVD8-2024-00871" && x.Str("SiteId") == site.Str("ServisId"));
         }
 
         [Fact]

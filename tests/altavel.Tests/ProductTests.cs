@@ -217,11 +217,8 @@ namespace altavel.Tests
         [Fact]
         public void Site_privileges_decide_the_external_add_buttons()
         {
-            var phone = Open(Phone.ExternalUser, Steelworks, "700101");
-            phone.Tap("| Recommended services list");
-            Assert.Contains("button: +", phone.Screen);
-
-            phone = Open(Phone.ExternalUser, "Katowice Distribution Centre", "700301");
+            // With the privilege the "+" shows: ServiceTests adds an RS through it on 700101.
+            var phone = Open(Phone.ExternalUser, "Katowice Distribution Centre", "700301");
             phone.Tap("| Recommended services list");
             Assert.DoesNotContain("button: +", phone.Screen);
             phone.Tap("| Service events list");

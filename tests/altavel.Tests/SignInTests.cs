@@ -105,6 +105,7 @@ namespace altavel.Tests
             phone.Type("entry 'First name'", "Annette");
             phone.Type("entry 'Number'", "+48 600 100 200");
             phone.Tap("button: Save");
+            Assert.Contains("\"APP_CULTURE_INFO\": \"\\\"en-US\\\"\"", File.ReadAllText(Path.Combine(phone.DataDirectory, "preferences.json")));
             phone.Do($"pick {phone.Find("picker:")} 6");
 
             phone.Tap("button: User manual");

@@ -71,21 +71,6 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J4_select_mode_from_a_new_product_returns_the_tapped_site()
-        {
-            var phone = Phone.Start(_fixture);
-            phone.SignIn(Phone.ExternalUser);
-            phone.Tap("Add product");
-            phone.Tap("tap: Site");
-            Assert.Contains("> SitesListPage", phone.Screen);
-
-            phone.Tap("tap: Katowice Distribution Centre");
-
-            Assert.Contains("> NewProductPage", phone.Screen);
-            Assert.Contains("tap: Site | * | Katowice Distribution Centre", phone.Screen);
-        }
-
-        [Fact]
         public void J5_map_icon_shows_the_sites_as_pins_and_a_pin_opens_its_site()
         {
             var phone = Sites(Phone.ExternalUser);

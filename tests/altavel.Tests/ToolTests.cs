@@ -132,11 +132,7 @@ namespace altavel.Tests
         [Fact]
         public void Special_tools_are_for_internal_users_and_online_only()
         {
-            var external = Phone.Start(_fixture);
-            external.SignIn(Phone.ExternalUser);
-            Assert.Contains("> MenuPage", external.Screen);
-            Assert.DoesNotContain("Special tools", external.Screen);
-
+            // External users have no Special tools tile: SignInTests' external sign-in checks it.
             var phone = Phone.Start(_fixture);
             phone.SignIn(Phone.InternalUser);
             phone.Restart(offline: true);
