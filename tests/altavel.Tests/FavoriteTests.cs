@@ -176,18 +176,12 @@ namespace altavel.Tests
             phone.Tap("Add product");
             phone.Tap("tap: Site");
             phone.Tap("button: +");
-            phone.Do($"type {phone.Find("label: Name") + 2} Wawel Boiler Room");
-            phone.Tap("tap: Country");
-            phone.Tap("item: Poland");
-            phone.Do($"type {phone.Find("label: City") + 2} Kraków");
-            phone.Do($"type {phone.Find("label: Address") + 2} Rynek Główny 1");
-            phone.Do($"type {phone.Find("label: Zip code") + 2} 31-042");
+            phone.FillNewSite("Wawel Boiler Room", "Kraków", "Rynek Główny 1", "31-042");
             phone.Tap("button: Register new site");
             phone.Answer("Ok");
             phone.Tap("tap: Wawel Boiler Room");
             Assert.Contains("tap: Site | * | Wawel Boiler Room", phone.Screen);
-            var serial = phone.Screen.Split('\n').SkipWhile(x => !x.Contains("label: Serial number")).First(x => x.Contains("] entry"));
-            phone.Do($"type {serial.Substring(1, serial.IndexOf(']') - 1)} AVM3-2022-20817");
+            phone.TypeAfter("label: Serial number", "AVM3-2022-20817");
             phone.Tap("tap: <ico_findfc.png>");
             phone.Tap("button: Save product");
             Assert.Contains("is waiting for approval", phone.Screen);
@@ -219,12 +213,7 @@ namespace altavel.Tests
             // J6: the server takes the registration as pending and the app keeps it.
             phone.Tap("Sites list");
             phone.Tap("button: +");
-            phone.Do($"type {phone.Find("label: Site name") + 2} Tarnów Boiler House");
-            phone.Tap("tap: Country");
-            phone.Tap("item: Poland");
-            phone.Do($"type {phone.Find("label: City") + 2} Tarnów");
-            phone.Do($"type {phone.Find("label: Address") + 2} ul. Kwiatkowskiego 8");
-            phone.Do($"type {phone.Find("label: Operator name") + 2} Azot Tarnów S.A.");
+            phone.FillInternalSite("Tarnów Boiler House", "Tarnów", "ul. Kwiatkowskiego 8", "Azot Tarnów S.A.");
             phone.Tap("tap: Industry usage");
             phone.Tap("item: Chemicals");
             phone.Tap("button: Register site");
@@ -326,12 +315,12 @@ namespace altavel.Tests
             var start = lines.FindIndex(x => x.StartsWith("[") && x.Contains(row));
             Assert.True(start >= 0, $"'{row}' is not on the screen:\n{phone.Screen}");
             var line = lines.Skip(start + 1).First(x => x.StartsWith("[") && x.Contains("tap: <" + mark + ">"));
-            return phone.Do("tap " + line.Substring(1, line.IndexOf(']') - 1));
+            return phone.Do("tap " + TestHelpers.NumberOf(line));
         }
 
-        private Phone SignedIn(string email, bool offline = false)
+        private Phone SignedIn(string email)
         {
-            var phone = Phone.Start(_fixture, offline);
+            var phone = Phone.Start(_fixture);
             phone.SignIn(email);
             Assert.True(phone.Screen.Contains("> MenuPage"), phone.Screen);
             return phone;

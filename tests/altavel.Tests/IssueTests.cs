@@ -1,13 +1,9 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text.Json.Nodes;
 using Server;
 using SkiaSharp;
 using Xunit;
-using ZXing;
-using ZXing.Common;
 
 namespace altavel.Tests
 {
@@ -147,7 +143,7 @@ namespace altavel.Tests
             var phone = SignedIn(Phone.ExternalUser);
             phone.Tap("Report product");
             phone.Tap("button: QR / barcode");
-            phone.Do("scan " + Qr(Fan1Qr));
+            phone.Do("scan " + TestHelpers.Barcode(Fan1Qr));
             phone.Tap("S/N: AVD8-2019-00417");
             Assert.Contains("entry 'Serial number': AVD8-2019-00417", phone.Screen);
             Assert.Contains("label: Cooling fan running hours above 40000", phone.Screen);
@@ -183,7 +179,7 @@ namespace altavel.Tests
             phone.Do("menu");
             phone.Tap("Check issues");
             phone.Tap("button: QR / barcode");
-            phone.Do("scan " + Qr(PumpQr));
+            phone.Do("scan " + TestHelpers.Barcode(PumpQr));
             Assert.Contains("label: F0042 overcurrent recorded 14 times", phone.Screen);
             Assert.Contains("label: Firmware 2.14 has a known start-up issue", phone.Screen);
 
@@ -191,7 +187,7 @@ namespace altavel.Tests
             Assert.Contains("[device] Clipboard ERRORS: F0042 overcurrent recorded 14 times WARNINGS: Firmware 2.14 has a known start-up issue", phone.Printed);
 
             phone.Tap("button: QR / barcode");
-            phone.Do("scan " + Qr("AV1;SN=AVD5-2021-07702;CID=AVD580-12A7-4;Y=2021;M=CCU-24"));
+            phone.Do("scan " + TestHelpers.Barcode("AV1;SN=AVD5-2021-07702;CID=AVD580-12A7-4;Y=2021;M=CCU-24"));
             Assert.Contains("label: Issues not found.", phone.Screen);
             Assert.DoesNotContain("F0042", phone.Screen);
             Assert.DoesNotContain("Copy all", phone.Screen);
@@ -243,35 +239,12 @@ namespace altavel.Tests
             }
         }
 
-        /// <summary>A QR code image of the text (ZXing.Net writes the pixels, SkiaSharp the PNG).</summary>
-        private static string Qr(string text)
-        {
-            var pixels = new BarcodeWriterPixelData
-            {
-                Format = BarcodeFormat.QR_CODE,
-                Options = new EncodingOptions { Width = 300, Height = 300, Margin = 2 },
-            }.Write(text);
-            using var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888, SKAlphaType.Premul));
-            Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
-            return Save(bitmap, "qr-" + Guid.NewGuid().ToString("N") + ".png");
-        }
-
         /// <summary>A small picture to attach.</summary>
         private static string Image(string name)
         {
             using var bitmap = new SKBitmap(40, 30);
             bitmap.Erase(SKColors.SteelBlue);
-            return Save(bitmap, name);
-        }
-
-        private static string Save(SKBitmap bitmap, string name)
-        {
-            var folder = Path.Combine(Path.GetTempPath(), "altavel-tests", "issues-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            var path = Path.Combine(folder, name);
-            using var data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
-            File.WriteAllBytes(path, data.ToArray());
-            return path;
+            return TestHelpers.SavePng(bitmap, name);
         }
     }
 }

@@ -1,13 +1,9 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
-using System.Text.RegularExpressions;
 using Server;
 using SkiaSharp;
 using Xunit;
-using ZXing;
-using ZXing.Common;
 
 namespace altavel.Tests
 {
@@ -31,11 +27,11 @@ namespace altavel.Tests
             phone.Tap("button: QR / barcode");
             Assert.Contains("> QRScannerPage", phone.Screen);
 
-            phone.Do("scan " + QrImage("AV1;SN=AVD5-2023-05511;CID=AVD580-12A7-4;Y=2023;M=CCU-24"));
+            phone.Do("scan " + TestHelpers.Barcode("AV1;SN=AVD5-2023-05511;CID=AVD580-12A7-4;Y=2023;M=CCU-24"));
             Assert.Contains("> NewProductPage", phone.Screen);
             Assert.Contains("label: QR found", phone.Screen);
-            Assert.Equal("AVD5-2023-05511", EntryAfter(phone, "label: Serial number"));
-            Assert.Equal("2023", EntryAfter(phone, "label: Production year"));
+            Assert.Equal("AVD5-2023-05511", phone.EntryAfter("label: Serial number"));
+            Assert.Equal("2023", phone.EntryAfter("label: Production year"));
             Assert.Contains("[device] play ding.mp3", phone.Printed);
         }
 
@@ -50,7 +46,7 @@ namespace altavel.Tests
             phone.Tap("button: Take photo");
             WaitFor(phone, "button: Looks good");
             phone.Tap("button: Looks good");
-            Assert.Equal("AVD8-2024-00871", EntryAfter(phone, "label: Serial number"));
+            Assert.Equal("AVD8-2024-00871", phone.EntryAfter("label: Serial number"));
 
             phone.Tap("button: Scan serial number");
             phone.Tap("button: Take photo");
@@ -73,7 +69,7 @@ namespace altavel.Tests
 
             phone.Tap("button: Save draft");
             Assert.Contains("label: You have to fill all", phone.Screen);
-            TypeAfter(phone, "label: Serial number", "AVX-2025-00042");
+            phone.TypeAfter("label: Serial number", "AVX-2025-00042");
             phone.Tap("button: Save draft");
             phone.Answer("Ok");
             Assert.Contains("> MenuPage", phone.Screen);
@@ -82,7 +78,7 @@ namespace altavel.Tests
             phone.Tap("row: <home_myproducts.png> | Drafts");
             phone.Tap("SN: AVX-2025-00042");
             Assert.Contains("> NewProductPage", phone.Screen);
-            Assert.Equal("AVX-2025-00042", EntryAfter(phone, "label: Serial number"));
+            Assert.Equal("AVX-2025-00042", phone.EntryAfter("label: Serial number"));
 
             phone.Do("back");
             phone.Tap("tap: <delete_icon_abb.svg>");
@@ -99,10 +95,10 @@ namespace altavel.Tests
         public void External_user_registers_a_product_found_by_serial_on_a_site_and_the_site_lists_it()
         {
             var phone = AddProduct(Phone.ExternalUser);
-            TypeAfter(phone, "label: Serial number", "AVD5-2023-05511");
+            phone.TypeAfter("label: Serial number", "AVD5-2023-05511");
             phone.Tap("tap: <ico_findfc.png>");
             Assert.Contains("label: AV-Drive 580, 5.5 kW, 400 V", phone.Screen);
-            Assert.Equal("2023", EntryAfter(phone, "label: Production year"));
+            Assert.Equal("2023", phone.EntryAfter("label: Production year"));
             phone.Tap("tap: Site");
             Assert.Contains("> SitesListPage", phone.Screen);
             phone.Tap("tap: Katowice Distribution Centre");
@@ -134,12 +130,12 @@ namespace altavel.Tests
         public void Several_catalogue_hits_open_the_choice_and_Edit_offers_the_categories_allowed_for_registration()
         {
             var phone = AddProduct(Phone.ExternalUser);
-            TypeAfter(phone, "label: Serial number", "AV-2024-7731");
+            phone.TypeAfter("label: Serial number", "AV-2024-7731");
             phone.Tap("tap: <ico_findfc.png>");
             Assert.Contains("popup: ProductsInFCPopupPage", phone.Screen);
             phone.Tap("item: AV-UPS 500 kVA");
             Assert.Contains("label: AV-UPS 500 kVA", phone.Screen);
-            Assert.Equal("2024", EntryAfter(phone, "label: Production year"));
+            Assert.Equal("2024", phone.EntryAfter("label: Production year"));
 
             phone.Tap("tap: Edit");
             Assert.Contains("popup: ProductCategoriesPopupPage", phone.Screen);
@@ -153,17 +149,17 @@ namespace altavel.Tests
         {
             var phone = AddProduct(Phone.ExternalUser);
             int registrations = phone.Server.Store.Section("productRegistrations").Count;
-            TypeAfter(phone, "label: Serial number", "AVD8-2024-00871");
+            phone.TypeAfter("label: Serial number", "AVD8-2024-00871");
             phone.Tap("button: Save product");
             Assert.Contains("label: You have to fill all", phone.Screen);
 
             phone.Tap("tap: <ico_findfc.png>");
             phone.Tap("tap: Site");
             phone.Tap("tap: Steelworks Krakow");
-            TypeAfter(phone, "label: Production year", (DateTime.Now.Year + 1).ToString());
+            phone.TypeAfter("label: Production year", (DateTime.Now.Year + 1).ToString());
             phone.Tap("button: Save product");
             Assert.Contains("label: Production year is invalid", phone.Screen);
-            TypeAfter(phone, "label: Production year", "999");
+            phone.TypeAfter("label: Production year", "999");
             phone.Tap("button: Save product");
             Assert.Contains("label: Production year is invalid", phone.Screen);
             Assert.Equal(registrations, phone.Server.Store.Section("productRegistrations").Count);
@@ -173,7 +169,7 @@ namespace altavel.Tests
         public void A_product_already_on_the_site_is_refused_with_the_servers_reason_and_the_form_stays()
         {
             var phone = AddProduct(Phone.ExternalUser);
-            TypeAfter(phone, "label: Serial number", "AVD5-2021-07702");
+            phone.TypeAfter("label: Serial number", "AVD5-2021-07702");
             phone.Tap("tap: <ico_findfc.png>");
             phone.Tap("tap: Site");
             phone.Tap("tap: Katowice Distribution Centre");
@@ -226,7 +222,7 @@ namespace altavel.Tests
         {
             var phone = AddProduct(Phone.InternalUser);
             phone.Tap("button: QR / barcode");
-            phone.Do("scan " + QrImage("AV1;SN=AVU-2021-00158;CID=AVU-500K;Y=2021;M=UPS-CTRL"));
+            phone.Do("scan " + TestHelpers.Barcode("AV1;SN=AVU-2021-00158;CID=AVU-500K;Y=2021;M=UPS-CTRL"));
             Assert.Contains("entry 'Serial number': AVU-2021-00158", phone.Screen);
             Assert.Contains("entry 'Production year': 2021", phone.Screen);
             Assert.Contains("entry 'CID': AVU-500K", phone.Screen);
@@ -306,25 +302,6 @@ namespace altavel.Tests
             return phone;
         }
 
-        /// <summary>The text of the first entry after the line with the label.</summary>
-        private static string EntryAfter(Phone phone, string label)
-        {
-            var line = LinesAfter(phone, label).First(x => Regex.IsMatch(x, @"^\[\d+\] +entry"));
-            return line.Substring(line.IndexOf(": ", StringComparison.Ordinal) + 2);
-        }
-
-        private static void TypeAfter(Phone phone, string label, string text)
-        {
-            var line = LinesAfter(phone, label).First(x => Regex.IsMatch(x, @"^\[\d+\] +entry"));
-            phone.Do($"type {Regex.Match(line, @"^\[(\d+)\]").Groups[1].Value} {text}");
-        }
-
-        private static System.Collections.Generic.IEnumerable<string> LinesAfter(Phone phone, string label)
-        {
-            phone.Find(label);
-            return phone.Screen.Split('\n').SkipWhile(x => !(x.StartsWith("[") && x.Contains(label))).Skip(1);
-        }
-
         /// <summary>OCR can take longer than one screen settle on a busy machine.</summary>
         private static void WaitFor(Phone phone, string text)
         {
@@ -333,18 +310,6 @@ namespace altavel.Tests
                 phone.Do("");
             }
             Assert.Contains(text, phone.Screen);
-        }
-
-        private static string QrImage(string text)
-        {
-            var pixels = new BarcodeWriterPixelData
-            {
-                Format = BarcodeFormat.QR_CODE,
-                Options = new EncodingOptions { Width = 300, Height = 300, Margin = 2 }
-            }.Write(text);
-            using var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888, SKAlphaType.Premul));
-            Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
-            return Save(bitmap);
         }
 
         /// <summary>A portrait photo of a plate with one line of text in its middle (none when empty).</summary>
@@ -357,15 +322,7 @@ namespace altavel.Tests
                 canvas.Clear(SKColors.White);
                 canvas.DrawText(text, 90, 360, paint);
             }
-            return Save(bitmap);
-        }
-
-        private static string Save(SKBitmap bitmap)
-        {
-            var path = Path.Combine(Path.GetTempPath(), "altavel-tests-" + Guid.NewGuid().ToString("N") + ".png");
-            using var data = bitmap.Encode(SKEncodedImageFormat.Png, 100);
-            File.WriteAllBytes(path, data.ToArray());
-            return path;
+            return TestHelpers.SavePng(bitmap);
         }
     }
 }

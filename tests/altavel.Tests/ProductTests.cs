@@ -21,22 +21,7 @@ namespace altavel.Tests
             _fixture = fixture;
         }
 
-        /// <summary>
-        /// Signs in and opens a product as a user reaches it: Sites, the site (found by name), its
-        /// Products tab, the product's row.
-        /// </summary>
-        private Phone Open(string user, string site, string installationId)
-        {
-            var phone = Phone.Start(_fixture);
-            phone.SignIn(user);
-            phone.Tap("Sites list");
-            phone.Type("] search", site);
-            phone.Tap("tap: " + site);
-            phone.Tap("| Products");
-            phone.Tap("| " + installationId);
-            Assert.Contains("> ProductDetailsPage", phone.Screen);
-            return phone;
-        }
+        private Phone Open(string user, string site, string installationId) => TestHelpers.OpenProduct(_fixture, user, site, installationId);
 
         private string Stored(string installationId, string field) => _fixture.Server.Store.FindProduct(installationId).Str(field);
 

@@ -231,13 +231,7 @@ namespace altavel.Tests
         /// <summary>Signs in and opens a product of Steelworks Krakow on one of its tabs: Sites, the site, its Products tab.</summary>
         private Phone OpenProduct(string user, string installationId, string tab)
         {
-            var phone = Phone.Start(_fixture);
-            phone.SignIn(user);
-            phone.Tap("Sites list");
-            phone.Type("] search", "Steelworks Krakow");
-            phone.Tap("tap: Steelworks Krakow");
-            phone.Tap("| Products");
-            phone.Tap("| " + installationId);
+            var phone = TestHelpers.OpenProduct(_fixture, user, "Steelworks Krakow", installationId);
             phone.Tap(tab);
             return phone;
         }
@@ -268,23 +262,17 @@ namespace altavel.Tests
         private static void TapLast(Phone phone, string text)
         {
             var line = phone.Screen.Split('\n').Last(x => x.StartsWith("[") && x.Contains(text));
-            phone.Do("tap " + Regex.Match(line, @"^\[(\d+)\]").Groups[1].Value);
+            phone.Do("tap " + TestHelpers.NumberOf(line));
         }
 
         /// <summary>Types into the nth (from 1) field whose line holds the text.</summary>
         private static void Type(Phone phone, string text, int nth, string value)
         {
             var line = phone.Screen.Split('\n').Where(x => x.StartsWith("[") && x.Contains(text)).ElementAt(nth - 1);
-            phone.Do("type " + Regex.Match(line, @"^\[(\d+)\]").Groups[1].Value + " " + value);
+            phone.Do("type " + TestHelpers.NumberOf(line) + " " + value);
         }
 
-        private static string NewFile(string name)
-        {
-            var path = Path.Combine(Path.GetTempPath(), "altavel-tests", Guid.NewGuid().ToString("N"), name);
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            File.WriteAllBytes(path, Guid.NewGuid().ToByteArray());
-            return path;
-        }
+        private static string NewFile(string name) => TestHelpers.WriteFile(name, Guid.NewGuid().ToByteArray());
 
         private static string RepoRoot()
         {

@@ -97,7 +97,7 @@ namespace altavel.Tests
         {
             var phone = Sites(Phone.ExternalUser);
             phone.Tap("button: +");
-            FillNewSite(phone, "Nowa Huta Plant", "Kraków", "Rynek Główny 1", "31-042");
+            phone.FillNewSite("Nowa Huta Plant", "Kraków", "Rynek Główny 1", "31-042");
 
             phone.Tap("button: Register new site");
             Assert.Contains("dialog: alert 'Info': Site registration has been started", phone.Screen);
@@ -114,12 +114,8 @@ namespace altavel.Tests
         {
             var phone = Sites(Phone.InternalUser);
             phone.Tap("button: +");
-            phone.Do($"type {phone.Find("label: Site name") + 2} Tarnów Compressor Station 2");
-            PickCountry(phone, "Poland");
+            phone.FillInternalSite("Tarnów Compressor Station 2", "Tarnów", "ul. Kwiatkowskiego 8", "Azot Tarnów S.A.");
             phone.Do($"type {phone.Find("label: Region") + 1} Małopolskie");
-            phone.Do($"type {phone.Find("label: City") + 2} Tarnów");
-            phone.Do($"type {phone.Find("label: Address") + 2} ul. Kwiatkowskiego 8");
-            phone.Do($"type {phone.Find("label: Operator name") + 2} Azot Tarnów S.A.");
             phone.Tap("tap: Industry usage");
             Assert.Contains("item: Water and wastewater", phone.Screen);
             phone.Tap("item: Chemicals");
@@ -252,7 +248,7 @@ namespace altavel.Tests
             phone.Tap("button: Register new site");
             Assert.Contains("label: You have to fill all", phone.Screen);
 
-            FillNewSite(phone, "Nowhere Works", "Atlantis", "Deep Street 1", "00-000");
+            phone.FillNewSite("Nowhere Works", "Atlantis", "Deep Street 1", "00-000");
             phone.Tap("button: Register new site");
             Assert.Contains("label: Incorrect site address", phone.Screen);
             Assert.Contains("> NewSitePage", phone.Screen);
@@ -261,10 +257,7 @@ namespace altavel.Tests
             phone = Sites(Phone.InternalUser);
             phone.Tap("button: +");
             int registrations = phone.Server.Store.Section("siteRegistrations").Count;
-            phone.Do($"type {phone.Find("label: Site name") + 2} No Operator Site");
-            PickCountry(phone, "Poland");
-            phone.Do($"type {phone.Find("label: City") + 2} Tarnów");
-            phone.Do($"type {phone.Find("label: Address") + 2} ul. Kwiatkowskiego 8");
+            phone.FillInternalSite("No Operator Site", "Tarnów", "ul. Kwiatkowskiego 8");
             phone.Tap("button: Register site");
             Assert.Contains("label: You have to fill all", phone.Screen);
             Assert.Equal(registrations, phone.Server.Store.Section("siteRegistrations").Count);
@@ -325,21 +318,6 @@ namespace altavel.Tests
             return phone;
         }
 
-        private static void FillNewSite(Phone phone, string name, string city, string address, string zip)
-        {
-            phone.Do($"type {phone.Find("label: Name") + 2} {name}");
-            PickCountry(phone, "Poland");
-            phone.Do($"type {phone.Find("label: City") + 2} {city}");
-            phone.Do($"type {phone.Find("label: Address") + 2} {address}");
-            phone.Do($"type {phone.Find("label: Zip code") + 2} {zip}");
-        }
-
-        private static void PickCountry(Phone phone, string country)
-        {
-            phone.Tap("tap: Country");
-            phone.Tap("item: " + country);
-        }
-
         /// <summary>A list row and the lines under it, up to the next row.</summary>
         private static string Row(Phone phone, string rowText)
         {
@@ -352,7 +330,7 @@ namespace altavel.Tests
         private static void TapInRow(Phone phone, string rowText, string part)
         {
             var line = Row(phone, rowText).Split('\n').Skip(1).First(l => l.Contains(part));
-            phone.Do("tap " + line.Substring(1, line.IndexOf(']') - 1));
+            phone.Do("tap " + TestHelpers.NumberOf(line));
         }
 
         private static string[] Tabs(Phone phone)

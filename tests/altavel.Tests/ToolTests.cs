@@ -1,15 +1,11 @@
-using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using System.Threading;
 using Server;
-using SkiaSharp;
 using Xunit;
 using ZXing;
-using ZXing.Common;
 
 namespace altavel.Tests
 {
@@ -31,7 +27,7 @@ namespace altavel.Tests
         public void J24_a_scanned_tool_is_listed_its_details_show_and_a_defect_is_stored_with_the_remaining_part()
         {
             var phone = SpecialTools();
-            Scan(phone, Code(phone, TorqueWrench, BarcodeFormat.QR_CODE));
+            Scan(phone, TestHelpers.Barcode(TorqueWrench));
             Assert.Contains("row: <specialtools.png> | TORQUE-WRENCH | TW-200 | <ico_smallsn.png> | ST-0042", phone.Screen);
 
             phone.Tap("ST-0042");
@@ -69,7 +65,7 @@ namespace altavel.Tests
         public void J24_a_tool_document_is_listed_downloads_and_opens()
         {
             var phone = SpecialTools();
-            Scan(phone, Code(phone, TorqueWrench, BarcodeFormat.QR_CODE));
+            Scan(phone, TestHelpers.Barcode(TorqueWrench));
             phone.Tap("ST-0042");
             phone.Tap("| Documents");
             Assert.Contains("row: TW-200 operating manual | TW-200 operating manual.pdf", phone.Screen);
@@ -87,7 +83,7 @@ namespace altavel.Tests
         public void J24_a_suggestion_is_stored_and_the_summary_leads_to_another_report()
         {
             var phone = SpecialTools();
-            Scan(phone, Code(phone, HydraulicPress, BarcodeFormat.QR_CODE));
+            Scan(phone, TestHelpers.Barcode(HydraulicPress));
             phone.Tap("ST-0107");
             phone.Tap("button: Next");
             Assert.Contains("label: Please describe the suggestion.", phone.Screen);
@@ -107,13 +103,13 @@ namespace altavel.Tests
         public void Only_a_known_QR_code_adds_a_tool_once_and_a_deletion_asks_first_and_is_kept()
         {
             var phone = SpecialTools();
-            Scan(phone, Code(phone, "ST-0042", BarcodeFormat.CODE_128));
+            Scan(phone, TestHelpers.Barcode("ST-0042", BarcodeFormat.CODE_128));
             Assert.Contains("label: No special tools added", phone.Screen);
-            Scan(phone, Code(phone, "AVTOOL;SN=ST-9999;CAT=UNKNOWN", BarcodeFormat.QR_CODE));
+            Scan(phone, TestHelpers.Barcode("AVTOOL;SN=ST-9999;CAT=UNKNOWN"));
             Assert.Contains("label: Something went wrong", phone.Screen);
 
-            Scan(phone, Code(phone, TorqueWrench, BarcodeFormat.QR_CODE));
-            Scan(phone, Code(phone, TorqueWrench, BarcodeFormat.QR_CODE));
+            Scan(phone, TestHelpers.Barcode(TorqueWrench));
+            Scan(phone, TestHelpers.Barcode(TorqueWrench));
             Assert.Single(Regex.Matches(phone.Screen, "row: .*ST-0042"));
 
             phone.Tap("tap: <ico_remove.png>");
@@ -223,19 +219,6 @@ namespace altavel.Tests
         {
             lock (phone.Server.Store.Sync)
                 return phone.Server.Store.Section("specialToolReports").Objects().Select(r => r.Copy()).ToArray();
-        }
-
-        /// <summary>A PNG of the text as a barcode of the given format, in the phone's data folder.</summary>
-        private static string Code(Phone phone, string text, BarcodeFormat format)
-        {
-            var writer = new BarcodeWriterPixelData { Format = format, Options = new EncodingOptions { Width = 300, Height = format == BarcodeFormat.QR_CODE ? 300 : 120, Margin = 10 } };
-            var pixels = writer.Write(text);
-            using var bitmap = new SKBitmap(new SKImageInfo(pixels.Width, pixels.Height, SKColorType.Bgra8888, SKAlphaType.Premul));
-            Marshal.Copy(pixels.Pixels, 0, bitmap.GetPixels(), pixels.Pixels.Length);
-            var path = Path.Combine(phone.DataDirectory, Guid.NewGuid().ToString("N") + ".png");
-            using (var data = bitmap.Encode(SKEncodedImageFormat.Png, 100))
-                File.WriteAllBytes(path, data.ToArray());
-            return path;
         }
     }
 }
