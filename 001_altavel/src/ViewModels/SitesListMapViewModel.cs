@@ -12,7 +12,6 @@ using altavel.Services.Interfaces;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
-using Map = Xamarin.Forms.Maps.Map;
 
 namespace altavel.ViewModels
 {
