@@ -86,6 +86,7 @@ namespace altavel.Tests
             phone.Tap("dravevio_location_32.svg");
             Assert.Contains("> SitesMapInternalPage", phone.Screen);
             Assert.Contains("Radius = 100.000 km", phone.Screen);
+            Assert.Contains("circle: centre 50.0677,19.9472, radius 100 km", phone.Screen);
             Assert.Contains("pin: Tarnów Chemical Plant (ul. Kwiatkowskiego 8) at 50.0190,20.9880", phone.Screen);
             Assert.DoesNotContain("pin: Warsaw", phone.Screen);
             phone.Tap("pin: Wieliczka Water Treatment Plant");
@@ -156,6 +157,39 @@ namespace altavel.Tests
             Assert.Contains("entry: Wieliczka", phone.Screen);
             Assert.Contains("entry: Rynek Górny", phone.Screen);
             Assert.Contains("entry: 32-020", phone.Screen);
+        }
+
+        [Fact]
+        public void J7_internal_registration_takes_the_place_picked_on_the_map()
+        {
+            var phone = Sites(Phone.InternalUser);
+            phone.Tap("button: +");
+            phone.Tap("dravevio_map_32.svg");
+            phone.Type("map:", "49.9870,20.0620");
+            phone.Tap("button: Save");
+            phone.Answer("Correct");
+
+            Assert.Contains("> RegisterSiteInternalPage", phone.Screen);
+            Assert.Contains("tap: Country | * | Poland", phone.Screen);
+            Assert.Equal(phone.Find("label: Region") + 1, phone.Find("entry: Małopolskie"));
+            Assert.Contains("entry: Wieliczka", phone.Screen);
+            Assert.Contains("entry: Rynek Górny", phone.Screen);
+            Assert.Contains("entry: 32-020", phone.Screen);
+            Assert.Contains("label: 20.0619", phone.Screen);
+
+            phone.Do($"type {phone.Find("label: Site name") + 2} Wieliczka Pump Station");
+            phone.Do($"type {phone.Find("label: Operator name") + 2} Wodociągi Wieliczka");
+            phone.Tap("tap: Industry usage");
+            phone.Tap("item: Water and wastewater");
+            phone.Tap("button: Register site");
+            phone.Answer("Ok");
+
+            JsonObject registration;
+            lock (phone.Server.Store.Sync)
+                registration = phone.Server.Store.Section("siteRegistrations").Objects().Single(r => r.Str("SiteName") == "Wieliczka Pump Station");
+            Assert.Equal("Wieliczka", registration.Str("City"));
+            Assert.Equal("Poland", registration.Str("Country"));
+            Assert.Contains("Wieliczka Pump Station | <ico_warning.png> | Site not approved", phone.Screen);
         }
 
         [Fact]

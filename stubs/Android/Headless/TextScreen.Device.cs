@@ -1,5 +1,5 @@
 // Part of the Android platform stand-in (not served by any registry): the text screen's handling of the views whose
-// real renderers talk to device hardware: maps (pins, moving the region) and the QR scanner (`scan <image file>`,
+// real renderers talk to device hardware: maps (circle, pins, moving the region) and the QR scanner (`scan <image file>`,
 // decoded with ZXing.Net from pixels read by SkiaSharp).
 using System;
 using System.Globalization;
@@ -25,6 +25,9 @@ namespace Headless
                     var center = map.VisibleRegion?.Center;
                     var at = center == null ? "no region" : $"centre {Coordinates(center.Value.Latitude, center.Value.Longitude)}";
                     Line(indent, $"map: {at}, {map.Pins.Count} pins", new Item { Kind = "map", Target = map });
+                    if (map is altavel.Controls.CustomMap custom && custom.Circle != null)
+                        Line(indent + 1, $"circle: centre {Coordinates(custom.Circle.Position.Latitude, custom.Circle.Position.Longitude)}, radius {(custom.Circle.Radius / 1000).ToString(CultureInfo.InvariantCulture)} km",
+                            new Item { Kind = "circle", Target = custom.Circle, Owner = map });
                     foreach (var pin in map.Pins.ToList())
                     {
                         var address = string.IsNullOrEmpty(pin.Address) ? "" : $" ({OneLine(pin.Address)})";

@@ -71,7 +71,7 @@ namespace altavel.ViewModels.Sites.Internal
 				var location = (SelectFromMapViewModel.LocationInternalModel) data;
 				// Maps the picked two-letter region code to its English country name by scanning
 				// specific cultures; an unknown code gives null, which fails Validate.
-				var selectedCountry = CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(x => new RegionInfo(x.LCID)).FirstOrDefault(region => region.TwoLetterISORegionName == location.CountryCode)?.EnglishName;
+				var selectedCountry = CultureInfo.GetCultures(CultureTypes.SpecificCultures).Select(x => new RegionInfo(x.Name)).FirstOrDefault(region => region.TwoLetterISORegionName == location.CountryCode)?.EnglishName;
 				Region = location.Region;
 				City = location.City;
 				Address = location.SiteAddress;
