@@ -125,9 +125,7 @@ namespace altavel.Tests
             Assert.Contains("dialog: alert 'Success': Site registration is pending", phone.Screen);
             phone.Answer("Ok");
 
-            JsonObject registration;
-            lock (phone.Server.Store.Sync)
-                registration = phone.Server.Store.Section("siteRegistrations").Objects().Single(r => r.Str("SiteName") == "Tarnów Compressor Station 2");
+            var registration = Registration(phone, "Tarnów Compressor Station 2");
             Assert.Equal("PEN", registration.Str("Status"));
             Assert.Equal(Phone.InternalUser, registration.Str("UserName"));
             Assert.Equal("Chemicals", registration.Str("SiteType"));
@@ -184,9 +182,7 @@ namespace altavel.Tests
             phone.Tap("button: Register site");
             phone.Answer("Ok");
 
-            JsonObject registration;
-            lock (phone.Server.Store.Sync)
-                registration = phone.Server.Store.Section("siteRegistrations").Objects().Single(r => r.Str("SiteName") == "Wieliczka Pump Station");
+            var registration = Registration(phone, "Wieliczka Pump Station");
             Assert.Equal("Wieliczka", registration.Str("City"));
             Assert.Equal("Poland", registration.Str("Country"));
             Assert.Contains("Wieliczka Pump Station | <ico_warning.png> | Site not approved", phone.Screen);
@@ -350,6 +346,13 @@ namespace altavel.Tests
             phone.Tap("Sites list");
             Assert.Contains("> SitesListPage", phone.Screen);
             return phone;
+        }
+
+        /// <summary>The site registration the server stored under that site name.</summary>
+        private static JsonObject Registration(Phone phone, string siteName)
+        {
+            lock (phone.Server.Store.Sync)
+                return phone.Server.Store.Section("siteRegistrations").Objects().Single(r => r.Str("SiteName") == siteName);
         }
 
         /// <summary>A list row and the lines under it, up to the next row.</summary>
