@@ -107,8 +107,14 @@ namespace altavel.Controls
             var header = new StackLayout { Orientation = StackOrientation.Horizontal };
             header.Margin = new Thickness(6, 0, 0, 0);
 
-            var icon = new Image { Aspect = Aspect.AspectFit, Source = IconSource };
+            var icon = new Image { Aspect = Aspect.AspectFit };
+            icon.SetBinding(Image.SourceProperty, new Binding(nameof(IconSource), source: this));
             icon.IsVisible = ((object)IconSource) != null;
+            PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(IconSource))
+                    icon.IsVisible = ((object)IconSource) != null;
+            };
 
             var label = new Label { FontSize = 15 };
             label.SetBinding(Label.TextProperty, new Binding(nameof(FormName), source: this));
