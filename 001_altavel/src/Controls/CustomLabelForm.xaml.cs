@@ -156,7 +156,7 @@ namespace altavel.Controls
             labelValue.SetBinding(Label.TextProperty, new Binding("LabelValue", source: this));
 
             //creare custom frame layout
-            frame.Content = labelValue;
+            frame.Content = new Grid { Children = { labelValue, counterLabelStack } };
 
 
             Label addLocalButton = new Label()
