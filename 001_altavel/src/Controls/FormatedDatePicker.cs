@@ -65,6 +65,12 @@ namespace altavel.Controls
                 Orientation = StackOrientation.Horizontal,
                 Margin = new Thickness(4, 0, 0, 0)
             };
+            var nameLabel = new Label();
+            nameLabel.SetBinding(Label.TextProperty, new Binding("FormName", source: this));
+            var mandatoryLabel = new Label() { Text = "*", TextColor = Color.Red };
+            mandatoryLabel.SetBinding(IsVisibleProperty, new Binding("IsMandatory", source: this));
+            labelContainer.Children.Add(nameLabel);
+            labelContainer.Children.Add(mandatoryLabel);
             // The colours come from the application resources, so these keys must exist when the
             // control is built.
             var datePickerContainer = new Frame()
