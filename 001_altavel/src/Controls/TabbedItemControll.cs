@@ -94,10 +94,13 @@ namespace altavel.Controls
 
 		#endregion
 
+		readonly ContentView viewContent;
+
 		public TabbedItemControll(ContentView type)
 		{
-			// Init reads PageType while still inside the constructor, so both tap parameters take
-			// its default value; setting PageType later does not change them.
+			viewContent = type;
+			// Init reads PageType while still inside the constructor, so the image's tap parameter takes
+			// its default value; setting PageType later does not change it.
 			Init();
 		}
 
@@ -131,7 +134,7 @@ namespace altavel.Controls
 			{
 				BindingContext = this,
 				Command = TransitionCommand,
-				CommandParameter = PageType,
+				CommandParameter = viewContent,
 			};
 			GestureRecognizers.Add(tapGestureRecognizer);		
 		}
