@@ -44,7 +44,8 @@ namespace altavel.Controls.TabbedMenu
 		typeof(bool),
 		typeof(TabbedItemControll),
 		defaultValue: false,
-		defaultBindingMode: BindingMode.Default);
+		defaultBindingMode: BindingMode.Default,
+		propertyChanged: (bindable, oldValue, newValue) => (bindable as TabbedMenuItem)?.SetIcon());
 
 		/// <summary>
 		/// These back plain properties that raise PropertyChanged so the x:Reference bindings in
@@ -117,9 +118,9 @@ namespace altavel.Controls.TabbedMenu
 			set
 			{
 				SetValue(IsActiveProperty, value);
-				// SetIcon reads IsActive back, so the value has to be stored first. This only runs
-				// through the property setter; a binding or a direct SetValue call skips the
-				// setter and leaves the icon and colours unchanged.
+				// SetIcon reads IsActive back, so the value has to be stored first. A binding or a
+				// direct SetValue call skips the setter; the property-changed callback updates the
+				// icon and colours then.
 				SetIcon();
 			}
 		}
