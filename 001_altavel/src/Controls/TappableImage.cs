@@ -67,16 +67,29 @@ namespace altavel.Controls
             TappedCommand?.Execute(TappedCommandParameter);
         }
 
+        private double restScale;
+        private int runningAnimations;
+
         public async Task AnimateImage()
         {
             this.AnchorX = 0.48;
             this.AnchorY = 0.48;
 
-            // Scaling is relative to the current Scale. For example, 1.5 shrinks to 1.2 and then
+            // Scaling is relative to the Scale before any running animation. For example, 1.5 shrinks to 1.2 and then
             // returns to 1.5.
-            var initialScale = this.Scale;
-            await ScaleTo(0.8 * initialScale, Easing.CubicOut);
-            await ScaleTo(1    * initialScale, Easing.CubicIn);
+            if (runningAnimations == 0)
+                restScale = this.Scale;
+            var initialScale = restScale;
+            runningAnimations++;
+            try
+            {
+                await ScaleTo(0.8 * initialScale, Easing.CubicOut);
+                await ScaleTo(1    * initialScale, Easing.CubicIn);
+            }
+            finally
+            {
+                runningAnimations--;
+            }
         }
 
         private async Task ScaleTo(double scale, Easing easing)
