@@ -37,9 +37,9 @@ namespace altavel.Services.Implementations.Api
             }
             else
             {
-                // This path dereferences getInstallationRequest, so it throws if the rest service
-                // returned null.
-                return new SendFeedbackOutput() { Description = "", StatusText = getInstallationRequest.HttpResponse.StatusCode.ToString() };
+                // No response at all gives null, which the caller reports as a lost connection or
+                // an unavailable service.
+                return getInstallationRequest == null ? null : new SendFeedbackOutput() { Description = "", StatusText = getInstallationRequest.HttpResponse.StatusCode.ToString() };
             }
         }
 
