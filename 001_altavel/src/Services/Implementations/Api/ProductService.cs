@@ -413,7 +413,7 @@ namespace altavel.Services.Implementations.Api
         {
             var response =
                 await _restService.GetResponse<RegisterInstallationOnSiteInternalOutput>
-                ($"servis-smartsensor-site-registerinstallationonsite?url=/?installationId={installationId}%26siteId={siteId}%26comment={comment}%26format=JSON%26lang=EN");
+                ($"servis-smartsensor-site-registerinstallationonsite?url=/?installationId={installationId}%26siteId={siteId}%26comment={Uri.EscapeDataString(Uri.EscapeDataString(comment ?? ""))}%26format=JSON%26lang=EN");
             if (response != null && response.Object != null)
             {
                 return (RegisterInstallationOnSiteInternalOutput)response.Object;
