@@ -30,7 +30,7 @@ namespace altavel.Services.Implementations.Api
 
         public async Task<IssueDetailsOutput> GetIssueDetailsInternal(string email, string issueId)
         {
-            Response response = await _restService.GetResponse<IssueDetailsOutput>($"myib-route?url=/InstallationIssue.svc/details/{issueId}?email={email}&format=json&lang=en");
+            Response response = await _restService.GetResponse<IssueDetailsOutput>($"myib-route?url=/InstallationIssue.svc/details/{issueId}?email={EscapeInner(email)}&format=json&lang=en");
             // Yields null both when the request produced no response and when the body did not
             // deserialize, so callers cannot tell the two apart.
             if (response != null && response.Object != null) return (IssueDetailsOutput)response.Object;
@@ -39,7 +39,7 @@ namespace altavel.Services.Implementations.Api
 
         public async Task<IssueOutput> GetProductIssuesInternal(string email, string installationId)
         {
-            Response response = await _restService.GetResponse<IssueOutput>($"myib-route?url=/InstallationIssue.svc/issues/{installationId}?email={email}&format=json&lang=en");
+            Response response = await _restService.GetResponse<IssueOutput>($"myib-route?url=/InstallationIssue.svc/issues/{installationId}?email={EscapeInner(email)}&format=json&lang=en");
             if (response != null && response.Object != null) return (IssueOutput)response.Object;
             return null;
         }
@@ -71,30 +71,29 @@ namespace altavel.Services.Implementations.Api
             if (isExternallyVisible != null) parameters.Add("isExternallyVisible", isExternallyVisible.ToString());
             if (isForCase != null) parameters.Add("isForCase", isForCase.ToString());
             var formContent = new FormUrlEncodedContent(parameters);
-            // email and installationId go into the URL unescaped, so a "&" or "?" in either would
+            // installationId goes into the URL unescaped, so a "&" or "?" in it would
             // split the query string.
-            var addIssueResponse = await _restService.PostResponse<AddIssueOutput>($"myib-route?url=/InstallationIssue.svc/add/{installationId}?email={email}&format=json&lang=en", 20000, true, formContent);
+            var addIssueResponse = await _restService.PostResponse<AddIssueOutput>($"myib-route?url=/InstallationIssue.svc/add/{installationId}?email={EscapeInner(email)}&format=json&lang=en", 20000, true, formContent);
             if (addIssueResponse != null && addIssueResponse.Object != null) return (AddIssueOutput)addIssueResponse.Object;
             return null;
         }
 
         public async Task<QrCodeProductOutput> GetQrCodeProduct(string data)
         {
-            // Unlike the other lookups this is not null-checked, so a null response throws instead
-            // of returning null. A missing Object gives null through the "as" cast.
-            return (await _restService.GetResponse<QrCodeProductOutput>("https://portal.example/stage/myIB/api/QrCode", 20000, false, data, customTokenUrl: true)).Object as QrCodeProductOutput;
+            // A null response gives null, and a missing Object gives null through the "as" cast.
+            return (await _restService.GetResponse<QrCodeProductOutput>("https://portal.example/stage/myIB/api/QrCode", 20000, false, data, customTokenUrl: true))?.Object as QrCodeProductOutput;
         }
 
         public async Task<IssueDetailsOutput> GetIssueDetails(string email, string issueId)
         {
-            Response response = await _restService.GetResponse<IssueDetailsOutput>($"servis-general?url=/Installations.svc/issueDetails/{issueId}?email={email}");
+            Response response = await _restService.GetResponse<IssueDetailsOutput>($"servis-general?url=/Installations.svc/issueDetails/{issueId}?email={EscapeInner(email)}");
             if (response != null && response.Object != null) return (IssueDetailsOutput)response.Object;
             return null;
         }
 
         public async Task<IssueOutput> GetProductIssues(string email, string installationId)
         {
-            Response response = await _restService.GetResponse<IssueOutput>($"servis-general?url=/Installations.svc/listIssues/{installationId}?email={email}");
+            Response response = await _restService.GetResponse<IssueOutput>($"servis-general?url=/Installations.svc/listIssues/{installationId}?email={EscapeInner(email)}");
             if (response != null && response.Object != null) return (IssueOutput)response.Object;
             return null;
         }
@@ -116,7 +115,7 @@ namespace altavel.Services.Implementations.Api
             if (isExternallyVisible != null) parameters.Add("isExternallyVisible", isExternallyVisible.ToString());
             if (isForCase != null) parameters.Add("isForCase", isForCase.ToString());
             var formContent = new FormUrlEncodedContent(parameters);
-            var addIssueResponse = await _restService.PostResponse<AddIssueOutput>($"servis-general?url=/Installations.svc/addIssue/{installationId}?email={email}", 20000, true, formContent);
+            var addIssueResponse = await _restService.PostResponse<AddIssueOutput>($"servis-general?url=/Installations.svc/addIssue/{installationId}?email={EscapeInner(email)}", 20000, true, formContent);
             if (addIssueResponse != null && addIssueResponse.Object != null) return (AddIssueOutput)addIssueResponse.Object;
             return null;
         }
