@@ -52,9 +52,9 @@ namespace altavel.Services.Implementations.Api
 
         public async Task<SiteStatusInternalOutput> GetSiteStatusInternal(string email, string registrationId)
         {
-            // EscapeDataString also escapes the "&" and "=" here, so the query reaches the route
-            // as one encoded value, "format%3DJSON%26lang%3DEN".
-            string paramString = Uri.EscapeDataString($"format=JSON&lang=EN");
+            // The query is appended as is, so its "&" and "=" separate the format and lang
+            // parameters.
+            string paramString = $"format=JSON&lang=EN";
             Response response = await _restService.GetResponse<SiteStatusInternalOutput>($"servisws/Site/Status/{registrationId}?{paramString}");
             if (response != null && response.Object != null) return (SiteStatusInternalOutput)response.Object;
             return null;
