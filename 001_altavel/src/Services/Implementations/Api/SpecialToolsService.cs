@@ -30,17 +30,17 @@ namespace altavel.Services.Implementations.Api
         public async Task<DefectReportSpecialToolsOutput> SendDefectReportAsync(DefectReportSpecialToolsInput.DefectData defectData)
         {
             HttpContent content = _restService.CreateHttpJsonContent(defectData);
-            // There is no null check on the awaited response, so a null response throws
-            // NullReferenceException. A body of another type gives null through "as".
-            return (await _restService.PostResponse<DefectReportSpecialToolsOutput>("https://portal.example/stage/myIB/api/SpecialTools/sendDefect", content: content, customTokenUrl: true)).Object as DefectReportSpecialToolsOutput;
+            // A null response gives null through "?.".
+            // A body of another type gives null through "as".
+            return (await _restService.PostResponse<DefectReportSpecialToolsOutput>("https://portal.example/stage/myIB/api/SpecialTools/sendDefect", content: content, customTokenUrl: true))?.Object as DefectReportSpecialToolsOutput;
         }
 
         public async Task<SuggestionReportSpecialToolsOutput> SendSuggestionReportAsync(SuggestionReportSpecialToolsInput.SuggestionData suggestionData)
         {
             HttpContent content = _restService.CreateHttpJsonContent(suggestionData);
-            // Same as the defect report: a null response throws, and an unexpected body type
+            // Same as the defect report: a null response or an unexpected body type
             // yields null.
-            return (await _restService.PostResponse<SuggestionReportSpecialToolsOutput>("https://portal.example/stage/myIB/api/SpecialTools/sendSuggestion", content: content, customTokenUrl: true)).Object as SuggestionReportSpecialToolsOutput;
+            return (await _restService.PostResponse<SuggestionReportSpecialToolsOutput>("https://portal.example/stage/myIB/api/SpecialTools/sendSuggestion", content: content, customTokenUrl: true))?.Object as SuggestionReportSpecialToolsOutput;
         }
     }
 }
