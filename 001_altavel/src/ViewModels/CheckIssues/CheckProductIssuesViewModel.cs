@@ -76,7 +76,11 @@ namespace altavel.ViewModels.CheckIssues
             base.ReverseInit(data);
             // Runs the lookup off the UI thread, so the loading dialog and property updates come
             // from a background thread.
-            if (data is Result) Task.Run(async () => { await OnQrCodeRecieved((Result)data); });
+            if (data is Result) Task.Run(async () =>
+            {
+                try { await OnQrCodeRecieved((Result)data); }
+                catch (Exception) { ShowToast("Could not check issues.", ToastType.Info); }
+            });
         }
 
         private async Task OnScanProductQrCode()
