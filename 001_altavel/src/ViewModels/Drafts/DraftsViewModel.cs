@@ -70,7 +70,7 @@ namespace altavel.ViewModels.Drafts
             DeleteCommand = new Command<NewProductDraft>((draft) =>
             {
                 // Runs off the UI thread. The collection and visibility updates after the confirm
-                // dialog therefore also happen on a background thread.
+                // dialog are posted back to the UI thread.
                 Task.Run(async () =>
                 {
                     await ExecuteDeleteCommand(draft);
@@ -110,9 +110,12 @@ namespace altavel.ViewModels.Drafts
         {
             var result = await _userDialogs.ConfirmAsync($"{AppResources.AreYouSureToDeleteDraftText}", $"{AppResources.ConfirmText}", $"{AppResources.YesText}", $"{AppResources.CancelText}");
             if (!result) return;
-            // The on-screen list is updated before persisting, so the row disappears at once.
-            ProductInternalDrafts.Remove(draft);
-            NoDraftsVisibility = ProductInternalDrafts.Count == 0;
+            // The on-screen list is updated on the UI thread, so the row disappears at once.
+            Device.BeginInvokeOnMainThread(() =>
+            {
+                ProductInternalDrafts.Remove(draft);
+                NoDraftsVisibility = ProductInternalDrafts.Count == 0;
+            });
             // Persists the removal to storage; a cancelled confirm leaves both the list and
             // storage unchanged.
             SettingsService.UpdateDraftsArrayExternal(draft, UserEmail, PrefNames.ProductDrafts, SettingsService.Action.DELETE);
