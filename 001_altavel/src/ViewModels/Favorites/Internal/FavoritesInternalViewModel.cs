@@ -392,10 +392,13 @@ namespace altavel.ViewModels.Favorites.Internal
 
                 var productIssues = await _reportIssueService.GetProductIssuesInternal(this.UserEmail, productItem.Product.ServisId);
 
-                foreach (var issueItem in productIssues.Items)
+                if (productIssues?.Items != null)
                 {
-                    var details = await _reportIssueService.GetIssueDetailsInternal(this.UserEmail, issueItem.Id);
-                    issueItem.IssueDetails = details;
+                    foreach (var issueItem in productIssues.Items)
+                    {
+                        var details = await _reportIssueService.GetIssueDetailsInternal(this.UserEmail, issueItem.Id);
+                        issueItem.IssueDetails = details;
+                    }
                 }
 
                 var productDraftData = new ProductDraftDetails
