@@ -557,7 +557,7 @@ namespace altavel.ViewModels
                 successText2 = siteResponse.Description;
             }
 
-            if (siteResponse != null && string.IsNullOrEmpty(SelectedSite.SreId))
+            if (siteResponse != null && siteResponse.StatusText == "OK" && string.IsNullOrEmpty(SelectedSite.SreId))
             {
                 SelectedSite.SreId = siteResponse.SiteId.ToString();
                 _settingsService.UpdateSite(SelectedSite, UserEmail);
