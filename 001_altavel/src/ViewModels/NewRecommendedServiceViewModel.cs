@@ -332,10 +332,10 @@ namespace altavel.ViewModels
                 }
                 else
                 {
-                    // This path does not navigate back, so the user stays on the form after the
-                    // record was already created.
+                    // The record was already created, so this path also navigates back.
                     await _userDialogs.AlertAsync(AppResources.RsAddedWithoutAttachText);
                     SendDetailedEvent("recommended_service", "ADDED_WITHOUT_PHOTO", "user_type", "EXTERNAL", "default");
+                    await NavigationService.GoBack(ProductDetailsViewModel.AddedEvent.RecommendedServiceAdded);
                     return;
                 }
             }
