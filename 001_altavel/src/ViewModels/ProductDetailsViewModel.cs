@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 using altavel.Controls;
@@ -787,6 +788,12 @@ namespace altavel.ViewModels
 
                     var prodStatusOutput = await _productService.ChangeStatusInternal(UserEmail, _installationId, value);
 
+                    if (prodStatusOutput == null)
+                    {
+                        ShowToast(AppResources.SmthWentWrongText, ToastDRAVEVIO.ToastType.Warning);
+                        return;
+                    }
+
                     // Only a successful server change updates the shown status; otherwise the
                     // server's description is shown and the old status stays.
                     if (prodStatusOutput.Code == "2")
@@ -940,9 +947,9 @@ namespace altavel.ViewModels
                     // behind it.
                     using (_userDialogs.Loading(AppResources.PleaseWaitText))
                     {
-                        // Coordinates go to the service as strings using the current culture's
+                        // Coordinates go to the service as strings using the invariant culture's
                         // number format.
-                        response = await _productService.ChangeHorizontalCoordinatesInternal(UserEmail, location.Location.Latitude.ToString(), location.Location.Longitude.ToString(), _installationId);
+                        response = await _productService.ChangeHorizontalCoordinatesInternal(UserEmail, location.Location.Latitude.ToString(CultureInfo.InvariantCulture), location.Location.Longitude.ToString(CultureInfo.InvariantCulture), _installationId);
                     }
 
                     if (response == null)
@@ -1053,19 +1060,25 @@ namespace altavel.ViewModels
             if (product != null)
             {
                 // Geocoding runs before the site coordinate check, so a (0, 0) site still triggers
-                // a lookup. If no placemark is found and the coordinates are non-zero, the
-                // placemark is null at the format call.
-                var locations = await Geocoding.GetPlacemarksAsync(new Location(product.SitLatitude, product.SitLongitude));
+                // a lookup. If no placemark is found or the lookup fails, the address stays unset.
+                try
+                {
+                    var locations = await Geocoding.GetPlacemarksAsync(new Location(product.SitLatitude, product.SitLongitude));
 
-                var placemark = locations.FirstOrDefault();
+                    var placemark = locations?.FirstOrDefault();
 
-                // Zero latitude or longitude is treated as "no site location" and leaves the
-                // address unset. The address is built as country code, locality, then street and
-                // number.
-                if (product.SitLatitude != 0 && product.SitLongitude != 0)
-                    product.SitFullAddress =
-                        string.Format("{0}, {1}, {2} {3}", placemark.CountryCode,
-                            placemark.Locality, placemark.Thoroughfare, placemark.SubThoroughfare);
+                    // Zero latitude or longitude is treated as "no site location" and leaves the
+                    // address unset. The address is built as country code, locality, then street and
+                    // number.
+                    if (placemark != null && product.SitLatitude != 0 && product.SitLongitude != 0)
+                        product.SitFullAddress =
+                            string.Format("{0}, {1}, {2} {3}", placemark.CountryCode,
+                                placemark.Locality, placemark.Thoroughfare, placemark.SubThoroughfare);
+                }
+                catch (Exception)
+                {
+                    // The address stays unset when geocoding is unavailable.
+                }
             }
 
             var menuList = new List<TabbedMenuModel>();
