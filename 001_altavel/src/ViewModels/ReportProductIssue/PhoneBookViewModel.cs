@@ -87,7 +87,7 @@ namespace altavel.ViewModels.ReportProductIssue
             }
 
             //emails not fetched
-            _newEmails = _settingsService.GetData<List<EmailContact>>(PrefNames.AddedEmails);
+            _newEmails = _newEmails ?? _settingsService.GetData<List<EmailContact>>(PrefNames.AddedEmails);
             IsSearchBarVisible = true;
 
             if (_newEmails == null)
@@ -144,9 +144,10 @@ namespace altavel.ViewModels.ReportProductIssue
                 var exists = Emails.FirstOrDefault(x => x.Email == newEmail.Email);
                 if (exists == null)
                 {
-                    // Also goes into _newEmails so OnDisappearing saves it; the _fetchedEmails
-                    // cache is not updated.
+                    // Also goes into _newEmails so OnDisappearing saves it, and into the
+                    // _fetchedEmails cache when it exists.
                     _newEmails.Insert(0, newEmail);
+                    _fetchedEmails?.Insert(0, newEmail);
                     Emails.Insert(0, newEmail);
                     ShowToast(AppResources.EmailAddedText, ToastDRAVEVIO.ToastType.Success);
                 }
@@ -154,8 +155,8 @@ namespace altavel.ViewModels.ReportProductIssue
         }
 
         /// <summary>
-        /// Filters the currently shown list, so each keystroke narrows the previous results, and
-        /// deleting characters does not widen them until the query is cleared.
+        /// Filters the cached full list, or the shown list when nothing is cached yet, so deleting
+        /// characters widens the results again.
         /// </summary>
         private void SearchEmail()
         {
@@ -164,7 +165,7 @@ namespace altavel.ViewModels.ReportProductIssue
                 return;
             }
             List<EmailContact> results =
-                (from c in _emails
+                (from c in _fetchedEmails ?? _emails.ToList()
                  where (c.Name.IndexOf(SearchQuery, StringComparison.CurrentCultureIgnoreCase) != -1
                  || c.Email.IndexOf(SearchQuery, StringComparison.CurrentCultureIgnoreCase) != -1)
                  select c).ToList();
