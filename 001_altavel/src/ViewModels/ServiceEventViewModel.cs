@@ -100,9 +100,9 @@ namespace altavel.ViewModels
                     ServiceEventDetailsInternal = serviceEventOutput.Item;
                 } else
                 {
-                    // Reached also when serviceEventOutput itself is null, in which case reading
-                    // Description throws.
-                    ShowToast(serviceEventOutput.Description, ToastDRAVEVIO.ToastType.Error);
+                    // Reached also when serviceEventOutput itself is null, in which case the toast
+                    // has no description.
+                    ShowToast(serviceEventOutput?.Description, ToastDRAVEVIO.ToastType.Error);
                 }
                 // Attachments are fetched even when the details call failed, so the list can still
                 // show.
