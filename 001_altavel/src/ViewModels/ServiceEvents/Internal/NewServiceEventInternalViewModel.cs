@@ -417,8 +417,13 @@ namespace altavel.ViewModels.ServiceEvents.Internal
                     Description,
                     Report);
             }
-            // A null response, for example with no connection, throws here; it is not checked as
-            // in the dictionary loaders.
+            // A null response, for example with no connection, is reported as in the dictionary
+            // loaders.
+            if (response == null)
+            {
+                ShowToast(AppResources.CheckInternetText, ToastDRAVEVIO.ToastType.Warning);
+                return;
+            }
             if (response.Code != "2")
             {
                 ShowToast(response.Description, ToastDRAVEVIO.ToastType.Error);
@@ -479,9 +484,10 @@ namespace altavel.ViewModels.ServiceEvents.Internal
                 }
                 else //service event stays without file
                 {
-                    // This path shows the alert but does not navigate back, so the user stays on
-                    // the form with the event already saved.
+                    // This path shows the alert and navigates back, since the event is already
+                    // saved.
                     await _userDialogs.AlertAsync(AppResources.SEAddedWithoutFileText);
+                    await NavigationService.GoBack(ProductDetailsViewModel.AddedEvent.ServiceEventAdded, true);
                     SendDetailedEvent("service_event", "ADDED_WITHOUT_PHOTO", "user_type", "INTERNAL", "default");
                     return;
                 }
