@@ -324,7 +324,7 @@ namespace altavel.ViewModels
             {
                 // The session refresh happens only on a real change, but PropertyChanged is raised
                 // on every set so the toggle redraws.
-                if(_isTestEnvSetter != value)
+                if(IsTestEnv != value)
                 {
                     _isTestEnvSetter = value;
                     IsTestEnv = value;
