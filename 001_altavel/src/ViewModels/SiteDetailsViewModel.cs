@@ -417,12 +417,19 @@ namespace altavel.ViewModels
                 _ = RefreshSubItems(CurrentLocation.IsProduct, CurrentLocation.Id);
             }
 
-            // A null result from a returning page, while online, reloads the internal product list
-            // and statistics with the current filters.
+            // A null result from a returning page, while online, reloads the product list (for
+            // internal users also the statistics, with the current filters).
             if (data == null && IsOnline)
             {
-                _ = InitProductsInternal(SiteDetails.ServisID);
-                _ = InitStatisticsInternal();
+                if (UserIsInternal)
+                {
+                    _ = InitProductsInternal(SiteDetails.ServisID);
+                    _ = InitStatisticsInternal();
+                }
+                else
+                {
+                    _ = InitProducts(SiteDetails.ServisID);
+                }
                 return;
             }
 
@@ -929,8 +936,8 @@ namespace altavel.ViewModels
                 {
                     IsLoading = true;
 
-                    // Page number = the count of loaded items + 1, not count / PageSize as in
-                    // InitProducts. For example, after 15 items the next request asks for page 16.
+                    // The internal route takes a 1-based start row, not a page number, so the next
+                    // request starts at the count of loaded items + 1; after 15 items, at row 16.
                     var page = ProductsPerSiteInternal.Count;
                     ProductInternalOutput productsObj = new ProductInternalOutput();
                     if (filters != null)
@@ -956,12 +963,11 @@ namespace altavel.ViewModels
                         }
                     }
 
-                    // An empty or failed page returns before IsLoading is reset. IsLoading then
-                    // stays true until another loader clears it, and while it is true the
-                    // SearchProductQuery setter and SearchProduct both do nothing.
+                    // An empty or failed page resets IsLoading and returns an empty batch.
                     if (productsObj == null || productsObj.Items == null || productsObj.Items.Count == 0)
                     {
                         NoProductsVisibility = true;
+                        IsLoading = false;
                         return new List<ProductInternal>();
                     }
 
@@ -1235,10 +1241,13 @@ namespace altavel.ViewModels
                     // for the same page again.
                     var page = ProductsPerSite.Count / PageSize;
                     var productsObj = await _productService.GetProductsPerSite(servisId, UserEmail, (page + 1).ToString(), PageSize.ToString());
-                    // A null response returns an empty batch without resetting IsLoading or
+                    // A null response resets IsLoading and returns an empty batch without
                     // updating _totalItems, so OnCanLoadMore keeps the previous total.
                     if (productsObj == null)
+                    {
+                        IsLoading = false;
                         return new List<ProductListItem>();
+                    }
 
                     var downloadedProducts = SettingsService.GetData<List<ProductDraftExternalDetails>>(PrefNames.ProductOffline, UserEmail);
                     if (downloadedProducts != null)
@@ -1418,7 +1427,10 @@ namespace altavel.ViewModels
                         var productsObj = await _productService.SearchProductsPerSite(SiteDetails.ServisID, UserEmail, SearchProductQuery, (page + 1).ToString(), PageSize.ToString());
 
                         if (productsObj == null || productsObj.Items == null)
+                        {
+                            IsLoading = false;
                             return new List<ProductListItem>();
+                        }
                         var downloadedProducts = SettingsService.GetData<List<ProductDraftExternalDetails>>(PrefNames.ProductOffline, UserEmail);
                         if (downloadedProducts != null)
                         {
@@ -1554,6 +1566,7 @@ namespace altavel.ViewModels
 
                 // Each issue's details are fetched one by one, so the saved copy can show them
                 // offline. This adds one request per issue.
+                if (productIssues != null)
                 foreach (var issue in productIssues.Items)
                 {
                     var issueDetails = await _reportIssueService.GetIssueDetailsInternal(UserEmail, issue.Id);
@@ -1674,6 +1687,7 @@ namespace altavel.ViewModels
 
                 var productIssues = await _reportIssueService.GetProductIssues(UserEmail, productItem.Product.MatServisId);
 
+                if (productIssues != null)
                 foreach (var issue in productIssues.Items)
                 {
                     var issueDetails = await _reportIssueService.GetIssueDetails(UserEmail, issue.Id);
