@@ -180,7 +180,7 @@ namespace altavel.ViewModels.Sites.Internal
 			using (_userDialogs.Loading(AppResources.PleaseWaitText))
 			{
 				result = await _siteService.RegisterSiteInternal(UserEmail, SiteName, SelectedCountry, Region, City, Address,
-					ZipCode, Latitude.ToString(), Longitude.ToString(), OperatorName, OwnerName, IndustryUsage, Comment);
+					ZipCode, Latitude.ToString(CultureInfo.InvariantCulture), Longitude.ToString(CultureInfo.InvariantCulture), OperatorName, OwnerName, IndustryUsage, Comment);
 			}
 			if (result == null)
 			{
