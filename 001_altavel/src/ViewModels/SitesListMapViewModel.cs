@@ -108,8 +108,8 @@ namespace altavel.ViewModels
                         double lat = 0;
                         double lon = 0;
                         // Commas are swapped for dots, and the model is changed in place, so
-                        // "45,12" parses as 45.12 under the invariant culture. SearchSite depends
-                        // on this, because it parses the same strings without replacing commas.
+                        // "45,12" parses as 45.12 under the invariant culture. SearchSite parses
+                        // the same strings and swaps commas the same way.
                         s.Latitude = s.Latitude.Replace(",", ".");
                         s.Longitude = s.Longitude.Replace(",", ".");
                         try
@@ -225,8 +225,12 @@ namespace altavel.ViewModels
 
                 foreach (SiteModel s in foundSites)
                 {
-                    var lat = Convert.ToDouble(s.Latitude, CultureInfo.InvariantCulture);
-                    var lon = Convert.ToDouble(s.Longitude, CultureInfo.InvariantCulture);
+                    double lat, lon;
+                    if (!Double.TryParse(s.Latitude?.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out lat)
+                        || !Double.TryParse(s.Longitude?.Replace(",", "."), NumberStyles.Float, CultureInfo.InvariantCulture, out lon))
+                    {
+                        continue;
+                    }
                     var siteToPin = new Pin()
                     {
                         Type = PinType.Place,
