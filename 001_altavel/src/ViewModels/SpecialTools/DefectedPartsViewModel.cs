@@ -41,7 +41,17 @@ namespace altavel.ViewModels.SpecialTools
             AddDefectPartCommand = new Command(() => { NavigationService.NavigateTo<NewDefectedPartViewModel>(null); });
             DeleteDefectedPartCommand = new Command<DefectedPart>((defectedPart) => { ExecuteDeleteDefectedPartCommand(defectedPart); });
             BackCommand = new Command(() => { NavigationService.GoBack(); });
-            SendCommand = new Command(async () => { await SendRaport(); });
+            SendCommand = new Command(async () =>
+            {
+                try
+                {
+                    await SendRaport();
+                }
+                catch (Exception ex)
+                {
+                    await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+                }
+            });
         }
 
         #endregion Constructor
