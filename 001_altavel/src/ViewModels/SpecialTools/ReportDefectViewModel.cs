@@ -38,14 +38,26 @@ namespace altavel.ViewModels.SpecialTools
             ScreenNameAnalytics = "Suggestion";
             AppBarText = AppResources.SuggestionText;
 
-            SaveDescribeReportCommand = new Command(() => { AddDefectedParts(); });
-            SendSuggestionCommand = new Command(() => { GenerateAndSendRaport(); });
+            SaveDescribeReportCommand = new Command(async () => { await RunWithAlert(AddDefectedParts); });
+            SendSuggestionCommand = new Command(async () => { await RunWithAlert(GenerateAndSendRaport); });
             TypeOfAction = new Command((x) => ExecuteTypeOfAction(x));
         }
 
         #endregion Constructor
 
         #region Methods
+
+        async Task RunWithAlert(Func<Task> action)
+        {
+            try
+            {
+                await action();
+            }
+            catch (Exception ex)
+            {
+                await Application.Current.MainPage.DisplayAlert("Error", ex.Message, "OK");
+            }
+        }
 
         /// <summary>
         /// In defect mode the report text, tool and user are built here, and the parts are added
