@@ -146,6 +146,7 @@ namespace altavel.ViewModels
             {
                 return;
             }
+            var query = SearchQuery;
             //We retrive the favorite products just once to avoid calling the prefs service everytime the user adds or deletes
             //a product to/from favorites
             _favoritesProducts = _settingsService.GetData<List<Product>>(PrefNames.FavoritesProducts, UserEmail);
@@ -160,7 +161,7 @@ namespace altavel.ViewModels
                     var pageIndex = Products.Count / _pageSize;
 
                     //Load the next page
-                    var products = await _productService.SearchProductsPerUser(UserEmail, SearchQuery, (pageIndex + 1).ToString(), _pageSize.ToString());
+                    var products = await _productService.SearchProductsPerUser(UserEmail, query, (pageIndex + 1).ToString(), _pageSize.ToString());
 
                     if (products == null)
                     {
