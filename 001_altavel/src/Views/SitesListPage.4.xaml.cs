@@ -67,9 +67,8 @@ namespace altavel.Views {
 
             var status = await Permissions.CheckStatusAsync<Permissions.LocationWhenInUse>();
 
-            // Only on Android does this page request permission and open the nearby-sites list; on
-            // other platforms it only requests the permission, and the list opens on a later tap
-            // once permission has been granted, since that tap reaches the Android-only branch.
+            // Only on Android does this page show an alert when permission is denied; on other
+            // platforms it requests the permission and opens the nearby-sites list once granted.
             if (Device.RuntimePlatform == Device.Android) {
                 if (status != PermissionStatus.Granted) {
                     status = await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
@@ -82,8 +81,8 @@ namespace altavel.Views {
                     }
                 } else
                     await App.Current.MainPage.Navigation.PushModalAsync(new SiteLocationCagegoriesListPage());
-            } else
-              await Permissions.RequestAsync<Permissions.LocationWhenInUse>();
+            } else if (await Permissions.RequestAsync<Permissions.LocationWhenInUse>() == PermissionStatus.Granted)
+              await App.Current.MainPage.Navigation.PushModalAsync(new SiteLocationCagegoriesListPage());
 
         }
 
