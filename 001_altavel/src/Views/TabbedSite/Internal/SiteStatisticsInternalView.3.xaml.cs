@@ -59,7 +59,7 @@ namespace altavel.Views.TabbedSite.Internal
                     TextColor = (Color)Application.Current.Resources["DRAVEVIOBlack"]
                 };
                 Grid.SetColumn(secondQuantityLabel, 1);
-                secondQuantityLabel.SetBinding(Label.TextProperty, "Quantity");
+                secondQuantityLabel.SetBinding(Label.TextProperty, "Count");
                 grid.Children.Add(secondQuantityLabel);
 
                 var nameLabel = new Label
