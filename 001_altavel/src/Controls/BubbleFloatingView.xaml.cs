@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using altavel.Data;
 using Xamarin.Forms;
@@ -137,11 +138,16 @@ namespace altavel.Controls
             _isShowed = true;
         }
 
+        readonly Dictionary<View, double> _restScales = new Dictionary<View, double>();
+
         public async Task ScaleAnimation(View view)
         {
-            // The pulse is relative to the current scale. A bubble at 0.8 dips to 0.64 and then
-            // returns to 0.8.
-            var initialScale = view.Scale;
+            // The pulse is relative to the view's scale before its first pulse, so a tap during a
+            // pulse does not shrink it for good. A bubble at 0.8 dips to 0.64 and then returns to
+            // 0.8.
+            if (!_restScales.ContainsKey(view))
+                _restScales[view] = view.Scale;
+            var initialScale = _restScales[view];
             await view.ScaleTo(0.8 * initialScale, 100);
             await view.ScaleTo(1 * initialScale, 100);
         }

@@ -68,15 +68,30 @@ namespace altavel.Controls
             TappedCommand?.Execute(TappedCommandParameter);
         }
 
+        private double restScale;
+        private int runningAnimations;
+
         public async Task AnimateImage()
         {
             this.AnchorX = 0.48;
             this.AnchorY = 0.48;
 
-            var initialScale = this.Scale;
-            // For example, Scale 2 dips to 1.6 and then restores 2, each step taking 90 ms.
-            await ScaleTo(0.8 * initialScale, Easing.CubicOut);
-            await ScaleTo(1 * initialScale, Easing.CubicIn);
+            // Scaling is relative to the Scale before any running animation, so a tap during the
+            // animation does not shrink the image for good.
+            if (runningAnimations == 0)
+                restScale = this.Scale;
+            var initialScale = restScale;
+            runningAnimations++;
+            try
+            {
+                // For example, Scale 2 dips to 1.6 and then restores 2, each step taking 90 ms.
+                await ScaleTo(0.8 * initialScale, Easing.CubicOut);
+                await ScaleTo(1 * initialScale, Easing.CubicIn);
+            }
+            finally
+            {
+                runningAnimations--;
+            }
         }
 
         private async Task ScaleTo(double scale, Easing easing)
