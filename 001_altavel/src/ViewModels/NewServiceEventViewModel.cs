@@ -195,6 +195,7 @@ namespace altavel.ViewModels
                 else
                 {
                     await _userDialogs.AlertAsync(AppResources.SEAddedWithoutFileText);
+                    await NavigationService.GoBack(ProductDetailsViewModel.AddedEvent.ServiceEventAdded);
                     SendDetailedEvent("service_event", "ADDED_WITHOUT_PHOTO", "user_type", "EXTERNAL", "default");
                     return;
                 }

@@ -604,6 +604,7 @@ namespace altavel.ViewModels.ReportProductIssue
                         "ADDED_WITHOUT_PHOTO",
                         "user_type", "EXTERNAL",
                         "default");
+                    await NavigationService.GoBack(ProductDetailsViewModel.AddedEvent.ReportIssueAdded);
                     return;
                 }
             }

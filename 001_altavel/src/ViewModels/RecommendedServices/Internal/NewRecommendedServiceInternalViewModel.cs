@@ -447,10 +447,10 @@ namespace altavel.ViewModels.RecommendedServices.Internal
                 }
                 else
                 {
-                    // After declining, the page stays open and does not navigate back, unlike both
-                    // success paths.
+                    // The record was already created, so declining also navigates back.
                     await _userDialogs.AlertAsync(AppResources.RsAddedWithoutAttachText);
                     SendDetailedEvent("recommended_service", "ADDED_WITHOUT_PHOTO", "user_type", "INTERNAL", "default");
+                    await NavigationService.GoBack((object)AddedEvent.RecommendedServiceAdded);
                     return;
                 }
             }

@@ -1065,6 +1065,7 @@ namespace altavel.ViewModels.ReportProductIssue.Internal
                 {
                     await _userDialogs.AlertAsync(AppResources.RsAddedWithoutAttachText);
                     SendDetailedEvent("recommended_service", "ADDED_WITHOUT_PHOTO", "user_type", "INTERNAL");
+                    await NavigationService.GoBack(ProductDetailsViewModel.AddedEvent.ReportIssueAdded);
                     return;
                 }
             }
@@ -1250,6 +1251,7 @@ namespace altavel.ViewModels.ReportProductIssue.Internal
                 {
                     await _userDialogs.AlertAsync(AppResources.IssueAddedWithoutFileText);
                     SendDetailedEvent("report_issue", "ADDED_WITHOUT_PHOTO", "user_type", "INTERNAL");
+                    await NavigationService.GoBack(ProductDetailsViewModel.AddedEvent.ReportIssueAdded);
                     return;
                 }
             }
