@@ -1416,6 +1416,7 @@ namespace altavel.ViewModels
 
             // The dialog closes before the first page loads, so it covers only building the
             // collection and not the request itself.
+            var query = SearchProductQuery;
             using (_userDialogs.Loading(AppResources.SearchingText))
             {
                 ProductsPerSite = new InfiniteScrollCollection<ProductListItem>
@@ -1424,7 +1425,7 @@ namespace altavel.ViewModels
                     {
                         IsLoading = true;
                         var page = ProductsPerSite.Count / PageSize;
-                        var productsObj = await _productService.SearchProductsPerSite(SiteDetails.ServisID, UserEmail, SearchProductQuery, (page + 1).ToString(), PageSize.ToString());
+                        var productsObj = await _productService.SearchProductsPerSite(SiteDetails.ServisID, UserEmail, query, (page + 1).ToString(), PageSize.ToString());
 
                         if (productsObj == null || productsObj.Items == null)
                         {
