@@ -52,8 +52,8 @@ namespace altavel.Services.Implementations.Api
 {
                 new System.Collections.Generic.KeyValuePair<string, string>("cids", payload)
             });
-            // The email is put into the query unescaped.
-            var product = await _restService.PostResponse<GetCidsNamesOutput>($"myib-route?url=/Dictionary.svc/product-details?email={email}&format=json&lang=en", 10000, true, content, false, false, false, null, false);
+            // The email is escaped for the two-level decoding of the url parameter.
+            var product = await _restService.PostResponse<GetCidsNamesOutput>($"myib-route?url=/Dictionary.svc/product-details?email={EscapeInner(email)}&format=json&lang=en", 10000, true, content, false, false, false, null, false);
             if (product != null && product.Object != null)
             {
                 return (GetCidsNamesOutput)product.Object;
@@ -86,7 +86,7 @@ namespace altavel.Services.Implementations.Api
         public async Task<ProblemTypesOutput> GetProblemTypes(string cid, string email)
         {
             // async task returning actual response
-            var getProblemTypesRequest = await _restService.GetResponse<ProblemTypesOutput>($"myib-route?url=/Dictionary.svc/problem-types/" + cid + $"?email={email}&format=json&lang=en", 20000, true);
+            var getProblemTypesRequest = await _restService.GetResponse<ProblemTypesOutput>($"myib-route?url=/Dictionary.svc/problem-types/" + cid + $"?email={EscapeInner(email)}&format=json&lang=en", 20000, true);
             if (getProblemTypesRequest != null && getProblemTypesRequest.Object != null)
             {
                 return (ProblemTypesOutput)getProblemTypesRequest.Object;
@@ -105,7 +105,7 @@ namespace altavel.Services.Implementations.Api
             // value, which is decoded once more on the way. For example, a space becomes %2520.
             text = Uri.EscapeDataString(Uri.EscapeDataString(text ?? ""));
             // async task returning actual response
-            var getPeopleLookupRequest = await _restService.GetResponse<PeopleLookupOutput>($"myib-route?url=/Dictionary.svc/people-lookup/{text}?email={email}&format=json&lang=en", 20000, true);
+            var getPeopleLookupRequest = await _restService.GetResponse<PeopleLookupOutput>($"myib-route?url=/Dictionary.svc/people-lookup/{text}?email={EscapeInner(email)}&format=json&lang=en", 20000, true);
             if (getPeopleLookupRequest != null && getPeopleLookupRequest.Object != null)
             {
                 return (PeopleLookupOutput)getPeopleLookupRequest.Object;

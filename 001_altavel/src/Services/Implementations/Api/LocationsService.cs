@@ -21,7 +21,7 @@ namespace altavel.Services.Implementations.Api
         {
             // The location path and its query go through the myib-route proxy as its url
             // parameter, always asking for JSON in English.
-            var resultResponse = await _restService.GetResponse<GetLocationDetailsOutput>("myib-route?url=/Location.svc/details/" + locationId + "?email=" + email + "&format=JSON&lang=EN", 20000);
+            var resultResponse = await _restService.GetResponse<GetLocationDetailsOutput>("myib-route?url=/Location.svc/details/" + locationId + "?email=" + EscapeInner(email) + "&format=JSON&lang=EN", 20000);
             if (resultResponse != null && resultResponse.Object != null)
             {
                 return (GetLocationDetailsOutput) resultResponse.Object;
@@ -38,7 +38,7 @@ namespace altavel.Services.Implementations.Api
         {
             // Null is returned for both a missing response and an empty body, so callers cannot
             // tell the two apart.
-            var resultResponse = await _restService.GetResponse<GetSublocationsOutput>("myib-route?url=/Location.svc/sublocations/" + objectId + "/" + startRow + "/" + rows + "?email=" + email + "&format=JSON&lang=EN", 20000);
+            var resultResponse = await _restService.GetResponse<GetSublocationsOutput>("myib-route?url=/Location.svc/sublocations/" + objectId + "/" + startRow + "/" + rows + "?email=" + EscapeInner(email) + "&format=JSON&lang=EN", 20000);
             if (resultResponse != null && resultResponse.Object != null)
             {
                 return (GetSublocationsOutput)resultResponse.Object;

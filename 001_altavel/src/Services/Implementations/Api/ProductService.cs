@@ -44,7 +44,7 @@ namespace altavel.Services.Implementations.Api
         public async Task<GetSubinstallationsOutput> GetSubinstallations(string objectId, string email, int startRow = 1, int rows = 200)
         {
             var response = await _restService.GetResponse<GetSubinstallationsOutput>(
-                $"myib-route?url=/Installation.svc/subinstallations/{objectId}/{startRow}/{rows}?email={email}&format=JSON&lang=EN");
+                $"myib-route?url=/Installation.svc/subinstallations/{objectId}/{startRow}/{rows}?email={EscapeInner(email)}&format=JSON&lang=EN");
             if (response != null && response.Object != null)
             {
                 return (GetSubinstallationsOutput)response.Object;
@@ -55,7 +55,7 @@ namespace altavel.Services.Implementations.Api
 
         public async Task<Response> RemoveVerticalCoordinatesInternal(string email, string installationId)
         {
-            var url = $"myib-route?url=/Installation.svc/remove/vertical-coordinates/{installationId}?email={email}&format=json&lang=en";
+            var url = $"myib-route?url=/Installation.svc/remove/vertical-coordinates/{installationId}?email={EscapeInner(email)}&format=json&lang=en";
             var response = await _restService.GetResponse<Response>(url);
             if (response != null && response.Object != null)
             {
@@ -67,7 +67,7 @@ namespace altavel.Services.Implementations.Api
 
         public async Task<Response> RemoveHorizontalCoordinatesInternal(string email, string installationId)
         {
-            var url = $"myib-route?url=/Installation.svc/remove/horizontal-coordinates/{installationId}?email={email}&format=json&lang=en";
+            var url = $"myib-route?url=/Installation.svc/remove/horizontal-coordinates/{installationId}?email={EscapeInner(email)}&format=json&lang=en";
             var response = await _restService.GetResponse<Response>(url);
             if (response != null && response.Object != null)
             {
@@ -93,7 +93,7 @@ namespace altavel.Services.Implementations.Api
 
             // Longitude comes before latitude in this path, which is the opposite of the parameter
             // order.
-            var url = $"myib-route?url=/Installation.svc/change/horizontal-coordinates/{installationId}/{longitude}/{latitude}?email={email}&format=json&lang=en";
+            var url = $"myib-route?url=/Installation.svc/change/horizontal-coordinates/{installationId}/{longitude}/{latitude}?email={EscapeInner(email)}&format=json&lang=en";
             var response = await _restService.GetResponse<Response>(url);
             if (response != null && response.Object != null)
             {
@@ -105,7 +105,7 @@ namespace altavel.Services.Implementations.Api
 
         public async Task<Response> ChangeVerticalCoordinatesInternal(string email, string altitude, string installationId)
         {
-            var url = $"myib-route?url=/Installation.svc/change/vertical-coordinates/{installationId}/{altitude}?email={email}&format=json&lang=en";
+            var url = $"myib-route?url=/Installation.svc/change/vertical-coordinates/{installationId}/{altitude}?email={EscapeInner(email)}&format=json&lang=en";
             var response = await _restService.GetResponse<Response>(url);
             if (response != null && response.Object != null)
             {
@@ -133,7 +133,7 @@ namespace altavel.Services.Implementations.Api
             // 20000 is the timeout for this post; empty optional fields are still sent, as empty
             // values.
             var response = await _restService.PostResponse<AddServiceEventInternalOutput>(
-                $"myib-route?url=/ServiceEvent.svc/add/{id}?email={email}&format=json&lang=en", 20000, httpContent: content);
+                $"myib-route?url=/ServiceEvent.svc/add/{id}?email={EscapeInner(email)}&format=json&lang=en", 20000, httpContent: content);
             if (response != null && response.Object != null)
             {
                 return (AddServiceEventInternalOutput)response.Object;
@@ -189,7 +189,7 @@ namespace altavel.Services.Implementations.Api
             // The inner query is escaped as a whole so its ampersands and equals signs reach the
             // inner service as part of the url parameter. Without this, format and lang would be
             // read as parameters of the outer route.
-            string rest = Uri.EscapeDataString("email=" + email + "&format=JSON&lang=EN");
+            string rest = Uri.EscapeDataString("email=" + Uri.EscapeDataString(email ?? "") + "&format=JSON&lang=EN");
             var response = await _restService.GetResponse<ChangeProdDetailInternalOutput>($"myib-route?url=/Installation.svc/change/status/{installationId}/{statusCode}?{rest}", 20000);
             if (response != null && response.Object != null)
             {
@@ -201,7 +201,7 @@ namespace altavel.Services.Implementations.Api
 
         public async Task<ChangeProdDetailInternalOutput> ChangeCustomerTagInternal(string email, string installationId, string customerTag)
         {
-            string rest = Uri.EscapeDataString("email=" + email + "&format=JSON&lang=EN");
+            string rest = Uri.EscapeDataString("email=" + Uri.EscapeDataString(email ?? "") + "&format=JSON&lang=EN");
             var content = new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 { "customerTag", customerTag },
@@ -218,7 +218,7 @@ namespace altavel.Services.Implementations.Api
 
         public async Task<ChangeProdDetailInternalOutput> ChangeDescriptionInternal(string email, string installationId, string description)
         {
-            string rest = Uri.EscapeDataString("email=" + email + "&format=JSON&lang=EN");
+            string rest = Uri.EscapeDataString("email=" + Uri.EscapeDataString(email ?? "") + "&format=JSON&lang=EN");
             var content = new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 { "description", description }
@@ -236,7 +236,7 @@ namespace altavel.Services.Implementations.Api
 
         public async Task<ChangeProdDetailInternalOutput> ChangeManufacturingDateInternal(string email, string installationId, string manDate)
         {
-            string rest = Uri.EscapeDataString("email=" + email + "&format=JSON&lang=EN");
+            string rest = Uri.EscapeDataString("email=" + Uri.EscapeDataString(email ?? "") + "&format=JSON&lang=EN");
             var content = new FormUrlEncodedContent(new Dictionary<string, string>
             {
                 { "manufacturingDate", manDate }
@@ -254,7 +254,7 @@ namespace altavel.Services.Implementations.Api
         public async Task<CommentsInternalOutput> GetCommentsInternal(string email, string installationId)
         {
             var response = await _restService.GetResponse<CommentsInternalOutput>
-                ($"myib-route?url=/Installation.svc/comments/{installationId}?email={email}&format=json&lang=en");
+                ($"myib-route?url=/Installation.svc/comments/{installationId}?email={EscapeInner(email)}&format=json&lang=en");
 
             if (response != null && response.Object != null)
             {
@@ -275,7 +275,7 @@ namespace altavel.Services.Implementations.Api
                 { "comment", comm }
             });
 
-            var response = await _restService.PostResponse<AddCommentInternalOutput>($"myib-route?url=/Installation.svc/add/comment/{installationId}?email={email}", 20000, httpContent: content);
+            var response = await _restService.PostResponse<AddCommentInternalOutput>($"myib-route?url=/Installation.svc/add/comment/{installationId}?email={EscapeInner(email)}", 20000, httpContent: content);
             if (response != null && response.Object != null)
             {
                 return (AddCommentInternalOutput)response.Object;
@@ -287,7 +287,7 @@ namespace altavel.Services.Implementations.Api
 
         public async Task<ServiceTypesInternalOutput> GetServiceTypesInternal(string cid, string email)
         {
-            var response = await _restService.GetResponse<ServiceTypesInternalOutput>($"myib-route?url=/Dictionary.svc/service-types/{cid}?email={email}");
+            var response = await _restService.GetResponse<ServiceTypesInternalOutput>($"myib-route?url=/Dictionary.svc/service-types/{cid}?email={EscapeInner(email)}");
             if (response != null && response.Object != null)
             {
                 return (ServiceTypesInternalOutput)response.Object;
@@ -331,7 +331,7 @@ namespace altavel.Services.Implementations.Api
             });
 
             var response = await _restService.PostResponse<AddInstallationInternalOutput>
-                ($"myib-route?url=/Installation.svc/add/{siteId}?email={email}&format=json&lang=en", 10000, httpContent: content);
+                ($"myib-route?url=/Installation.svc/add/{siteId}?email={EscapeInner(email)}&format=json&lang=en", 10000, httpContent: content);
 
             // This reads response.HttpResponse before the null checks below, so it assumes the
             // rest service always returns a response object with HttpResponse set.
@@ -369,7 +369,7 @@ namespace altavel.Services.Implementations.Api
             // The product group and the whole inner query are escaped together, so a slash or
             // question mark in the product group is encoded as well and does not start a new path
             // segment or query.
-            string rest = Uri.EscapeDataString($"{productGroup}?onlyVerified={onlyVeryfied}&email={email}&format=JSON&lang=EN");
+            string rest = Uri.EscapeDataString($"{productGroup}?onlyVerified={onlyVeryfied}&email={Uri.EscapeDataString(email ?? "")}&format=JSON&lang=EN");
             var response = await _restService.GetResponse<CategoriesInternalOutput>($"myib-route?url=/Dictionary.svc/categories/{rest}");
             if (response != null && response.Object != null)
             {
@@ -382,7 +382,7 @@ namespace altavel.Services.Implementations.Api
         public async Task<ProductGroupsInternalOutput> GetProductGroupsInternal(bool onlyVerified, string email)
         {
             // onlyVerified is always sent as false; the parameter is not used.
-            string rest = Uri.EscapeDataString("onlyVerified=false&email=" + email + "&format=JSON&lang=EN");
+            string rest = Uri.EscapeDataString("onlyVerified=false&email=" + Uri.EscapeDataString(email ?? "") + "&format=JSON&lang=EN");
             var response = await _restService.GetResponse<ProductGroupsInternalOutput>($"myib-route?url=/Dictionary.svc/product-groups?{rest}");
             if (response != null && response.Object != null)
             {
@@ -400,7 +400,7 @@ namespace altavel.Services.Implementations.Api
             // search text split the inner path.
             string val = Uri.EscapeDataString(Uri.EscapeDataString(searchData ?? "") ?? "");
 
-            var response = await _restService.GetResponse<ProductLookupInternalOutput>($"myib-route?url=/Dictionary.svc/product-lookup/{val}?email={email}");
+            var response = await _restService.GetResponse<ProductLookupInternalOutput>($"myib-route?url=/Dictionary.svc/product-lookup/{val}?email={EscapeInner(email)}");
             if (response != null && response.Object != null)
             {
                 return (ProductLookupInternalOutput)response.Object;
@@ -429,7 +429,7 @@ namespace altavel.Services.Implementations.Api
             // instead of becoming parameters of the outer request.
             var resReason = Uri.EscapeDataString(Uri.EscapeDataString(reason));
             var response = await _restService.GetResponse<Response>
-                ($"myib-route?url=/Installation.svc/relocate/{installationId}/{siteId}?force=false%26reason={resReason}%26email={email}");
+                ($"myib-route?url=/Installation.svc/relocate/{installationId}/{siteId}?force=false%26reason={resReason}%26email={EscapeInner(email)}");
             if (response != null && response.Object != null)
             {
                 return (Response)response.Object;
@@ -442,7 +442,7 @@ namespace altavel.Services.Implementations.Api
         {
             // The serial number is escaped along with the inner query, so a slash or question mark
             // in a serial number stays part of the path value.
-            string res = Uri.EscapeDataString(serialNumber + "?email=" + email + "&format=JSON&lang=EN");
+            string res = Uri.EscapeDataString(serialNumber + "?email=" + Uri.EscapeDataString(email ?? "") + "&format=JSON&lang=EN");
             var response = await _restService.GetResponse<SearchProductInternalOutput>($"myib-route?url=/Installation.svc/search/serial/{res}");
             if (response != null && response.Object != null)
             {
@@ -455,7 +455,7 @@ namespace altavel.Services.Implementations.Api
         public async Task<ServiceEventDetailsInternalOutput> GetServiceEventDetailsInternal(string serviceEventId, string email)
         {
             var response = await _restService.GetResponse<ServiceEventDetailsInternalOutput>
-                        ($"myib-route?url=/ServiceEvent.svc/details/{serviceEventId}?email={email}&format=JSON&lang=EN");
+                        ($"myib-route?url=/ServiceEvent.svc/details/{serviceEventId}?email={EscapeInner(email)}&format=JSON&lang=EN");
             if (response != null && response.Object != null)
             {
                 return (ServiceEventDetailsInternalOutput)response.Object;
@@ -467,7 +467,7 @@ namespace altavel.Services.Implementations.Api
         public async Task<RecommendedServiceDetailsInternalOutput> GetRecommendedServiceDetailsInternal(string recommendedServiceId, string email)
         {
             var response = await _restService.GetResponse<RecommendedServiceDetailsInternalOutput>
-                        ($"myib-route?url=/RecommendedService.svc/details/{recommendedServiceId}?email={email}&format=JSON&lang=EN");
+                        ($"myib-route?url=/RecommendedService.svc/details/{recommendedServiceId}?email={EscapeInner(email)}&format=JSON&lang=EN");
             if (response != null && response.Object != null)
             {
                 return (RecommendedServiceDetailsInternalOutput)response.Object;
@@ -484,7 +484,7 @@ namespace altavel.Services.Implementations.Api
                 { "minPlannedDate", minPlannedDate }
             });
             var response = await _restService.PostResponse<ServiceEventInternalOutput>
-                                    ($"myib-route?url=/ServiceEvent.svc/for-installation/{installationId}/{startRow}/{rows}?email={email}&format=JSON&lang=EN", 10000, httpContent: content);
+                                    ($"myib-route?url=/ServiceEvent.svc/for-installation/{installationId}/{startRow}/{rows}?email={EscapeInner(email)}&format=JSON&lang=EN", 10000, httpContent: content);
             if (response != null && response.Object != null)
             {
                 return (ServiceEventInternalOutput)response.Object;
@@ -502,7 +502,7 @@ namespace altavel.Services.Implementations.Api
                 { "minPlannedDate", minPlannedDate }
             });
             var response = await _restService.PostResponse<RecommendedServiceInternalOutput>
-                        ($"myib-route?url=/RecommendedService.svc/for-installation/{installationId}/{startRow}/{rows}?email={email}&format=JSON&lang=EN", 10000, httpContent: content);
+                        ($"myib-route?url=/RecommendedService.svc/for-installation/{installationId}/{startRow}/{rows}?email={EscapeInner(email)}&format=JSON&lang=EN", 10000, httpContent: content);
             if (response != null && response.Object != null)
             {
                 return (RecommendedServiceInternalOutput)response.Object;
@@ -514,7 +514,7 @@ namespace altavel.Services.Implementations.Api
         public async Task<ProductDetailsInternalOutput> GetProductDetailsInternal(string installationId, string email)
         {
             var response = await _restService.GetResponse<ProductDetailsInternalOutput>
-                ($"myib-route?url=/Installation.svc/details/{installationId}?email={email}&format=JSON&lang=EN");
+                ($"myib-route?url=/Installation.svc/details/{installationId}?email={EscapeInner(email)}&format=JSON&lang=EN");
             if (response != null && response.Object != null)
             {
                 return (ProductDetailsInternalOutput)response.Object;
@@ -525,7 +525,7 @@ namespace altavel.Services.Implementations.Api
 
         public async Task<FavoritesProductsInternalOutput> GetFavoritesInternal(string email)
         {
-            var response = await _restService.GetResponse<FavoritesProductsInternalOutput>($"myib-route?url=/Installation.svc/favourites?email={email}&format=JSON&lang=EN");
+            var response = await _restService.GetResponse<FavoritesProductsInternalOutput>($"myib-route?url=/Installation.svc/favourites?email={EscapeInner(email)}&format=JSON&lang=EN");
             if (response != null && response.Object != null)
             {
                 return (FavoritesProductsInternalOutput)response.Object;
@@ -537,7 +537,7 @@ namespace altavel.Services.Implementations.Api
         public async Task<Response> DeleteProductFromFavoritesInternal(string installationId, string email)
         {
             var response = await _restService.GetResponse<Response>
-                ($"myib-route?url=/Installation.svc/favourite/delete/{installationId}?email={email}");
+                ($"myib-route?url=/Installation.svc/favourite/delete/{installationId}?email={EscapeInner(email)}");
             if (response != null && response.Object != null)
             {
                 return (Response)response.Object;
@@ -548,7 +548,7 @@ namespace altavel.Services.Implementations.Api
 
         public async Task<Response> AddProductToFavoritesInternal(string installationId, string email)
         {
-            var response = await _restService.GetResponse<Response>($"myib-route?url=/Installation.svc/favourite/add/{installationId}?email={email}");
+            var response = await _restService.GetResponse<Response>($"myib-route?url=/Installation.svc/favourite/add/{installationId}?email={EscapeInner(email)}");
             if (response != null && response.Object != null)
             {
                 return (Response)response.Object;
@@ -578,7 +578,7 @@ namespace altavel.Services.Implementations.Api
             });
             // The paging and email parameters are escaped into the url parameter; the filters
             // travel in the form body instead.
-            string rest = Uri.EscapeDataString($"startRow={startRow}&rows={rows}&email={email}");
+            string rest = Uri.EscapeDataString($"startRow={startRow}&rows={rows}&email={Uri.EscapeDataString(email ?? "")}");
 
             var response = await _restService.PostResponse<ProductInternalOutput>($"myib-route?url=/Installation.svc/find/{siteId}?{rest}", 10000, httpContent: content);
             if (response != null && response.Object != null)

@@ -87,7 +87,7 @@ namespace altavel.Services.Implementations.Api
             // The form body is re-wrapped as StringContent so the content type carries an explicit
             // UTF-8 charset.
             var content = new StringContent(await formContent.ReadAsStringAsync(), Encoding.UTF8, "application/x-www-form-urlencoded");
-            Response response = await _restService.PostResponse<RegisterSiteInternalOutput>($"site-site-registration?url=/?email={email}", 20000, true, content);
+            Response response = await _restService.PostResponse<RegisterSiteInternalOutput>($"site-site-registration?url=/?email={EscapeInner(email)}", 20000, true, content);
             if (response != null && response.Object != null) return (RegisterSiteInternalOutput)response.Object;
             return null;
         }
@@ -102,7 +102,7 @@ namespace altavel.Services.Implementations.Api
             };
             var formContent = new FormUrlEncodedContent(parameters);
             var content = new StringContent(await formContent.ReadAsStringAsync(), Encoding.UTF8, "application/x-www-form-urlencoded");
-            Response response = await _restService.PostResponse<SearchSiteInternalOutput>($"myib-route?url=/Site.svc/search?email={email}", 20000, true, content, false, false, false, null, true);
+            Response response = await _restService.PostResponse<SearchSiteInternalOutput>($"myib-route?url=/Site.svc/search?email={EscapeInner(email)}", 20000, true, content, false, false, false, null, true);
             if (response != null && response.Object != null)
             {
                 var searchResult = (SearchSiteInternalOutput)response.Object;
@@ -152,35 +152,35 @@ namespace altavel.Services.Implementations.Api
 
         public async Task<SiteDetailsInternalOutput> GetSiteDetailsInternal(string siteId, string email)
         {
-            Response response = await _restService.GetResponse<SiteDetailsInternalOutput>($"myib-route?url=/Site.svc/details/{siteId}?email={email}");
+            Response response = await _restService.GetResponse<SiteDetailsInternalOutput>($"myib-route?url=/Site.svc/details/{siteId}?email={EscapeInner(email)}");
             if (response != null && response.Object != null) return (SiteDetailsInternalOutput)response.Object;
             return null;
         }
 
         public async Task<FavoritesSitesInternalOutput> GetFavoritesInternal(string email)
         {
-            Response response = await _restService.GetResponse<FavoritesSitesInternalOutput>($"myib-route?url=/Site.svc/favourites?email={email}");
+            Response response = await _restService.GetResponse<FavoritesSitesInternalOutput>($"myib-route?url=/Site.svc/favourites?email={EscapeInner(email)}");
             if (response != null && response.Object != null) return (FavoritesSitesInternalOutput)response.Object;
             return null;
         }
 
         public async Task<altavel.Models.Api.Base.Response> DeleteSiteFromFavoritesInternal(string siteId, string email)
         {
-            Response response = await _restService.GetResponse<altavel.Models.Api.Base.Response>($"myib-route?url=/Site.svc/favourite/delete/{siteId}?email={email}");
+            Response response = await _restService.GetResponse<altavel.Models.Api.Base.Response>($"myib-route?url=/Site.svc/favourite/delete/{siteId}?email={EscapeInner(email)}");
             if (response != null && response.Object != null) return (altavel.Models.Api.Base.Response)response.Object;
             return null;
         }
 
         public async Task<altavel.Models.Api.Base.Response> AddSiteToFavoritesInternal(string siteId, string email)
         {
-            Response response = await _restService.GetResponse<altavel.Models.Api.Base.Response>($"myib-route?url=/Site.svc/favourite/add/{siteId}?email={email}");
+            Response response = await _restService.GetResponse<altavel.Models.Api.Base.Response>($"myib-route?url=/Site.svc/favourite/add/{siteId}?email={EscapeInner(email)}");
             if (response != null && response.Object != null) return (altavel.Models.Api.Base.Response)response.Object;
             return null;
         }
 
         public async Task<StatisticsSiteInternalOutput> GetSiteStatsInternal(string siteId, string email)
         {
-            Response response = await _restService.GetResponse<StatisticsSiteInternalOutput>($"myib-route?url=/Site.svc/statistics/{siteId}?email={email}");
+            Response response = await _restService.GetResponse<StatisticsSiteInternalOutput>($"myib-route?url=/Site.svc/statistics/{siteId}?email={EscapeInner(email)}");
             if (response != null && response.Object != null) return (StatisticsSiteInternalOutput)response.Object;
             return null;
         }
