@@ -72,6 +72,9 @@ namespace altavel.Tests
             phone.Tap("button: Add new contact");
             Type(phone, "entry:", 3, "ola.nowak@steelworks.example");
             phone.Tap("button: Add new contact");
+            phone.Type("search", "jan");
+            Assert.DoesNotContain("ola.nowak@steelworks.example", phone.Screen);
+            phone.Type("search", "");
             phone.Tap("ola.nowak@steelworks.example");
             phone.Tap("button: Save");
             Assert.Contains("label: jan.kowalczyk@steelworks.example", phone.Screen);
