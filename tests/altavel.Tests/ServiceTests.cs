@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Server;
+using Xamarin.Essentials;
 using Xunit;
 
 namespace altavel.Tests
@@ -122,6 +123,16 @@ namespace altavel.Tests
             phone.Tap("Problem types");
             phone.Tap("item: Vibration");
             Type(phone, "entry:", 3, "Fan vibration above limit");
+            StandIn.Offline = true;
+            try
+            {
+                phone.Tap("button: Save");
+                Assert.Contains("label: Check your internet connection", phone.Screen);
+            }
+            finally
+            {
+                StandIn.Offline = false;
+            }
             phone.Tap("button: Save");
             Assert.Contains("Service event added", phone.Screen);
 
