@@ -48,6 +48,16 @@ namespace altavel.Tests
             Assert.Equal(("700101", Day(60), Phone.ExternalUser), (rs.Str("InstallationId"), rs.Str("PlannedDate"), rs.Str("CreatedBy")));
             Assert.Equal("offer.pdf", Stored(phone, "documents", "OwnerId", rs.Str("Id")).Str("Name"));
 
+            phone.Tap("button: +");
+            phone.Type("date:", Day(61));
+            phone.Type("entry:", "Check the fan bearings");
+            phone.Tap("dravevio_plus_32.svg");
+            phone.Do("photo " + TestHelpers.WriteFile("empty.pdf", new byte[0]));
+            phone.Tap("button: Save");
+            phone.Answer("No");
+            phone.Answer("Ok");
+            HasLine(phone, "row:", "User service", Day(61), "Check the fan bearings");
+
             phone.Tap("Replace the DC capacitor bank");
             Assert.Contains("> RecommendedServicePage", phone.Screen);
             phone.Tap("offer.pdf");
