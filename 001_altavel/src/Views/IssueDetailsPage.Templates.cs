@@ -4,7 +4,7 @@ using Xamarin.Forms;
 namespace altavel.Views
 {
     /// <summary>
-    /// Item templates of the hand-written InitializeComponent (IssueDetailsPage.2), in the shape
+    /// Item templates of the hand-written InitializeComponent (IssueDetailsPage.InitializeComponent.cs), in the shape
     /// XamlC generates: the page sets parentValues (the template and its ancestors, nearest first)
     /// and root, then uses LoadDataTemplate as the template's factory.
     /// </summary>

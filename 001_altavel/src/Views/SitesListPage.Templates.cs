@@ -4,7 +4,7 @@ using Xamarin.Forms;
 namespace altavel.Views
 {
     /// <summary>
-    /// Row templates of the hand-written InitializeComponent (SitesListPage.2), in the shape XamlC
+    /// Row templates of the hand-written InitializeComponent (SitesListPage.InitializeComponent.cs), in the shape XamlC
     /// generates: the page sets parentValues (the template and its ancestors, nearest first) and
     /// root, and uses LoadDataTemplate as the template's factory.
     /// </summary>
@@ -12,7 +12,7 @@ namespace altavel.Views
     {
         /// <summary>
         /// The internal user's row (SitesListViewModel.SiteListItemInternal); its LoadDataTemplate
-        /// is in SitesListPage.6.
+        /// is in SitesListPage.InternalSiteItemTemplate.cs.
         /// </summary>
         private sealed partial class aej
         {

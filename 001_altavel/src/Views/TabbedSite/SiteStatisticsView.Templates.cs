@@ -3,7 +3,7 @@ using Xamarin.Forms;
 namespace altavel.Views.TabbedSite
 {
     /// <summary>
-    /// Item templates of the hand-written InitializeComponent (SiteStatisticsView.2), in the shape
+    /// Item templates of the hand-written InitializeComponent (SiteStatisticsView.InitializeComponent.cs), in the shape
     /// XamlC generates: the view sets parentValues (the template and its ancestors, nearest first)
     /// and root, and uses LoadDataTemplate as the template's factory.
     /// </summary>
@@ -25,7 +25,7 @@ namespace altavel.Views.TabbedSite
 
         /// <summary>
         /// One lifecycle phase with its number of installations (LifecyclesStatisticsOutput.Lifecycle);
-        /// its LoadDataTemplate is in SiteStatisticsView.5.
+        /// its LoadDataTemplate is in SiteStatisticsView.LifecyclesItemTemplate.cs.
         /// </summary>
         private sealed partial class LifecyclesItemTemplate
         {

@@ -4,7 +4,7 @@ namespace altavel.Views.TabbedSite.Internal
     {
         /// <summary>
         /// The row loader of the three statistics lists that the hand-written InitializeComponent
-        /// (SiteStatisticsInternalView.2) builds, in the shape XamlC generates: the view sets root
+        /// (SiteStatisticsInternalView.InitializeComponent.cs) builds, in the shape XamlC generates: the view sets root
         /// and parentValues (the template and its ancestors, nearest first).
         /// </summary>
         private sealed partial class StatisticRowTemplate

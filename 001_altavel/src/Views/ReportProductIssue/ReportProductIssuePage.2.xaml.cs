@@ -1,6 +1,0 @@
-namespace altavel.Views.ReportProductIssue
-{
-    public partial class ReportProductIssuePage : BasePage
-    {
-    }
-}
