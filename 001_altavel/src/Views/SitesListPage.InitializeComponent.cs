@@ -171,7 +171,7 @@ namespace altavel.Views
             infiniteScroll.SetBinding(InfiniteScrollBehavior.IsLoadingMoreProperty, "IsLoading");
             internalSitesList.Behaviors.Add(infiniteScroll);
 
-            var internalSiteItemLoader = new aej();
+            var internalSiteItemLoader = new InternalSiteItemTemplate();
             var internalSiteItemTemplate = new DataTemplate(internalSiteItemLoader.LoadDataTemplate);
             internalSiteItemLoader.parentValues = new object[] { internalSiteItemTemplate, internalSitesList, contentStack, mainGrid, this };
             internalSiteItemLoader.root = this;

@@ -7,7 +7,7 @@ namespace altavel.Views
 {
     public partial class SitesListPage : global::altavel.Views.BasePage
     {
-        private sealed partial class aej
+        private sealed partial class InternalSiteItemTemplate
         {
             /// <summary>
             /// Builds the ViewCell for one site row. Bindings without a source resolve against the

@@ -14,7 +14,7 @@ namespace altavel.Views
         /// The internal user's row (SitesListViewModel.SiteListItemInternal); its LoadDataTemplate
         /// is in SitesListPage.InternalSiteItemTemplate.cs.
         /// </summary>
-        private sealed partial class aej
+        private sealed partial class InternalSiteItemTemplate
         {
             internal object[] parentValues;
             internal SitesListPage root;
