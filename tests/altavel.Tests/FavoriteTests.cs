@@ -7,7 +7,7 @@ using Xunit;
 namespace altavel.Tests
 {
     /// <summary>
-    /// Issue 9: favourites (J19), my products (J19b), offline copies (J18) and pending registrations (J21).
+    /// Favourites, my products, offline copies and pending registrations.
     /// Each test signs in a user of its own, copied from a seed user, so the server's favourites and
     /// registrations it changes are seen by no other test.
     /// </summary>
@@ -22,7 +22,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J19_external_favourites_group_starred_products_under_favourite_sites_and_delete_after_a_yes()
+        public void External_favourites_group_starred_products_under_favourite_sites_and_delete_after_a_yes()
         {
             var email = NewUser(Phone.ExternalUser);
             var phone = SignedIn(email);
@@ -67,7 +67,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J19_internal_favourites_come_from_the_server_on_two_tabs_and_the_star_deletes_and_adds_there()
+        public void Internal_favourites_come_from_the_server_on_two_tabs_and_the_star_deletes_and_adds_there()
         {
             var email = NewUser(Phone.InternalUser);
             var phone = SignedIn(email);
@@ -93,7 +93,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J18_internal_favourites_keep_a_site_and_a_product_that_open_offline_until_the_copy_is_removed()
+        public void Internal_favourites_keep_a_site_and_a_product_that_open_offline_until_the_copy_is_removed()
         {
             var email = NewUser(Phone.InternalUser);
             var phone = SignedIn(email);
@@ -131,7 +131,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J19b_my_products_load_page_after_page_search_and_lead_to_a_new_product()
+        public void My_products_load_page_after_page_search_and_lead_to_a_new_product()
         {
             // 16 products: one page of 15 and a second of 1.
             string[] ids = null;
@@ -169,7 +169,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J21_external_pending_registrations_list_the_site_and_product_registered_at_j6_and_j12_as_pending()
+        public void External_pending_registrations_list_a_registered_site_and_product_as_pending()
         {
             var email = NewUser(Phone.ExternalUser);
             var phone = SignedIn(email);
@@ -206,11 +206,11 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J21_internal_pending_registrations_show_the_j6_registrations_with_server_statuses_and_open_the_site()
+        public void Internal_pending_registrations_show_the_site_registrations_with_server_statuses_and_open_the_site()
         {
             var email = NewUser(Phone.InternalUser);
             var phone = SignedIn(email);
-            // J6: the server takes the registration as pending and the app keeps it.
+            // Registering a site: the server takes the registration as pending and the app keeps it.
             phone.Tap("Sites list");
             phone.Tap("button: +");
             phone.FillInternalSite("Tarnów Boiler House", "Tarnów", "ul. Kwiatkowskiego 8", "Azot Tarnów S.A.");

@@ -8,7 +8,7 @@ using Xunit;
 namespace altavel.Tests
 {
     /// <summary>
-    /// J20 report a product issue, J17 issue details, J25 check a product's known problems.
+    /// Reporting a product issue, issue details, checking a product's known problems.
     /// </summary>
     [Collection("phone")]
     public class IssueTests
@@ -24,7 +24,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J20_external_user_reports_an_issue_with_a_file_and_finds_it_on_the_products_tab()
+        public void External_user_reports_an_issue_with_a_file_and_finds_it_on_the_products_tab()
         {
             var phone = SignedIn(Phone.ExternalUser);
             phone.Tap("Report product");
@@ -59,7 +59,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J20_a_serial_nothing_matches_offers_the_customer_center_then_to_register_the_product()
+        public void A_serial_nothing_matches_offers_the_customer_center_then_to_register_the_product()
         {
             var phone = SignedIn(Phone.ExternalUser);
             phone.Tap("Report product");
@@ -78,7 +78,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J20_internal_user_reports_with_the_flags_and_switches_to_the_recommended_service_form()
+        public void Internal_user_reports_with_the_flags_and_switches_to_the_recommended_service_form()
         {
             var phone = SignedIn(Phone.InternalUser);
             phone.Tap("Report product");
@@ -104,7 +104,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J20_internal_user_without_the_right_to_set_external_visibility_is_refused()
+        public void Internal_user_without_the_right_to_set_external_visibility_is_refused()
         {
             var phone = SignedIn("piotr.zielinski@vendor.example");
             phone.Tap("Report product");
@@ -121,7 +121,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J20_external_user_without_the_upload_right_gets_no_attachment_and_offline_the_report_is_refused()
+        public void External_user_without_the_upload_right_gets_no_attachment_and_offline_the_report_is_refused()
         {
             var phone = SignedIn("tom.baker@watertech.example");
             phone.Tap("Report product");
@@ -138,7 +138,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J20_the_serial_comes_from_a_QR_image_with_its_known_problems_and_they_go_with_the_report()
+        public void The_serial_comes_from_a_QR_image_with_its_known_problems_and_they_go_with_the_report()
         {
             var phone = SignedIn(Phone.ExternalUser);
             phone.Tap("Report product");
@@ -157,7 +157,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J17_an_issue_opened_from_the_tab_shows_its_messages_and_its_attachment_opens()
+        public void An_issue_opened_from_the_tab_shows_its_messages_and_its_attachment_opens()
         {
             var phone = SignedIn(Phone.ExternalUser);
             OpenProductFromReport(phone, "AVD8-2019-00417");
@@ -173,7 +173,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J25_known_problems_of_a_QR_code_are_listed_and_copied_and_a_code_without_any_says_so()
+        public void Known_problems_of_a_QR_code_are_listed_and_copied_and_a_code_without_any_says_so()
         {
             var phone = SignedIn(Phone.ExternalUser);
             phone.Do("menu");

@@ -8,7 +8,7 @@ using Xunit;
 namespace altavel.Tests
 {
     /// <summary>
-    /// J12 register a new product (external and internal, add many), J22 drafts, J23 QR scan and nameplate reading.
+    /// Registering a new product (external and internal, add many), drafts, QR scan and nameplate reading.
     /// </summary>
     [Collection("phone")]
     public class NewProductTests

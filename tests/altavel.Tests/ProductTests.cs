@@ -6,7 +6,7 @@ using Xunit;
 namespace altavel.Tests
 {
     /// <summary>
-    /// J10 product details, J11 edits, J15 comments, J16 sub-products.
+    /// Product details, edits, comments, sub-products.
     /// </summary>
     [Collection("phone")]
     public class ProductTests
@@ -26,7 +26,7 @@ namespace altavel.Tests
         private string Stored(string installationId, string field) => _fixture.Server.Store.FindProduct(installationId).Str(field);
 
         [Fact]
-        public void J10_internal_user_sees_every_tab_with_the_store_values_and_opens_the_library()
+        public void Internal_user_sees_every_tab_with_the_store_values_and_opens_the_library()
         {
             var phone = Open(Phone.InternalUser, Steelworks, "700103");
 
@@ -46,7 +46,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J10_external_user_sees_the_external_tabs_with_the_store_values()
+        public void External_user_sees_the_external_tabs_with_the_store_values()
         {
             var phone = Open(Phone.ExternalUser, Steelworks, "700101");
 
@@ -64,7 +64,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J11_status_date_tag_and_description_are_stored_and_shown_after_reopening()
+        public void Status_date_tag_and_description_are_stored_and_shown_after_reopening()
         {
             var phone = Open(Phone.InternalUser, Tarnow, "700402");
 
@@ -93,7 +93,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J11_location_is_set_from_the_map_and_cleared_and_technical_details_show()
+        public void Location_is_set_from_the_map_and_cleared_and_technical_details_show()
         {
             var phone = Open(Phone.InternalUser, "Wieliczka Water Treatment Plant", "700202");
             Assert.Contains("label: No coordinates added", phone.Screen);
@@ -120,7 +120,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J15_a_comment_is_refused_empty_then_added_and_listed()
+        public void A_comment_is_refused_empty_then_added_and_listed()
         {
             var phone = Open(Phone.InternalUser, Steelworks, "700102");
             phone.Tap("| Comments");
@@ -141,7 +141,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J16_sub_products_walk_down_and_back_and_a_child_is_added()
+        public void Sub_products_walk_down_and_back_and_a_child_is_added()
         {
             var phone = Open(Phone.InternalUser, Steelworks, "700103");
             phone.Tap("button: Subproducts list");

@@ -11,7 +11,7 @@ using Xunit;
 namespace altavel.Tests
 {
     /// <summary>
-    /// Recommended services and service events (jobs J13 J14 J17): added from a product's RS and SE tabs,
+    /// Recommended services and service events: added from a product's RS and SE tabs,
     /// listed there, opened with their attachments.
     /// </summary>
     [Collection("phone")]

@@ -4,7 +4,7 @@ using Xunit;
 namespace altavel.Tests
 {
     /// <summary>
-    /// J1 sign in, J2 terms, J3 contact centre, J27 app info, J28 sign out.
+    /// Sign in, terms, contact centre, app info, sign out.
     /// </summary>
     [Collection("phone")]
     public class SignInTests

@@ -8,8 +8,8 @@ using Xunit;
 namespace altavel.Tests
 {
     /// <summary>
-    /// Issue 4: the sites list, the sites map, registering a site, picking a place on the map, site details
-    /// and the location tree (jobs J4-J9), for the external and the internal user.
+    /// The sites list, the sites map, registering a site, picking a place on the map, site details
+    /// and the location tree, for the external and the internal user.
     /// </summary>
     [Collection("phone")]
     public class SitesTests
@@ -22,7 +22,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J4_external_list_is_nearest_first_searched_favourited_and_opens_a_site()
+        public void External_list_is_nearest_first_searched_favourited_and_opens_a_site()
         {
             var phone = Sites(Phone.ExternalUser);
 
@@ -46,7 +46,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J4_internal_list_shows_nearby_sites_searches_the_server_and_keeps_favourites_there()
+        public void Internal_list_shows_nearby_sites_searches_the_server_and_keeps_favourites_there()
         {
             var phone = Sites(Phone.InternalUser);
 
@@ -71,7 +71,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J5_map_icon_shows_the_sites_as_pins_and_a_pin_opens_its_site()
+        public void Map_icon_shows_the_sites_as_pins_and_a_pin_opens_its_site()
         {
             var phone = Sites(Phone.ExternalUser);
             phone.Tap("dravevio_location_32.svg");
@@ -94,7 +94,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J6_external_new_site_is_kept_pending_and_listed()
+        public void External_new_site_is_kept_pending_and_listed()
         {
             var phone = Sites(Phone.ExternalUser);
             phone.Tap("button: +");
@@ -111,7 +111,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J6_internal_registration_is_stored_by_the_server_and_kept_pending_for_the_user()
+        public void Internal_registration_is_stored_by_the_server_and_kept_pending_for_the_user()
         {
             var phone = Sites(Phone.InternalUser);
             phone.Tap("button: +");
@@ -135,7 +135,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J7_a_place_picked_on_the_map_fills_the_address_after_the_confirmation()
+        public void A_place_picked_on_the_map_fills_the_address_after_the_confirmation()
         {
             var phone = Sites(Phone.ExternalUser);
             phone.Tap("button: +");
@@ -158,7 +158,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J7_internal_registration_takes_the_place_picked_on_the_map()
+        public void Internal_registration_takes_the_place_picked_on_the_map()
         {
             var phone = Sites(Phone.InternalUser);
             phone.Tap("button: +");
@@ -189,7 +189,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J8_external_site_details_show_details_documents_contracts_products_and_statistics()
+        public void External_site_details_show_details_documents_contracts_products_and_statistics()
         {
             var phone = Sites(Phone.ExternalUser);
             phone.Tap("tap: Steelworks Krakow");
@@ -219,7 +219,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J8_internal_site_details_show_details_products_with_filters_locations_and_statistics()
+        public void Internal_site_details_show_details_products_with_filters_locations_and_statistics()
         {
             var phone = Sites(Phone.InternalUser);
             phone.Tap("tap: Steelworks Krakow");
@@ -242,7 +242,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J9_internal_locations_tab_walks_the_tree_and_opens_a_location()
+        public void Internal_locations_tab_walks_the_tree_and_opens_a_location()
         {
             var phone = Sites(Phone.InternalUser);
             phone.Tap("tap: Steelworks Krakow");

@@ -9,7 +9,7 @@ using ZXing;
 
 namespace altavel.Tests
 {
-    /// <summary>Special tools (J24) and feedback (J26).</summary>
+    /// <summary>Special tools and feedback.</summary>
     [Collection("phone")]
     public class ToolTests
     {
@@ -24,7 +24,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J24_a_scanned_tool_is_listed_its_details_show_and_a_defect_is_stored_with_the_remaining_part()
+        public void A_scanned_tool_is_listed_its_details_show_and_a_defect_is_stored_with_the_remaining_part()
         {
             var phone = SpecialTools();
             Scan(phone, TestHelpers.Barcode(TorqueWrench));
@@ -62,7 +62,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J24_a_tool_document_is_listed_downloads_and_opens()
+        public void A_tool_document_is_listed_downloads_and_opens()
         {
             var phone = SpecialTools();
             Scan(phone, TestHelpers.Barcode(TorqueWrench));
@@ -80,7 +80,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J24_a_suggestion_is_stored_and_the_summary_leads_to_another_report()
+        public void A_suggestion_is_stored_and_the_summary_leads_to_another_report()
         {
             var phone = SpecialTools();
             Scan(phone, TestHelpers.Barcode(HydraulicPress));
@@ -138,7 +138,7 @@ namespace altavel.Tests
         }
 
         [Fact]
-        public void J26_feedback_from_the_drawer_is_stored_with_the_user_and_the_alert_returns()
+        public void Feedback_from_the_drawer_is_stored_with_the_user_and_the_alert_returns()
         {
             var phone = Feedback(Phone.ExternalUser);
             phone.Type("editor:", "Scanning nameplates works well");

@@ -1,4 +1,4 @@
-// Stand-in for the back end's favourites and registration routes of issue 9 that SiteRoutes and
+// Stand-in for the back end's favourites and registration routes that SiteRoutes and
 // SiteProductRoutes do not serve: the internal user's favourite installations in myIB (the user's
 // FavouriteProducts; the toggles are in SiteProductRoutes) and the user's product registrations with their
 // statuses, paged and sorted.

@@ -1,4 +1,4 @@
-// Stand-in for the back end: the product-issue routes (jobs J20 J25, issue details of J17), answered from and
+// Stand-in for the back end: the product-issue routes (reporting, known problems, issue details), answered from and
 // written to the store's "issues", "products", "documents" and "qrCodes": the internal search by serial number,
 // adding an issue (external servis-general Installations.svc and internal myIB InstallationIssue.svc), the issue
 // list and details of an installation for both user kinds, and the known problems of a product's QR code.

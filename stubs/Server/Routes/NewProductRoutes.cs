@@ -1,4 +1,4 @@
-// Stand-in for the back end: the routes of registering a new product (jobs J12 J23), answered from and written to the
+// Stand-in for the back end: the routes of registering a new product (also from a QR code), answered from and written to the
 // store: the search in the factory catalogue by serial ("factorySerials" and the installed "products"), the categories
 // allowed for registration, an external registration on an approved site and one together with a pending site (stored
 // in "productRegistrations", "siteRegistrations", "sites" and "products"), and the internal dictionaries (product

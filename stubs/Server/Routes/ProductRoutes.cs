@@ -1,4 +1,4 @@
-// Stand-in for the back end: the product-details routes (jobs J10 J11 J15 J16), answered from and written to the
+// Stand-in for the back end: the product-details routes (details, edits, comments, sub-products), answered from and written to the
 // store's "products", "comments" and "documents": installation details for internal (myIB Installation.svc) and
 // external (servis-sites installation/...) users, a user's privileges per site, the svc dictionaries (statuses,
 // payment types), the edits of status, manufacturing date, customer tag, description and coordinates, comments,
