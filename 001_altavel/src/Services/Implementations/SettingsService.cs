@@ -334,14 +334,14 @@ namespace altavel.Services.Implementations
         {
             if (data is ProductDraftExternalDetails)
             {
-                ProductDraftExternalDetails siteData = data as ProductDraftExternalDetails;
+                ProductDraftExternalDetails productDraft = data as ProductDraftExternalDetails;
                 List<ProductDraftExternalDetails> dataList = GetData<List<ProductDraftExternalDetails>>(pref, userEmail);
                 if (dataList == null)
                 {
                     dataList = new List<ProductDraftExternalDetails>();
                 }
 
-                var existing = dataList.FirstOrDefault(x => x.ProductDetails.ServisId == siteData.ProductDetails.ServisId);
+                var existing = dataList.FirstOrDefault(x => x.ProductDetails.ServisId == productDraft.ProductDetails.ServisId);
                 if (existing != null)
                 {
                     dataList.Remove(existing);
@@ -351,14 +351,14 @@ namespace altavel.Services.Implementations
             }
             else if (data is ProductDraftDetails)
             {
-                ProductDraftDetails siteData = data as ProductDraftDetails;
+                ProductDraftDetails productDraft = data as ProductDraftDetails;
                 List<ProductDraftDetails> dataList = GetData<List<ProductDraftDetails>>(pref, userEmail);
                 if (dataList == null)
                 {
                     dataList = new List<ProductDraftDetails>();
                 }
 
-                var existing = dataList.FirstOrDefault(x => x.ProductDetails.Item.Cid == siteData.ProductDetails.Item.Cid);
+                var existing = dataList.FirstOrDefault(x => x.ProductDetails.Item.Cid == productDraft.ProductDetails.Item.Cid);
                 if (existing != null)
                 {
                     dataList.Remove(existing);
@@ -392,7 +392,7 @@ namespace altavel.Services.Implementations
                 {
                     // The index lookup uses the same predicate as FirstOrDefault, so it always
                     // finds the first match and never returns -1.
-                    dataList[dataList.FindIndex(ind => ind.ProductDetails.Item.InstallationId == draft.ProductDetails.Item.InstallationId)] = draft;
+                    dataList[dataList.FindIndex(item => item.ProductDetails.Item.InstallationId == draft.ProductDetails.Item.InstallationId)] = draft;
                 }
             }
             else
@@ -422,7 +422,7 @@ namespace altavel.Services.Implementations
                 }
                 else
                 {
-                    dataList[dataList.FindIndex(ind => ind.ProductDetails.ServisId == draft.ProductDetails.ServisId)] = draft;
+                    dataList[dataList.FindIndex(item => item.ProductDetails.ServisId == draft.ProductDetails.ServisId)] = draft;
                 }
             }
             else
@@ -453,7 +453,7 @@ namespace altavel.Services.Implementations
                 }
                 else
                 {
-                    dataList[dataList.FindIndex(ind => ind.DraftId == draft.DraftId)] = draft;
+                    dataList[dataList.FindIndex(item => item.DraftId == draft.DraftId)] = draft;
                 }
             }
             else
@@ -483,7 +483,7 @@ namespace altavel.Services.Implementations
                 }
                 else
                 {
-                    dataList[dataList.FindIndex(ind => ind.DraftId == draft.DraftId)] = draft;
+                    dataList[dataList.FindIndex(item => item.DraftId == draft.DraftId)] = draft;
                 }
             }
             else

@@ -53,10 +53,10 @@ namespace altavel.Services.Implementations.Api
                 new System.Collections.Generic.KeyValuePair<string, string>("cids", payload)
             });
             // The email is escaped for the two-level decoding of the url parameter.
-            var product = await _restService.PostResponse<GetCidsNamesOutput>($"myib-route?url=/Dictionary.svc/product-details?email={EscapeInner(email)}&format=json&lang=en", 10000, true, content, false, false, false, null, false);
-            if (product != null && product.Object != null)
+            var cidNamesResponse = await _restService.PostResponse<GetCidsNamesOutput>($"myib-route?url=/Dictionary.svc/cidNamesResponse-details?email={EscapeInner(email)}&format=json&lang=en", 10000, true, content, false, false, false, null, false);
+            if (cidNamesResponse != null && cidNamesResponse.Object != null)
             {
-                return (GetCidsNamesOutput)product.Object;
+                return (GetCidsNamesOutput)cidNamesResponse.Object;
             }
             return null;
         }
@@ -70,10 +70,10 @@ namespace altavel.Services.Implementations.Api
         public async Task<DictionaryOutput> GetDictionary(DictionaryOutput.DictionaryType dictionaryType)
         {
             // async task returning actual response
-            var getInstallationRequest = await _restService.GetResponse<DictionaryOutput>($"servis-dictionaries-svc-dictionary?url=/?dictionaryType={dictionaryType}", 20000, true);
-            if (getInstallationRequest != null && getInstallationRequest.Object != null)
+            var dictionaryResponse = await _restService.GetResponse<DictionaryOutput>($"servis-dictionaries-svc-dictionary?url=/?dictionaryType={dictionaryType}", 20000, true);
+            if (dictionaryResponse != null && dictionaryResponse.Object != null)
             {
-                return (DictionaryOutput)getInstallationRequest.Object;
+                return (DictionaryOutput)dictionaryResponse.Object;
             }
             else
             {
@@ -86,10 +86,10 @@ namespace altavel.Services.Implementations.Api
         public async Task<ProblemTypesOutput> GetProblemTypes(string cid, string email)
         {
             // async task returning actual response
-            var getProblemTypesRequest = await _restService.GetResponse<ProblemTypesOutput>($"myib-route?url=/Dictionary.svc/problem-types/" + cid + $"?email={EscapeInner(email)}&format=json&lang=en", 20000, true);
-            if (getProblemTypesRequest != null && getProblemTypesRequest.Object != null)
+            var problemTypesResponse = await _restService.GetResponse<ProblemTypesOutput>($"myib-route?url=/Dictionary.svc/problem-types/" + cid + $"?email={EscapeInner(email)}&format=json&lang=en", 20000, true);
+            if (problemTypesResponse != null && problemTypesResponse.Object != null)
             {
-                return (ProblemTypesOutput)getProblemTypesRequest.Object;
+                return (ProblemTypesOutput)problemTypesResponse.Object;
             }
             else
             {
@@ -105,10 +105,10 @@ namespace altavel.Services.Implementations.Api
             // value, which is decoded once more on the way. For example, a space becomes %2520.
             text = Uri.EscapeDataString(Uri.EscapeDataString(text ?? ""));
             // async task returning actual response
-            var getPeopleLookupRequest = await _restService.GetResponse<PeopleLookupOutput>($"myib-route?url=/Dictionary.svc/people-lookup/{text}?email={EscapeInner(email)}&format=json&lang=en", 20000, true);
-            if (getPeopleLookupRequest != null && getPeopleLookupRequest.Object != null)
+            var peopleLookupResponse = await _restService.GetResponse<PeopleLookupOutput>($"myib-route?url=/Dictionary.svc/people-lookup/{text}?email={EscapeInner(email)}&format=json&lang=en", 20000, true);
+            if (peopleLookupResponse != null && peopleLookupResponse.Object != null)
             {
-                return (PeopleLookupOutput)getPeopleLookupRequest.Object;
+                return (PeopleLookupOutput)peopleLookupResponse.Object;
             }
             else
             {
@@ -124,10 +124,10 @@ namespace altavel.Services.Implementations.Api
         public async Task<CountryOutput> GetCountries(string email)
         {
             // async task returning actual response
-            var getInstallationRequest = await _restService.GetResponse<CountryOutput>($"servis-dictionaries-countries", 20000, true);
-            if (getInstallationRequest != null && getInstallationRequest.Object != null)
+            var countriesResponse = await _restService.GetResponse<CountryOutput>($"servis-dictionaries-countries", 20000, true);
+            if (countriesResponse != null && countriesResponse.Object != null)
             {
-                return (CountryOutput)getInstallationRequest.Object;
+                return (CountryOutput)countriesResponse.Object;
             }
             else
             {

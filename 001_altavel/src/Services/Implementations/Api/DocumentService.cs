@@ -47,10 +47,10 @@ namespace altavel.Services.Implementations.Api
         public async Task<MemoryStream> GetDocumentStream(string blobId)
         {
             // async task returning actual response
-            var getDocumentRequest = await _restService.GetDownloadResponse<string>($"servis-file-download?url={blobId}", 20000, true, "", false, false, true);
-            if (getDocumentRequest != null && getDocumentRequest.Object != null)
+            var downloadResponse = await _restService.GetDownloadResponse<string>($"servis-file-download?url={blobId}", 20000, true, "", false, false, true);
+            if (downloadResponse != null && downloadResponse.Object != null)
             {
-                return getDocumentRequest.Object as MemoryStream;
+                return downloadResponse.Object as MemoryStream;
             }
             else
             {
@@ -72,10 +72,10 @@ namespace altavel.Services.Implementations.Api
             int id = (int)documentType;
             // %26 keeps the & characters inside the url parameter rather than splitting them into
             // outer query parameters.
-            var getInstallationRequest = await _restService.GetResponse<DocumentInternalOutput>($"servis-files-getAttachmentFile?url=/?idType={id}%26id={servisId}%26isLocalId=false", 20000, true);
-            if (getInstallationRequest != null && getInstallationRequest.Object != null)
+            var documentsResponse = await _restService.GetResponse<DocumentInternalOutput>($"servis-files-getAttachmentFile?url=/?idType={id}%26id={servisId}%26isLocalId=false", 20000, true);
+            if (documentsResponse != null && documentsResponse.Object != null)
             {
-                return ((DocumentInternalOutput)getInstallationRequest.Object).Items;
+                return ((DocumentInternalOutput)documentsResponse.Object).Items;
             }
             else
             {

@@ -28,18 +28,18 @@ namespace altavel.Services.Implementations.Api
         public async Task<SendFeedbackOutput> SendUserFeedbackAsync(SendFeedbackInput.FeedbackData feedbackData)
         {
             HttpContent body = _restService.CreateHttpJsonContent(feedbackData);
-            var getInstallationRequest = await _restService.PostResponse<string>("https://api.example/stage/myIB/api/Feedback/send", 2000, true, body, false, true, false, null, false);
-            if (getInstallationRequest != null && getInstallationRequest.Object != null)
+            var feedbackResponse = await _restService.PostResponse<string>("https://api.example/stage/myIB/api/Feedback/send", 2000, true, body, false, true, false, null, false);
+            if (feedbackResponse != null && feedbackResponse.Object != null)
             {
                 // The description is the response body and the status text is the HTTP status code
                 // name.
-                return new SendFeedbackOutput() { Description = getInstallationRequest.Object.ToString(), StatusText = getInstallationRequest.HttpResponse.StatusCode.ToString() };
+                return new SendFeedbackOutput() { Description = feedbackResponse.Object.ToString(), StatusText = feedbackResponse.HttpResponse.StatusCode.ToString() };
             }
             else
             {
                 // No response at all gives null, which the caller reports as a lost connection or
                 // an unavailable service.
-                return getInstallationRequest == null ? null : new SendFeedbackOutput() { Description = "", StatusText = getInstallationRequest.HttpResponse.StatusCode.ToString() };
+                return feedbackResponse == null ? null : new SendFeedbackOutput() { Description = "", StatusText = feedbackResponse.HttpResponse.StatusCode.ToString() };
             }
         }
 

@@ -28,7 +28,7 @@ namespace altavel.Services.Implementations.Api
             {
                 // The whole Response wrapper is returned, not just its Object, so callers receive
                 // either a Response or null.
-                return (Response)resultResponse;
+                return resultResponse;
             }
 
             return null;
@@ -43,7 +43,7 @@ namespace altavel.Services.Implementations.Api
             var resultResponse = await _restService.PostResponse<string>("https://myib.example/stage/myIB/api/Notification/recommendedService", 20000, true, contentHttp, false, true, false, null);
             if (resultResponse != null && resultResponse.Object != null)
             {
-                return (Response)resultResponse;
+                return resultResponse;
             }
 
             return null;
