@@ -109,11 +109,11 @@ namespace altavel.Controls
 
             var icon = new Image { Aspect = Aspect.AspectFit };
             icon.SetBinding(Image.SourceProperty, new Binding(nameof(IconSource), source: this));
-            icon.IsVisible = ((object)IconSource) != null;
+            icon.IsVisible = IconSource != null;
             PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == nameof(IconSource))
-                    icon.IsVisible = ((object)IconSource) != null;
+                    icon.IsVisible = IconSource != null;
             };
 
             var label = new Label { FontSize = 15 };

@@ -103,15 +103,15 @@ namespace altavel.Controls
 
             var titleStack = new StackLayout { Orientation = StackOrientation.Horizontal, Margin = new Thickness(4, 0, 0, 0) };
 
-            var titleLabel1 = new Label { FontSize = 15 };
+            var titleLabel = new Label { FontSize = 15 };
             // Bindings use source this, so they read the control's own properties rather than the
             // inherited BindingContext.
-            titleLabel1.SetBinding(Label.TextProperty, new Binding(path: "FormName", source: this));
+            titleLabel.SetBinding(Label.TextProperty, new Binding(path: "FormName", source: this));
 
             Label star = new Label() { Text = "*", FontSize = 17 };
             star.SetBinding(Label.IsVisibleProperty, new Binding("IsMandatory", source: this));
 
-            titleStack.Children.Add(titleLabel1);
+            titleStack.Children.Add(titleLabel);
             titleStack.Children.Add(star);
 
             // The "WhiteColor" key must exist in the application resources when the control is
@@ -159,7 +159,7 @@ namespace altavel.Controls
             frame.Content = new Grid { Children = { labelValue, counterLabelStack } };
 
 
-            Label addLocalButton = new Label()
+            Label addLocationLabel = new Label()
             {
                 Text = "+ Dodaj Lokacje",
                 FontSize = 15,
@@ -168,7 +168,7 @@ namespace altavel.Controls
 
             var labelTap = new TapGestureRecognizer();
             labelTap.SetBinding(TapGestureRecognizer.CommandProperty, new Binding("TapCommand", source: this));
-            addLocalButton.GestureRecognizers.Add(labelTap);
+            addLocationLabel.GestureRecognizers.Add(labelTap);
 
             // Kept so Custom_OnProperty can grey out the value and arrow later.
             _label = labelValue;

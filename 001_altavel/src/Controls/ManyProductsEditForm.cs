@@ -149,7 +149,7 @@ namespace altavel.Controls
         void Init()
         {
             Entries = new List<CustomEntryForm>();
-            var serialNumbersButton = new Button
+            var saveProductsButton = new Button
             {
                 Margin = new Thickness(10),
                 Padding = new Thickness(6),
@@ -163,7 +163,7 @@ namespace altavel.Controls
 
             // The handler is attached here because the button is created in code rather than in
             // markup.
-            serialNumbersButton.Clicked += SaveProductsOnClicked;
+            saveProductsButton.Clicked += SaveProductsOnClicked;
 
             FormContainer = new StackLayout()
             {
@@ -180,7 +180,7 @@ namespace altavel.Controls
             scrollContent.Content = FormContainer;
 
             Children.Add(scrollContent);
-            Children.Add(serialNumbersButton);
+            Children.Add(saveProductsButton);
         }
     }
 }

@@ -94,11 +94,11 @@ namespace altavel.Controls
 
 		#endregion
 
-		readonly ContentView viewContent;
+		readonly ContentView _viewContent;
 
-		public TabbedItemControll(ContentView type)
+		public TabbedItemControll(ContentView viewContent)
 		{
-			viewContent = type;
+			_viewContent = viewContent;
 			// Init reads PageType while still inside the constructor, so the image's tap parameter takes
 			// its default value; setting PageType later does not change it.
 			Init();
@@ -134,7 +134,7 @@ namespace altavel.Controls
 			{
 				BindingContext = this,
 				Command = TransitionCommand,
-				CommandParameter = viewContent,
+				CommandParameter = _viewContent,
 			};
 			GestureRecognizers.Add(tapGestureRecognizer);		
 		}

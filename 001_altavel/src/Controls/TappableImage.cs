@@ -67,8 +67,8 @@ namespace altavel.Controls
             TappedCommand?.Execute(TappedCommandParameter);
         }
 
-        private double restScale;
-        private int runningAnimations;
+        private double _restScale;
+        private int _runningAnimations;
 
         public async Task AnimateImage()
         {
@@ -77,10 +77,10 @@ namespace altavel.Controls
 
             // Scaling is relative to the Scale before any running animation. For example, 1.5 shrinks to 1.2 and then
             // returns to 1.5.
-            if (runningAnimations == 0)
-                restScale = this.Scale;
-            var initialScale = restScale;
-            runningAnimations++;
+            if (_runningAnimations == 0)
+                _restScale = this.Scale;
+            var initialScale = _restScale;
+            _runningAnimations++;
             try
             {
                 await ScaleTo(0.8 * initialScale, Easing.CubicOut);
@@ -88,7 +88,7 @@ namespace altavel.Controls
             }
             finally
             {
-                runningAnimations--;
+                _runningAnimations--;
             }
         }
 

@@ -68,8 +68,8 @@ namespace altavel.Controls
             TappedCommand?.Execute(TappedCommandParameter);
         }
 
-        private double restScale;
-        private int runningAnimations;
+        private double _restScale;
+        private int _runningAnimations;
 
         public async Task AnimateImage()
         {
@@ -78,10 +78,10 @@ namespace altavel.Controls
 
             // Scaling is relative to the Scale before any running animation, so a tap during the
             // animation does not shrink the image for good.
-            if (runningAnimations == 0)
-                restScale = this.Scale;
-            var initialScale = restScale;
-            runningAnimations++;
+            if (_runningAnimations == 0)
+                _restScale = this.Scale;
+            var initialScale = _restScale;
+            _runningAnimations++;
             try
             {
                 // For example, Scale 2 dips to 1.6 and then restores 2, each step taking 90 ms.
@@ -90,7 +90,7 @@ namespace altavel.Controls
             }
             finally
             {
-                runningAnimations--;
+                _runningAnimations--;
             }
         }
 

@@ -88,7 +88,7 @@ namespace altavel.Views {
 
         async void OnItemSelected(object sender, ItemTappedEventArgs args) {
 
-            var food = (Site)args.Item;
+            var site = (Site)args.Item;
             IReadOnlyList<Page> navStack = Navigation.NavigationStack;
             int navCount = navStack.Count;
 
@@ -96,7 +96,7 @@ namespace altavel.Views {
             // top, that page is popped and the earlier top page decides what to open.
             if (navStack[navCount - 1].GetType().ToString() == "altavel.Views.SitesListPage")
             {
-                await Navigation.PushAsync(new StartSurveyPage(food));
+                await Navigation.PushAsync(new StartSurveyPage(site));
             }
             else
             {
@@ -104,7 +104,7 @@ namespace altavel.Views {
                 // page that was on top; after the pop it is no longer shown but still gets the
                 // site.
                 await Navigation.PopAsync();
-                (navStack[navCount - 1] as BasePage).OpenNextPageIfPossible(food);
+                (navStack[navCount - 1] as BasePage).OpenNextPageIfPossible(site);
             }
 
         }

@@ -39,13 +39,13 @@ namespace altavel.Droid.Services
             Dictionary<string, string> headersValues = null)
         {
 
-            var fileName = System.IO.Path.Combine(
+            var folderPath = System.IO.Path.Combine(
                 System.Environment.GetFolderPath(
                     System.Environment.SpecialFolder.Personal),
                 folderName);
             // The folder must exist before WebClient can write the file into it. This call does
             // nothing if the folder is already there.
-            System.IO.Directory.CreateDirectory(fileName);
+            System.IO.Directory.CreateDirectory(folderPath);
 
             FolderName = folderName;
 
@@ -67,7 +67,7 @@ namespace altavel.Droid.Services
 
                 // The file takes the folder's name inside that folder, e.g. "docs" gives
                 // Personal/docs/docs.
-                PathToNewFile = System.IO.Path.Combine(fileName, folderName);
+                PathToNewFile = System.IO.Path.Combine(folderPath, folderName);
 
                 await webClient.DownloadFileTaskAsync(new Uri(url), PathToNewFile);
 
@@ -93,14 +93,12 @@ namespace altavel.Droid.Services
         {
             try
             {
-                string fileName = filePath;
-                byte[] byteArr = System.IO.File.ReadAllBytes(fileName);
-                var fileInfo = System.IO.Path.GetFileName(fileName);
+                byte[] byteArr = System.IO.File.ReadAllBytes(filePath);
+                var fileName = System.IO.Path.GetFileName(filePath);
 
-                string externalStorageState = Android.OS.Environment.ExternalStorageState;
                 // The file is copied to the public Downloads folder so an outside viewer can reach
                 // it.
-                string path = Android.OS.Environment.ExternalStorageDirectory.Path + "/" + Android.OS.Environment.DirectoryDownloads + "/" + fileInfo;
+                string path = Android.OS.Environment.ExternalStorageDirectory.Path + "/" + Android.OS.Environment.DirectoryDownloads + "/" + fileName;
                 System.IO.File.WriteAllBytes(path, byteArr);
 
                 var file = new Java.IO.File(path);
@@ -112,7 +110,7 @@ namespace altavel.Droid.Services
                 // The authority must match the FileProvider the app declares, or this throws and
                 // the outer catch logs it.
                 Android.Net.Uri fileURI = FileProvider.GetUriForFile(Android.App.Application.Context, Android.App.Application.Context.ApplicationContext.PackageName + ".fileprovider", file);
-                var mimeType = Helpers.MimeType.GetMIMEType(fileName);
+                var mimeType = Helpers.MimeType.GetMIMEType(filePath);
                 intent.SetDataAndType(fileURI, mimeType);
                 intent.AddFlags(ActivityFlags.GrantReadUriPermission);
 

@@ -97,8 +97,6 @@ namespace Android.OS
 
     public static class Environment
     {
-        public static string ExternalStorageState => "mounted";
-
         public static string DirectoryDownloads => "Download";
 
         // A folder under StandIn.DataDirectory, with its Download folder present as on a phone.

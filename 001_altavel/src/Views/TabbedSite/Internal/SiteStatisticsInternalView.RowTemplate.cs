@@ -50,7 +50,7 @@ namespace altavel.Views.TabbedSite.Internal
                 quantityLabel.SetBinding(Label.TextProperty, "Quantity");
                 grid.Children.Add(quantityLabel);
 
-                var secondQuantityLabel = new Label
+                var countLabel = new Label
                 {
                     VerticalOptions = LayoutOptions.Center,
                     FontSize = 14,
@@ -58,9 +58,9 @@ namespace altavel.Views.TabbedSite.Internal
                     HorizontalTextAlignment = TextAlignment.Center,
                     TextColor = (Color)Application.Current.Resources["DRAVEVIOBlack"]
                 };
-                Grid.SetColumn(secondQuantityLabel, 1);
-                secondQuantityLabel.SetBinding(Label.TextProperty, "Count");
-                grid.Children.Add(secondQuantityLabel);
+                Grid.SetColumn(countLabel, 1);
+                countLabel.SetBinding(Label.TextProperty, "Count");
+                grid.Children.Add(countLabel);
 
                 var nameLabel = new Label
                 {
