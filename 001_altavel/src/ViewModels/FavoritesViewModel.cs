@@ -330,7 +330,7 @@ namespace altavel.ViewModels
             {
                 // Hides the floating button while scrolling towards the end and shows it on any
                 // other direction.
-                FloatingButtonIsVisible = value != "TOWARDS END";
+                FloatingButtonIsVisible = value != Controls.ListViewScrollEvents.TowardsEnd;
                 SetProperty(ref _scrollDirection, value);
             }
         }

@@ -230,15 +230,15 @@ namespace altavel.ViewModels
 
         private async Task ExecutePickFileCommand()
         {
-            var permissionService = await _permissionService.VerifyStoragePermission();
-            if (!permissionService)
+            var hasStoragePermission = await _permissionService.VerifyStoragePermission();
+            if (!hasStoragePermission)
             {
                 ShowToast(AppResources.TheAppDoesNotHaveStoragePermText, ToastDRAVEVIO.ToastType.Warning);
                 return;
             }
 
-            var permission = await _permissionService.VerifyPhotosPermission();
-            if (!permission)
+            var hasPhotosPermission = await _permissionService.VerifyPhotosPermission();
+            if (!hasPhotosPermission)
             {
                 ShowToast(AppResources.TheAppDoesNotHavePhotosPermText, ToastDRAVEVIO.ToastType.Warning);
                 return;

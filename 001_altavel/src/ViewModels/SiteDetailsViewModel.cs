@@ -579,15 +579,15 @@ namespace altavel.ViewModels
         {
             // Sub-installations are read in pages of 200, and at most two pages are requested.
             // Anything beyond 400 is not fetched.
-            var subinstallationsSize = await _productService.GetSubinstallations(parentId, UserEmail, 1, 200);
+            var firstPage = await _productService.GetSubinstallations(parentId, UserEmail, 1, 200);
 
-            if (subinstallationsSize == null)
+            if (firstPage == null)
                 return null;
 
-            List<GetSubinstallationsOutput.SubInstallation> items = subinstallationsSize.Items;
+            List<GetSubinstallationsOutput.SubInstallation> items = firstPage.Items;
             // Items from the first response is extended in place, so both pages end up in one list
             // before the projection below.
-            if (subinstallationsSize.Total > 200)
+            if (firstPage.Total > 200)
             {
                 GetSubinstallationsOutput rest = await _productService.GetSubinstallations(parentId, UserEmail, 2, 200);
                 if (rest != null && rest.Items != null)
@@ -938,17 +938,17 @@ namespace altavel.ViewModels
 
                     // The internal route takes a 1-based start row, not a page number, so the next
                     // request starts at the count of loaded items + 1; after 15 items, at row 16.
-                    var page = ProductsPerSiteInternal.Count;
+                    var loadedCount = ProductsPerSiteInternal.Count;
                     ProductInternalOutput productsObj = new ProductInternalOutput();
                     if (filters != null)
                     {
                         ClearFiltersVisibility = true;
-                        productsObj = await _productService.FindProductsPerSiteInternal(UserEmail, servisId, page + 1, PageSize, filters.SerialNumber, filters.ChoosedCategoryCode?.Id, filters.ChoosedCID?.Id, filters.ChoosedProductGroup?.Id, filters.FavoritesOnly);
+                        productsObj = await _productService.FindProductsPerSiteInternal(UserEmail, servisId, loadedCount + 1, PageSize, filters.SerialNumber, filters.ChoosedCategoryCode?.Id, filters.ChoosedCID?.Id, filters.ChoosedProductGroup?.Id, filters.FavoritesOnly);
                     }
                     else
                     {
                         ClearFiltersVisibility = false;
-                        productsObj = await _productService.FindProductsPerSiteInternal(UserEmail, servisId, page + 1, PageSize, "", "", "", "", false);
+                        productsObj = await _productService.FindProductsPerSiteInternal(UserEmail, servisId, loadedCount + 1, PageSize, "", "", "", "", false);
                     }
                     var downloadedProducts = SettingsService.GetData<List<ProductDraftDetails>>(PrefNames.ProductInternalOffline, UserEmail);
 

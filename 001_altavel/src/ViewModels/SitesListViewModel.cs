@@ -125,7 +125,7 @@ namespace altavel.ViewModels
 
                 else
                 {
-                    FloatingButtonIsVisible = value == "TOWARDS END" ? false : true;
+                    FloatingButtonIsVisible = value != ListViewScrollEvents.TowardsEnd;
                     SetProperty(ref _scrollDirection, value);
                 }
             }
@@ -454,12 +454,12 @@ namespace altavel.ViewModels
                         Location = locationSettled.Location
                     };
 
-                    var nums = SiteItemsInternal.Count;
+                    var loadedCount = SiteItemsInternal.Count;
 
                     // The start argument is one-based: with 15 items loaded the next request asks
                     // for position 16 and another PageSize of 15 items; the last argument is
                     // passed as 100 unchanged.
-                    var result = await _siteService.GetNearbySitesInternal(location.Latitude, location.Longitude, nums + 1, PageSize, 100);
+                    var result = await _siteService.GetNearbySitesInternal(location.Latitude, location.Longitude, loadedCount + 1, PageSize, 100);
 
                     var locallySaved = SettingsService.GetData<List<SiteListItemInternal>>(PrefNames.SiteInternalOffline, UserEmail);
 
@@ -519,8 +519,8 @@ namespace altavel.ViewModels
                 },
                 false, false));
 
-                foreach (var siteList in siteListItems)
-                    SiteItemsInternal.Insert(0, siteList);
+                foreach (var pendingSite in siteListItems)
+                    SiteItemsInternal.Insert(0, pendingSite);
 
             }
 
@@ -591,8 +591,6 @@ namespace altavel.ViewModels
                     {
                         Location = locationSettled.Location
                     };
-
-                    var nums = SiteItemsInternal.Count;
 
                     // The search uses SearchQuery as it is when the page loads, not as it was when
                     // StartSearch was called.
@@ -772,11 +770,11 @@ namespace altavel.ViewModels
 
         private async Task GetNonConfirmedSites()
         {
-            var tmp = _settingsService.GetData<List<SiteModel>>(PrefNames.SitesNotConfirmed, UserEmail);
+            var notConfirmedSites = _settingsService.GetData<List<SiteModel>>(PrefNames.SitesNotConfirmed, UserEmail);
 
-            if (tmp != null)
+            if (notConfirmedSites != null)
             {
-                foreach (var site in tmp)
+                foreach (var site in notConfirmedSites)
                 {
                     // A matching name means the server now lists this site, so the local
                     // unconfirmed entry is handed to UpdateSiteToConfirm and not inserted again.
@@ -798,13 +796,13 @@ namespace altavel.ViewModels
 
         void SetFavorites()
         {
-            var tmp = _settingsService.GetData<List<SiteModel>>(PrefNames.FavoritesSites, UserEmail);
+            var favoriteSites = _settingsService.GetData<List<SiteModel>>(PrefNames.FavoritesSites, UserEmail);
 
-            if (tmp == null) return;
+            if (favoriteSites == null) return;
 
             foreach (var site in SiteItems)
             {
-                if (tmp.FirstOrDefault(x => x.ServisID == site.Site.ServisID) != null)
+                if (favoriteSites.FirstOrDefault(x => x.ServisID == site.Site.ServisID) != null)
                     site.IsFavorite = true;
             }
         }
@@ -814,7 +812,7 @@ namespace altavel.ViewModels
             if (_allDraftSitesInternal == null || _allDraftSitesInternal.Count == 0)
                 return;
 
-            var searchedUSers = new List<SiteListItemInternal>();
+            var matchingSites = new List<SiteListItemInternal>();
 
             foreach (var site in _allDraftSitesInternal)
             {
@@ -831,10 +829,10 @@ namespace altavel.ViewModels
                 // ServisID text; a site with no ServisID is matched on its name only.
                 if (siteName.IndexOf(SearchQuery, StringComparison.InvariantCultureIgnoreCase) >= 0
                     || siteServisId.IndexOf(SearchQuery, StringComparison.InvariantCultureIgnoreCase) >= 0)
-                    searchedUSers.Add(new SiteListItemInternal(site.Site, false, true));
+                    matchingSites.Add(new SiteListItemInternal(site.Site, false, true));
             }
 
-            InitDraftSitesInternal(searchedUSers);
+            InitDraftSitesInternal(matchingSites);
             SendDetailedEvent("search_site", "", "user_type", "INTERNAL", "default");
         }
         public void StartSearch()

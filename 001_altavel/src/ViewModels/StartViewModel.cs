@@ -162,7 +162,7 @@ namespace altavel.ViewModels
                     // screen; without it the privacy screen is shown first.
                     if (Preferences.ContainsKey($"FirstRun_{user.Email}"))
                     {
-                        Application.Current.MainPage = (Page)NavigationService.Initialize<MenuViewModel>();
+                        Application.Current.MainPage = NavigationService.Initialize<MenuViewModel>();
                     }
                     else
                     {
@@ -197,7 +197,7 @@ namespace altavel.ViewModels
                 {
                     if (Preferences.ContainsKey($"FirstRun_{user.Email}"))
                     {
-                        Application.Current.MainPage = (Page)NavigationService.Initialize<MenuViewModel>();
+                        Application.Current.MainPage = NavigationService.Initialize<MenuViewModel>();
                     }
                     else
                     {
@@ -230,7 +230,7 @@ namespace altavel.ViewModels
 
                 if (Preferences.ContainsKey($"FirstRun_{user.Email}"))
                 {
-                    Application.Current.MainPage = (Page)NavigationService.Initialize<MenuViewModel>();
+                    Application.Current.MainPage = NavigationService.Initialize<MenuViewModel>();
                 }
                 else
                 {
@@ -359,7 +359,7 @@ namespace altavel.ViewModels
                         {
                             if (Preferences.ContainsKey($"FirstRun_{user.Email}"))
                             {
-                                Application.Current.MainPage = (Page)NavigationService.Initialize<MenuViewModel>();
+                                Application.Current.MainPage = NavigationService.Initialize<MenuViewModel>();
                             }
                             else
                             {

@@ -308,7 +308,7 @@ namespace altavel.ViewModels
 			{
 				// The floating button hides only when scrolling towards the end; any other value,
 				// including null, shows it.
-				FloatingButtonIsVisible = value != "TOWARDS END";
+				FloatingButtonIsVisible = value != Controls.ListViewScrollEvents.TowardsEnd;
 
 				SetProperty(ref _scrollDirection, value);
 			}

@@ -268,7 +268,7 @@ namespace altavel.ViewModels
             {
                 // The floating button is hidden while the list scrolls toward its end and shown
                 // for any other direction value.
-                FloatingButtonIsVisible = value != "TOWARDS END";
+                FloatingButtonIsVisible = value != Controls.ListViewScrollEvents.TowardsEnd;
                 SetProperty(ref _scrollDirection, value);
             }
         }

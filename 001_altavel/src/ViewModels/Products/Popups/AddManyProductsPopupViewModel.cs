@@ -83,7 +83,7 @@ namespace altavel.ViewModels.Products.Popups
             SerialNumbers = new ObservableCollection<string>();
             for (int i = 0; i < BaseProduct.Quantity; i++)
             {
-                string final;
+                string serial;
                 // Dotted numbering is used only when no separator is given and the last
                 // dot-separated part parses as an int. For example, "A.7" with quantity 3 gives
                 // "A.7", "A.8", "A.9". Because the part is reparsed as an int, digits such as
@@ -94,19 +94,19 @@ namespace altavel.ViewModels.Products.Popups
                     var result = int.TryParse(splitted.Last(), out int res);
                     if (result)
                     {
-                        final = (int.Parse(splitted.Last()) + i).ToString();
-                        splitted[splitted.Length - 1] = final;
-                        final = string.Join(".", splitted);
+                        serial = (int.Parse(splitted.Last()) + i).ToString();
+                        splitted[splitted.Length - 1] = serial;
+                        serial = string.Join(".", splitted);
 
                     }
                     else
-                        final = (i == 0) ? serialNumber : serialNumber + _navModel.Separator + i.ToString();
+                        serial = (i == 0) ? serialNumber : serialNumber + _navModel.Separator + i.ToString();
 
                 }
                 else
-                    final = (i == 0) ? serialNumber : serialNumber + _navModel.Separator + i.ToString();
+                    serial = (i == 0) ? serialNumber : serialNumber + _navModel.Separator + i.ToString();
 
-                SerialNumbers.Add(final);
+                SerialNumbers.Add(serial);
             }
         }
         #endregion

@@ -54,7 +54,7 @@ namespace altavel.ViewModels.Products.Popups
         {
             // The list follows the enum's declaration order, so adding a member to RunningStatus
             // adds it here too.
-            var statuses = ((RunningStatus[])Enum.GetValues(typeof(RunningStatus))).Cast<RunningStatus>().ToList();
+            var statuses = ((RunningStatus[])Enum.GetValues(typeof(RunningStatus))).ToList();
             var statusesText = statuses.Select(x => StatusHelpers.GetStatusFullname(x)).ToList();
 
             Statuses = new ObservableCollection<string>(statusesText);
@@ -75,9 +75,9 @@ namespace altavel.ViewModels.Products.Popups
             set
             {
                 SetProperty(ref _selectedStatus, value);
-                var test = StatusHelpers.GetStatusShortName(SelectedStatus);
+                var shortStatusName = StatusHelpers.GetStatusShortName(SelectedStatus);
 
-                NavigationService.PopPopup(test, true);
+                NavigationService.PopPopup(shortStatusName, true);
 
             }
         }

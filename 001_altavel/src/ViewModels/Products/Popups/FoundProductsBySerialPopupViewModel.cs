@@ -47,9 +47,9 @@ namespace altavel.ViewModels.Products.Popups
 
             if (data is ProductBySerialPopupData)
             {
-                var testData = (ProductBySerialPopupData)data;
-                products = testData.Products;
-                ShowAddNewProduct = testData.ShowAddNewProduct;
+                var popupData = (ProductBySerialPopupData)data;
+                products = popupData.Products;
+                ShowAddNewProduct = popupData.ShowAddNewProduct;
             }
             else
             {

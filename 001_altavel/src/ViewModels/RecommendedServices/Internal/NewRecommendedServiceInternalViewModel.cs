@@ -332,7 +332,7 @@ namespace altavel.ViewModels.RecommendedServices.Internal
             {
                 await _userDialogs.AlertAsync(AppResources.RsAddedText);
                 SendDetailedEvent("recommended_service", "ADDED", "user_type", "INTERNAL", "default");
-                await NavigationService.GoBack((object)AddedEvent.RecommendedServiceAdded);
+                await NavigationService.GoBack(AddedEvent.RecommendedServiceAdded);
             }
         }
 
@@ -450,7 +450,7 @@ namespace altavel.ViewModels.RecommendedServices.Internal
                     // The record was already created, so declining also navigates back.
                     await _userDialogs.AlertAsync(AppResources.RsAddedWithoutAttachText);
                     SendDetailedEvent("recommended_service", "ADDED_WITHOUT_PHOTO", "user_type", "INTERNAL", "default");
-                    await NavigationService.GoBack((object)AddedEvent.RecommendedServiceAdded);
+                    await NavigationService.GoBack(AddedEvent.RecommendedServiceAdded);
                     return;
                 }
             }
@@ -459,7 +459,7 @@ namespace altavel.ViewModels.RecommendedServices.Internal
             {
                 await _userDialogs.AlertAsync(AppResources.RsAddedWithAttachText);
                 SendDetailedEvent("recommended_service", "ADDED_WITH_PHOTO", "user_type", "INTERNAL", "default");
-                await NavigationService.GoBack((object)AddedEvent.RecommendedServiceAdded);
+                await NavigationService.GoBack(AddedEvent.RecommendedServiceAdded);
             }
         }
 

@@ -43,12 +43,12 @@ namespace altavel.ViewModels.RecommendedServices.Popups
         {
             NavigationService.PopPopup();
         }
-        private void SearchCountry(string searchText)
+        private void SearchServices(string searchText)
         {
             // Case-insensitive substring match under the current culture, so "oil" matches "Oil
             // change".
-            var cop = _allServices.Where(c => c.IndexOf(searchText, System.StringComparison.CurrentCultureIgnoreCase) != -1).ToList();
-            Services = new ObservableCollection<string>(cop);
+            var matchingServices = _allServices.Where(c => c.IndexOf(searchText, System.StringComparison.CurrentCultureIgnoreCase) != -1).ToList();
+            Services = new ObservableCollection<string>(matchingServices);
         }
 
         #region -- Public Properties --
@@ -78,7 +78,7 @@ namespace altavel.ViewModels.RecommendedServices.Popups
                 }
                 else
                 {
-                    SearchCountry(SearchText);
+                    SearchServices(SearchText);
                 }               
             }
         }
