@@ -402,16 +402,16 @@ namespace altavel.ViewModels
                 {
                     return;
                 }
-                var Path = fileResult.FullPath;
+                var filePath = fileResult.FullPath;
                 // A file without a local path on disk is silently ignored, and the current
                 // attachment is kept.
-                if (File.Exists(Path))
+                if (File.Exists(filePath))
                 {
                     AttachmentFileName = fileResult.FileName;
-                    AttachmentPath = Path;
+                    AttachmentPath = filePath;
                     // The size is stored as a raw byte count, for example "20480" for a 20 KB
                     // file.
-                    AttachmentFileSize = new FileInfo(Path).Length.ToString();
+                    AttachmentFileSize = new FileInfo(filePath).Length.ToString();
                     ClearAttachmentVisibility = true;
                 }
             }

@@ -278,12 +278,12 @@ namespace altavel.ViewModels
                 {
                     return;
                 }
-                var Path = fileResult.FullPath;
-                if (File.Exists(Path))
+                var filePath = fileResult.FullPath;
+                if (File.Exists(filePath))
                 {
                     AttachmentFileName = fileResult.FileName;
-                    AttachmentPath = Path;
-                    AttachmentFileSize = new FileInfo(Path).Length.ToString();
+                    AttachmentPath = filePath;
+                    AttachmentFileSize = new FileInfo(filePath).Length.ToString();
                     ClearAttachmentVisibility = true;
                 }
             }
@@ -299,19 +299,19 @@ namespace altavel.ViewModels
         /// </summary>
         private async Task PickGalleryPhoto()
         {
-            string Path = await _photoPickerService.GetGalleryImageAsync();
+            string filePath = await _photoPickerService.GetGalleryImageAsync();
 
-            if (Path is null || Path == string.Empty)
+            if (filePath is null || filePath == string.Empty)
             {
                 return;
             }
 
-            if (File.Exists(Path))
+            if (File.Exists(filePath))
             {
-                AttachmentFileSize = new FileInfo(Path).Length.ToString();
-                AttachmentPath = Path;
+                AttachmentFileSize = new FileInfo(filePath).Length.ToString();
+                AttachmentPath = filePath;
                 // The name comes from the path because this service returns only a path.
-                AttachmentFileName = System.IO.Path.GetFileName(Path);
+                AttachmentFileName = System.IO.Path.GetFileName(filePath);
                 ClearAttachmentVisibility = true;
             }
         }

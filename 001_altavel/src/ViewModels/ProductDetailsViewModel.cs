@@ -784,9 +784,9 @@ namespace altavel.ViewModels
                     // The popup returns the display text, which is mapped back to its dictionary
                     // key. If no status matches, FirstOrDefault yields a default pair and Key is
                     // null.
-                    var value = _statuses.FirstOrDefault(x => x.Value == choosedStatus.SelectedItem).Key;
+                    var statusKey = _statuses.FirstOrDefault(x => x.Value == choosedStatus.SelectedItem).Key;
 
-                    var prodStatusOutput = await _productService.ChangeStatusInternal(UserEmail, _installationId, value);
+                    var prodStatusOutput = await _productService.ChangeStatusInternal(UserEmail, _installationId, statusKey);
 
                     if (prodStatusOutput == null)
                     {
@@ -836,22 +836,22 @@ namespace altavel.ViewModels
                 }
                 else if (data is TextInputNavigationModel)
                 {
-                    var text = (data as TextInputNavigationModel);
+                    var textInput = (data as TextInputNavigationModel);
 
-                    if (text.TextInputType == TextInputType.CustomerTag)
+                    if (textInput.TextInputType == TextInputType.CustomerTag)
                     {
-                        ChangeCustomerTag(text.Text);
+                        ChangeCustomerTag(textInput.Text);
                     }
-                    else if (text.TextInputType == TextInputType.Description)
+                    else if (textInput.TextInputType == TextInputType.Description)
                     {
-                        ChangeDescription(text.Text);
+                        ChangeDescription(textInput.Text);
                     }
                 }
                 else if (data is DateInputNavigationModel)
                 {
-                    var date = (data as DateInputNavigationModel);
+                    var dateInput = (data as DateInputNavigationModel);
                     
-                    ChangeManufacturingDate(date.Date);
+                    ChangeManufacturingDate(dateInput.Date);
                 }
                 else
                 {

@@ -207,7 +207,7 @@ namespace altavel.ViewModels
                 }
                 // The radius comes from the last matching site with a positive distance. It is 0.3
                 // km when none has one. Unlike InitSites, zero coordinates are not rejected here.
-                var distanceFromLastSite = foundSites.Where(x => x.DistanceFromUser > 0).LastOrDefault();
+                var lastSiteWithDistance = foundSites.Where(x => x.DistanceFromUser > 0).LastOrDefault();
 
                 var locationFromUser = await Geolocation.GetLastKnownLocationAsync();
                 if (locationFromUser == null)
@@ -215,7 +215,7 @@ namespace altavel.ViewModels
                     ShowToast(AppResources.LocationIsUnavailableText, ToastDRAVEVIO.ToastType.Warning);
                     return;
                 }
-                double distance = distanceFromLastSite != null ? distanceFromLastSite.DistanceFromUser : 0.3;
+                double distance = lastSiteWithDistance != null ? lastSiteWithDistance.DistanceFromUser : 0.3;
 
                 SiteMap = new Map(MapSpan.FromCenterAndRadius(new Position(locationFromUser.Latitude, locationFromUser.Longitude), Distance.FromKilometers(distance)))
                 {

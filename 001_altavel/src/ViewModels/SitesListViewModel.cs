@@ -419,12 +419,12 @@ namespace altavel.ViewModels
                 // Passing a location from the map resolves its placemark only to fill the country
                 // and locality caption and SelectedLocation; FirstOrDefault gives null when no
                 // placemark is found.
-                Placemark locationSettled = (await Geocoding.GetPlacemarksAsync(new Location(location.Latitude, location.Longitude))).FirstOrDefault();
-                CurrentLocation = locationSettled.CountryCode + ", " + locationSettled.Locality;
+                Placemark placemark = (await Geocoding.GetPlacemarksAsync(new Location(location.Latitude, location.Longitude))).FirstOrDefault();
+                CurrentLocation = placemark.CountryCode + ", " + placemark.Locality;
 
                 SelectedLocation = new SelectFromMapViewModel.LocationInternalModel
                 {
-                    Location = locationSettled.Location
+                    Location = placemark.Location
                 };
             }
 
@@ -446,12 +446,12 @@ namespace altavel.ViewModels
 
                     // Each page load resolves the placemark again and resets CurrentLocation and
                     // SelectedLocation, so both follow the point used for paging.
-                    Placemark locationSettled = (await Geocoding.GetPlacemarksAsync(new Location(location.Latitude, location.Longitude))).FirstOrDefault();
-                    CurrentLocation = locationSettled.CountryCode + ", " + locationSettled.Locality;
+                    Placemark placemark = (await Geocoding.GetPlacemarksAsync(new Location(location.Latitude, location.Longitude))).FirstOrDefault();
+                    CurrentLocation = placemark.CountryCode + ", " + placemark.Locality;
 
                     SelectedLocation = new SelectFromMapViewModel.LocationInternalModel
                     {
-                        Location = locationSettled.Location
+                        Location = placemark.Location
                     };
 
                     var loadedCount = SiteItemsInternal.Count;
@@ -561,12 +561,12 @@ namespace altavel.ViewModels
             }
             else
             {
-                Placemark locationSettled = (await Geocoding.GetPlacemarksAsync(new Location(location.Latitude, location.Longitude))).FirstOrDefault();
-                CurrentLocation = locationSettled.CountryCode + ", " + locationSettled.Locality;
+                Placemark placemark = (await Geocoding.GetPlacemarksAsync(new Location(location.Latitude, location.Longitude))).FirstOrDefault();
+                CurrentLocation = placemark.CountryCode + ", " + placemark.Locality;
 
                 SelectedLocation = new SelectFromMapViewModel.LocationInternalModel
                 {
-                    Location = locationSettled.Location
+                    Location = placemark.Location
                 };
             }
 
@@ -584,12 +584,12 @@ namespace altavel.ViewModels
                 {
                     IsLoading = true;
 
-                    Placemark locationSettled = (await Geocoding.GetPlacemarksAsync(new Location(location.Latitude, location.Longitude))).FirstOrDefault();
-                    CurrentLocation = locationSettled.CountryCode + ", " + locationSettled.Locality;
+                    Placemark placemark = (await Geocoding.GetPlacemarksAsync(new Location(location.Latitude, location.Longitude))).FirstOrDefault();
+                    CurrentLocation = placemark.CountryCode + ", " + placemark.Locality;
 
                     SelectedLocation = new SelectFromMapViewModel.LocationInternalModel
                     {
-                        Location = locationSettled.Location
+                        Location = placemark.Location
                     };
 
                     // The search uses SearchQuery as it is when the page loads, not as it was when

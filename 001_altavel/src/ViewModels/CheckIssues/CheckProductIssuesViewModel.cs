@@ -94,18 +94,18 @@ namespace altavel.ViewModels.CheckIssues
 
         private async Task OnQrCodeRecieved(Result data)
         {
-            var stringData = data.Text;
+            var qrText = data.Text;
             // A scan with empty text skips the service call and only shows a toast.
-            if (!string.IsNullOrEmpty(stringData))
-                await CheckIssues(stringData);
+            if (!string.IsNullOrEmpty(qrText))
+                await CheckIssues(qrText);
             else ShowToast("No data found.", ToastType.Info);
         }
 
-        private async Task CheckIssues(string data)
+        private async Task CheckIssues(string qrCode)
         {
             using (_userDialogs.Loading($"Searching...", null, null, true))
             {
-                var checkIssues = await _productService.CheckProductIssues(data);
+                var checkIssues = await _productService.CheckProductIssues(qrCode);
                 // Results are shown only when both lists are non-null and at least one is
                 // non-empty. Anything else, including a null response, is treated as "no issues".
                 if (checkIssues != null && checkIssues.Errors != null && checkIssues.Warnings != null &&

@@ -258,11 +258,11 @@ namespace altavel.ViewModels.ReportProductIssue
 
             }
         }
-        private async Task CheckIssues(string data)
+        private async Task CheckIssues(string qrCode)
         {
             using (_userDialogs.Loading(AppResources.PleaseWaitText))
             {
-                CheckProductIssuesOutput output = await _productService.CheckProductIssues(data);
+                CheckProductIssuesOutput output = await _productService.CheckProductIssues(qrCode);
 
                 // The lists are replaced only when both Errors and Warnings are present. Otherwise
                 // both are set to empty, and the visibility flags keep their earlier values.
@@ -581,18 +581,18 @@ namespace altavel.ViewModels.ReportProductIssue
 
             if (outputFile == null || outputFile.Code != 2)
             {
-                var action = false;
+                var retry = false;
                 // Code 1 means no upload right. Only an acknowledgement is shown, and because
-                // action stays false, the path falls through to "added without file".
+                // retry stays false, the path falls through to "added without file".
                 if (outputFile != null && outputFile.Code == 1)
                 {
                     await _userDialogs.ConfirmAsync(AppResources.YouDontHaveARToUploadFileText, AppResources.InfoText, "Ok", null);
                 }
                 else
                 {
-                    action = await _userDialogs.ConfirmAsync(AppResources.IssueAddedButFileErrorText, AppResources.InfoText, AppResources.YesText, AppResources.NoText);
+                    retry = await _userDialogs.ConfirmAsync(AppResources.IssueAddedButFileErrorText, AppResources.InfoText, AppResources.YesText, AppResources.NoText);
                 }
-                if (action)
+                if (retry)
                 {
                     await SendAttachmentIssue(id);
                 }

@@ -427,8 +427,8 @@ namespace altavel.ViewModels.RecommendedServices.Internal
             // product service.
             if (result == null || result.Code != 2)
             {
-                bool action = false;
-                // Code 1 shows a warning without a retry offer, so action stays false and the flow
+                bool retry = false;
+                // Code 1 shows a warning without a retry offer, so retry stays false and the flow
                 // ends as a save without attachment.
                 if (result != null && result.Code == 1)
                 {
@@ -436,9 +436,9 @@ namespace altavel.ViewModels.RecommendedServices.Internal
                 }
                 else
                 {
-                    action = await _userDialogs.ConfirmAsync(AppResources.RsAddedButErrorFileText, AppResources.InfoText, AppResources.YesText, AppResources.NoText);
+                    retry = await _userDialogs.ConfirmAsync(AppResources.RsAddedButErrorFileText, AppResources.InfoText, AppResources.YesText, AppResources.NoText);
                 }
-                if (action)
+                if (retry)
                 {
                     // Retry by recursion, so each further failure asks again until the user
                     // declines.

@@ -530,19 +530,19 @@ namespace altavel.ViewModels.ReportProductIssue.Internal
                     return;
                 }
 
-                var newFile = file.FullPath;
+                var filePath = file.FullPath;
 
                 // The picked file goes to the RS slot while the RS form is visible, and to the
                 // issue slot otherwise.
                 if (RecommendedServiceVisibility == true)
                 {
                     AttachmentFileNameRS = file.FileName;
-                    AttachmentPathRS = newFile;
-                    if (System.IO.File.Exists(newFile))
+                    AttachmentPathRS = filePath;
+                    if (System.IO.File.Exists(filePath))
                     {
                         // The size is the byte count as text, for example "20480". If the path
                         // does not exist on disk, the previous size value stays.
-                        AttachmentFileSizeRS = new System.IO.FileInfo(newFile).Length.ToString();
+                        AttachmentFileSizeRS = new System.IO.FileInfo(filePath).Length.ToString();
                     }
                     // The clear button is shown even when the size could not be read.
                     ClearAttachmentRSVisibility = true;
@@ -550,10 +550,10 @@ namespace altavel.ViewModels.ReportProductIssue.Internal
                 }
 
                 AttachmentFileNameIssue = file.FileName;
-                AttachmentPathIssue = newFile;
-                if (System.IO.File.Exists(newFile))
+                AttachmentPathIssue = filePath;
+                if (System.IO.File.Exists(filePath))
                 {
-                    AttachmentFileSizeIssue = new System.IO.FileInfo(newFile).Length.ToString();
+                    AttachmentFileSizeIssue = new System.IO.FileInfo(filePath).Length.ToString();
                 }
                 ClearAttachmentIssueVisibility = true;
             }
@@ -644,9 +644,9 @@ namespace altavel.ViewModels.ReportProductIssue.Internal
             }
         }
 
-        private async Task CheckIssues(string data)
+        private async Task CheckIssues(string qrCode)
         {
-            var response = await _productService.CheckProductIssues(data);
+            var response = await _productService.CheckProductIssues(qrCode);
             // Both lists must be present to be used. Otherwise both become empty collections and
             // the visibility flags keep their previous values.
             if (response != null && response.Errors != null && response.Warnings != null)
@@ -933,14 +933,14 @@ namespace altavel.ViewModels.ReportProductIssue.Internal
 
             // The popup returns the display value. The matching item's Key is what goes to the
             // server.
-            var serviceCode = _services.FirstOrDefault(x => x.Value == SelectedService);
+            var serviceType = _services.FirstOrDefault(x => x.Value == SelectedService);
             AddRecommendedServiceInternalOutput response = new AddRecommendedServiceInternalOutput();
 
             using (_userDialogs.Loading(AppResources.PleaseWaitText))
             {
                 // The planned date is sent as a culture-independent "yyyy-MM-dd" string, for
                 // example 2024-03-05.
-                response = await _productService.AddRecommendedServiceInternal(ChoosenProduct.InstallationId, SelectedDate.ToString("yyyy-MM-dd"), serviceCode.Key, Details, null, SendToSF, ManualPrice, ManualHours);
+                response = await _productService.AddRecommendedServiceInternal(ChoosenProduct.InstallationId, SelectedDate.ToString("yyyy-MM-dd"), serviceType.Key, Details, null, SendToSF, ManualPrice, ManualHours);
             }
      
             if (response == null)
@@ -957,7 +957,7 @@ namespace altavel.ViewModels.ReportProductIssue.Internal
                 return;
             }
 
-            SendRSNotification(response.Item.ToString(), serviceCode.Value);
+            SendRSNotification(response.Item.ToString(), serviceType.Value);
 
             if(SendToSF)
             {
@@ -1042,11 +1042,11 @@ namespace altavel.ViewModels.ReportProductIssue.Internal
                 result = await _fileService.UploadAttachmentFile(UserEmail, id.ToString(), DocumentTypeInternal.RecommendedService, false, AttachmentPathRS, "", RSFileExternallyVisible);
             }
             // For the upload a numeric code of 2 is success and 1 means no right to upload. With
-            // code 1, action stays false, so there is no retry offer. Other failures let the user
+            // code 1, retry stays false, so there is no retry offer. Other failures let the user
             // retry, and each retry is a nested call.
             if (result == null || result.Code != 2)
             {
-                var action = false;
+                var retry = false;
                 if (result != null && result.Code == 1)
                 {
                     await _userDialogs.ConfirmAsync(AppResources.YouDontHaveARToUploadFileText, AppResources.InfoText, "Ok");
@@ -1054,10 +1054,10 @@ namespace altavel.ViewModels.ReportProductIssue.Internal
                 }
                 else
                 {
-                    action = await _userDialogs.ConfirmAsync(AppResources.RsAddedButErrorFileText, AppResources.InfoText, AppResources.YesText, AppResources.NoText);
+                    retry = await _userDialogs.ConfirmAsync(AppResources.RsAddedButErrorFileText, AppResources.InfoText, AppResources.YesText, AppResources.NoText);
                 }
 
-                if (action)
+                if (retry)
                 {
                     await SendAttachmentRS(id);
                 }
@@ -1232,7 +1232,7 @@ namespace altavel.ViewModels.ReportProductIssue.Internal
             // and other failures offer a retry through a nested call.
             if (result == null || result.Code != 2)
             {
-                var action = false;
+                var retry = false;
                 if (result != null && result.Code == 1)
                 {
                     await _userDialogs.ConfirmAsync(AppResources.YouDontHaveARToUploadFileText, AppResources.InfoText, "Ok");
@@ -1240,10 +1240,10 @@ namespace altavel.ViewModels.ReportProductIssue.Internal
                 }
                 else
                 {
-                    action = await _userDialogs.ConfirmAsync(AppResources.IssueAddedButFileErrorText, AppResources.InfoText, AppResources.YesText, AppResources.NoText);
+                    retry = await _userDialogs.ConfirmAsync(AppResources.IssueAddedButFileErrorText, AppResources.InfoText, AppResources.YesText, AppResources.NoText);
                 }
 
-                if (action)
+                if (retry)
                 {
                     await SendAttachmentIssue(id);
                 }
@@ -1270,18 +1270,18 @@ namespace altavel.ViewModels.ReportProductIssue.Internal
             // has RS access and the product has a Cid.
             if (ProductDetails.HasAddRecommendedServiceAccess && !string.IsNullOrEmpty(ProductDetails.Cid))
             {
-                bool response = false;
+                bool addRecommendedService = false;
 
                 if (withPhoto)
                 {
-                    response = await _userDialogs.ConfirmAsync(AppResources.IssueAddedWithFileRsText, null, AppResources.YesText, AppResources.NoText);
+                    addRecommendedService = await _userDialogs.ConfirmAsync(AppResources.IssueAddedWithFileRsText, null, AppResources.YesText, AppResources.NoText);
                 }
                 else
                 {
-                    response = await _userDialogs.ConfirmAsync(AppResources.IssueAddedRsText, null, AppResources.YesText, AppResources.NoText);
+                    addRecommendedService = await _userDialogs.ConfirmAsync(AppResources.IssueAddedRsText, null, AppResources.YesText, AppResources.NoText);
                 }
 
-                if (response)
+                if (addRecommendedService)
                 {
                     // "Yes" keeps the user on this page and switches to the RS form. RSToggle is
                     // flipped only so that the view sees a change.

@@ -465,7 +465,7 @@ namespace altavel.ViewModels.ServiceEvents.Internal
             {
                 // Stays false for code 1, so that branch ends on the "without file" path with no
                 // retry.
-                var action = false;
+                var retry = false;
                 if (result != null && result.Code == 1) //file request has failed because maximum ar is 0
                 {
                     await _userDialogs.ConfirmAsync(AppResources.YouDontHaveARToUploadFileText, AppResources.InfoText, "Ok");
@@ -473,11 +473,11 @@ namespace altavel.ViewModels.ServiceEvents.Internal
                 else
                 {
                     // Yes retries the upload; No keeps the event without a file.
-                    action = await _userDialogs.ConfirmAsync(AppResources.SEAddedButErrorFileText, AppResources.InfoText, AppResources.YesText, AppResources.NoText);
+                    retry = await _userDialogs.ConfirmAsync(AppResources.SEAddedButErrorFileText, AppResources.InfoText, AppResources.YesText, AppResources.NoText);
                 }
 
                 //if user has confirmed upload again
-                if (action)
+                if (retry)
                 {
                     await SendAttachment(id);
                     return;
