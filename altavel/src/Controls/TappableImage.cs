@@ -67,29 +67,19 @@ namespace altavel.Controls
             TappedCommand?.Execute(TappedCommandParameter);
         }
 
-        private double _restScale;
-        private int _runningAnimations;
+        private double? _restScale;
 
         public async Task AnimateImage()
         {
             this.AnchorX = 0.48;
             this.AnchorY = 0.48;
 
-            // Scaling is relative to the Scale before any running animation. For example, 1.5 shrinks to 1.2 and then
+            // Scaling is relative to the Scale before the first tap, so a tap during the animation
+            // does not shrink the image for good. For example, 1.5 shrinks to 1.2 and then
             // returns to 1.5.
-            if (_runningAnimations == 0)
-                _restScale = this.Scale;
-            var initialScale = _restScale;
-            _runningAnimations++;
-            try
-            {
-                await ScaleTo(0.8 * initialScale, Easing.CubicOut);
-                await ScaleTo(1    * initialScale, Easing.CubicIn);
-            }
-            finally
-            {
-                _runningAnimations--;
-            }
+            var initialScale = _restScale ??= this.Scale;
+            await ScaleTo(0.8 * initialScale, Easing.CubicOut);
+            await ScaleTo(1    * initialScale, Easing.CubicIn);
         }
 
         private async Task ScaleTo(double scale, Easing easing)

@@ -68,30 +68,19 @@ namespace altavel.Controls
             TappedCommand?.Execute(TappedCommandParameter);
         }
 
-        private double _restScale;
-        private int _runningAnimations;
+        private double? _restScale;
 
         public async Task AnimateImage()
         {
             this.AnchorX = 0.48;
             this.AnchorY = 0.48;
 
-            // Scaling is relative to the Scale before any running animation, so a tap during the
-            // animation does not shrink the image for good.
-            if (_runningAnimations == 0)
-                _restScale = this.Scale;
-            var initialScale = _restScale;
-            _runningAnimations++;
-            try
-            {
-                // For example, Scale 2 dips to 1.6 and then restores 2, each step taking 90 ms.
-                await ScaleTo(0.8 * initialScale, Easing.CubicOut);
-                await ScaleTo(1 * initialScale, Easing.CubicIn);
-            }
-            finally
-            {
-                _runningAnimations--;
-            }
+            // Scaling is relative to the Scale before the first tap, so a tap during the animation
+            // does not shrink the image for good.
+            var initialScale = _restScale ??= this.Scale;
+            // For example, Scale 2 dips to 1.6 and then restores 2, each step taking 90 ms.
+            await ScaleTo(0.8 * initialScale, Easing.CubicOut);
+            await ScaleTo(1 * initialScale, Easing.CubicIn);
         }
 
         private async Task ScaleTo(double scale, Easing easing)
