@@ -103,7 +103,7 @@ namespace altavel.Services.Implementations.Api
         {
             // The text is escaped twice because it travels as a path segment inside the url query
             // value, which is decoded once more on the way. For example, a space becomes %2520.
-            text = Uri.EscapeDataString(Uri.EscapeDataString(text ?? ""));
+            text = EscapeInner(text);
             // async task returning actual response
             var peopleLookupResponse = await _restService.GetResponse<PeopleLookupOutput>($"myib-route?url=/Dictionary.svc/people-lookup/{text}?email={EscapeInner(email)}&format=json&lang=en", 20000, true);
             if (peopleLookupResponse != null && peopleLookupResponse.Object != null)

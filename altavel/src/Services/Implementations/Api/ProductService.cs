@@ -398,7 +398,7 @@ namespace altavel.Services.Implementations.Api
             // of the route; one layer is undone when that parameter is read, the other when the
             // inner path is resolved. Escaping once would let a slash or question mark in the
             // search text split the inner path.
-            string val = Uri.EscapeDataString(Uri.EscapeDataString(searchData ?? "") ?? "");
+            string val = EscapeInner(searchData);
 
             var response = await _restService.GetResponse<ProductLookupInternalOutput>($"myib-route?url=/Dictionary.svc/product-lookup/{val}?email={EscapeInner(email)}");
             if (response != null && response.Object != null)
@@ -413,7 +413,7 @@ namespace altavel.Services.Implementations.Api
         {
             var response =
                 await _restService.GetResponse<RegisterInstallationOnSiteInternalOutput>
-                ($"servis-smartsensor-site-registerinstallationonsite?url=/?installationId={installationId}%26siteId={siteId}%26comment={Uri.EscapeDataString(Uri.EscapeDataString(comment ?? ""))}%26format=JSON%26lang=EN");
+                ($"servis-smartsensor-site-registerinstallationonsite?url=/?installationId={installationId}%26siteId={siteId}%26comment={EscapeInner(comment)}%26format=JSON%26lang=EN");
             if (response != null && response.Object != null)
             {
                 return (RegisterInstallationOnSiteInternalOutput)response.Object;
