@@ -116,7 +116,7 @@ namespace altavel.Views
             base.OnAppearing();
             // CanExecute is checked first so a refresh that cannot run yet is skipped rather than
             // started again each time the page appears.
-            if (viewModle.RefreshDataCommand.CanExecute(null))
+            if (viewModle != null && viewModle.RefreshDataCommand.CanExecute(null))
             {
                 viewModle.RefreshDataCommand.Execute(null);
             }
@@ -127,7 +127,8 @@ namespace altavel.Views
             base.OnDisappearing();
             // The method is async void, so any exception from Cancel is not returned to the caller
             // that removed the page.
-            await viewModle.Cancel();
+            if (viewModle != null)
+                await viewModle.Cancel();
         }
     }
 }
