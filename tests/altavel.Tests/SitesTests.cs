@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
+using System.Threading;
 using Server;
 using Xunit;
 
@@ -335,6 +337,78 @@ namespace altavel.Tests
             Assert.Contains("> SitesListPage", phone.Screen);
             Assert.DoesNotContain("button: +", phone.Screen);
             Assert.DoesNotContain("search", phone.Screen);
+            Assert.Contains("label: You don't have any sites added", phone.Screen);
+
+            // An internal user with no site kept for offline use gets an empty list, not a crash.
+            phone = Sites(Phone.InternalUser);
+            phone.Restart(offline: true);
+            phone.Tap("Sites");
+            Assert.Contains("> SitesListPage", phone.Screen);
+            Assert.DoesNotContain("search", phone.Screen);
+            Assert.DoesNotContain("[mainloop] unhandled", phone.Printed);
+        }
+
+        [Fact]
+        public void Internal_search_runs_where_the_list_has_no_position_or_no_site_nearby()
+        {
+            try
+            {
+                Environment.SetEnvironmentVariable("ALTAVEL_POSITION", "0,0");
+                var phone = Sites(Phone.InternalUser);
+                Assert.Contains("label: Location is unavailable", phone.Screen);
+                Thread.Sleep(4500); // the toast hides itself
+                phone.Type("search 'Search by site name or ID'", "warsaw");
+                Assert.Contains("label: Location is unavailable", phone.Screen);
+
+                // Far from every site the list is empty, and the same search runs again after it is cleared.
+                Environment.SetEnvironmentVariable("ALTAVEL_POSITION", "40.4168,-3.7038");
+                phone = Sites(Phone.InternalUser);
+                Assert.Contains("label: There is no site within 100 km", phone.Screen);
+                phone.Type("search 'Search by site name or ID'", "warsaw");
+                Assert.Contains("Warsaw Data Centre WAW2", phone.Screen);
+                phone.Type("search 'Search by site name or ID'", "");
+                Assert.DoesNotContain("Warsaw", phone.Screen);
+                phone.Type("search 'Search by site name or ID'", "warsaw");
+                Assert.Contains("Warsaw Data Centre WAW2", phone.Screen);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("ALTAVEL_POSITION", null);
+            }
+        }
+
+        [Fact]
+        public void Choosing_a_site_pages_through_every_nearby_site_under_the_pending_registrations()
+        {
+            var added = new List<JsonObject>();
+            var store = _fixture.Server.Store;
+            try
+            {
+                lock (store.Sync)
+                {
+                    for (int i = 1; i <= 27; i++)
+                    {
+                        added.Add(new JsonObject { ["Name"] = $"Olkusz Site {i:00}", ["ServisId"] = $"1999{i:00}", ["Latitude"] = 50.2 + i * 0.005, ["Longitude"] = 19.6, ["IsApproved"] = true });
+                        store.Section("sites").Add(added[i - 1]);
+                    }
+                }
+                var phone = Phone.Start(_fixture);
+                phone.SignIn(Phone.InternalUser);
+                phone.Tap("Add product");
+                phone.Tap("tap: Site");
+
+                Assert.True(phone.Find("Ostrava Rolling Mill") < phone.Find("Steelworks Krakow"));
+                Assert.Contains("Tarnów Chemical Plant", phone.Screen);
+                Assert.All(added, site => Assert.Contains("row: " + site.Str("Name") + " |", phone.Screen));
+            }
+            finally
+            {
+                lock (store.Sync)
+                {
+                    foreach (var site in added)
+                        store.Section("sites").Remove(site);
+                }
+            }
         }
 
         // ---- helpers ----

@@ -264,9 +264,9 @@ namespace altavel.ViewModels
                 AddSiteExternalVisibility = true;
 
             if (UserIsInternal)
-            Task.Run(async () => await LoadSitesInternal());
+            Device.BeginInvokeOnMainThread(async () => await LoadSitesInternal());
             else
-            Task.Run(async () => await LoadSitesExternal());
+            Device.BeginInvokeOnMainThread(async () => await LoadSitesExternal());
         }
 
         public override void ReverseInit(object data)
@@ -285,7 +285,7 @@ namespace altavel.ViewModels
             if (SelectedLocation == null)
             {
                 if (!UserIsInternal)
-                    Task.Run(async () => await ExecuteRefreshCommand());
+                    Device.BeginInvokeOnMainThread(async () => await ExecuteRefreshCommand());
             }
 
             else
@@ -294,8 +294,8 @@ namespace altavel.ViewModels
                 {
                     // With a search query present the search runs again around the new location.
                     if(string.IsNullOrEmpty(SearchQuery))
-                        Task.Run(async () => await LoadSitesInternal(SelectedLocation.Location));
-                    else Task.Run(async () => await StartSearchInternal(SelectedLocation.Location));
+                        Device.BeginInvokeOnMainThread(async () => await LoadSitesInternal(SelectedLocation.Location));
+                    else Device.BeginInvokeOnMainThread(async () => await StartSearchInternal(SelectedLocation.Location));
                 }
             }
         }
@@ -323,7 +323,7 @@ namespace altavel.ViewModels
                 await InitSitesInternal(location);
             else
             {
-                _allDraftSitesInternal = SettingsService.GetData<List<SiteListItemInternal>>(PrefNames.SiteInternalOffline, UserEmail);
+                _allDraftSitesInternal = SettingsService.GetData<List<SiteListItemInternal>>(PrefNames.SiteInternalOffline, UserEmail) ?? new List<SiteListItemInternal>();
                 InitDraftSitesInternal(_allDraftSitesInternal);
             }
         }
@@ -368,7 +368,7 @@ namespace altavel.ViewModels
         {
             var savedDrafts = SettingsService.GetData<List<SiteListItem>>(PrefNames.SiteExternalOffline, UserEmail);
 
-            SiteItems = new ObservableCollection<SiteListItem>(savedDrafts);
+            SiteItems = new ObservableCollection<SiteListItem>(savedDrafts ?? new List<SiteListItem>());
             SiteItems.CollectionChanged += SiteItems_CollectionChanged;
 
             NoItemsVisibility = SiteItems.Count == 0;
@@ -399,6 +399,7 @@ namespace altavel.ViewModels
             if (!_permissionGranted)
             {
                 ShowToast(altavel.Resources.AppResources.LocationPermissionNotGrantedText, ToastDRAVEVIO.ToastType.Warning);
+                IsRefreshing = false;
                 return;
             }
 
@@ -420,11 +421,11 @@ namespace altavel.ViewModels
                 // and locality caption and SelectedLocation; FirstOrDefault gives null when no
                 // placemark is found.
                 Placemark placemark = (await Geocoding.GetPlacemarksAsync(new Location(location.Latitude, location.Longitude))).FirstOrDefault();
-                CurrentLocation = placemark.CountryCode + ", " + placemark.Locality;
+                CurrentLocation = placemark?.CountryCode + ", " + placemark?.Locality;
 
                 SelectedLocation = new SelectFromMapViewModel.LocationInternalModel
                 {
-                    Location = placemark.Location
+                    Location = placemark?.Location ?? location
                 };
             }
 
@@ -433,10 +434,13 @@ namespace altavel.ViewModels
             if (location == null || location.Latitude == 0 || location.Longitude == 0)
             {
                 ShowToast(altavel.Resources.AppResources.LocationIsUnavailableText, ToastDRAVEVIO.ToastType.Warning);
+                IsRefreshing = false;
                 return;
             }
 
             await InitFavorites();
+
+            var pendingCount = 0;
 
             SiteItemsInternal = new InfiniteScrollCollection<SiteListItemInternal>
             {
@@ -447,18 +451,19 @@ namespace altavel.ViewModels
                     // Each page load resolves the placemark again and resets CurrentLocation and
                     // SelectedLocation, so both follow the point used for paging.
                     Placemark placemark = (await Geocoding.GetPlacemarksAsync(new Location(location.Latitude, location.Longitude))).FirstOrDefault();
-                    CurrentLocation = placemark.CountryCode + ", " + placemark.Locality;
+                    CurrentLocation = placemark?.CountryCode + ", " + placemark?.Locality;
 
                     SelectedLocation = new SelectFromMapViewModel.LocationInternalModel
                     {
-                        Location = placemark.Location
+                        Location = placemark?.Location ?? location
                     };
 
-                    var loadedCount = SiteItemsInternal.Count;
+                    var loadedCount = SiteItemsInternal.Count - pendingCount;
 
                     // The start argument is one-based: with 15 items loaded the next request asks
-                    // for position 16 and another PageSize of 15 items; the last argument is
-                    // passed as 100 unchanged.
+                    // for position 16 and another PageSize of 15 items, not counting the pending
+                    // registrations added in select mode; the last argument is passed as 100
+                    // unchanged.
                     var result = await _siteService.GetNearbySitesInternal(location.Latitude, location.Longitude, loadedCount + 1, PageSize, 100);
 
                     var locallySaved = SettingsService.GetData<List<SiteListItemInternal>>(PrefNames.SiteInternalOffline, UserEmail);
@@ -494,7 +499,7 @@ namespace altavel.ViewModels
                     // Paging stops once the loaded count reaches the Total reported by the last
                     // response; Total is still 0 before the first page, so only the explicit
                     // LoadMoreAsync call below fetches it.
-                    return SiteItemsInternal.Count < _totalItemsInternal;
+                    return SiteItemsInternal.Count - pendingCount < _totalItemsInternal;
                 }
             };
 
@@ -521,13 +526,16 @@ namespace altavel.ViewModels
 
                 foreach (var pendingSite in siteListItems)
                     SiteItemsInternal.Insert(0, pendingSite);
+                pendingCount = siteListItems.Count();
 
             }
 
-            // The return for an empty list leaves IsRefreshing set and _previousSearch unchanged.
+            // An empty list also ends the refresh and forgets the last query, as a full list does.
             if (SiteItemsInternal == null || SiteItemsInternal.Count == 0)
             {
                 NoItemsVisibility = true;
+                IsRefreshing = false;
+                _previousSearch = string.Empty;
                 return;
             }
             else
@@ -542,12 +550,12 @@ namespace altavel.ViewModels
         #endregion
 
         /// <summary>
-        /// The location argument is always replaced by SelectedLocation.Location, so
-        /// SelectedLocation must be set before this runs.
+        /// The location argument is always replaced by SelectedLocation.Location; with no
+        /// SelectedLocation yet the search falls back to the device position.
         /// </summary>
         public async Task StartSearchInternal(Location location = null)
         {
-            location = SelectedLocation.Location;
+            location = SelectedLocation?.Location;
 
             if (location == null)
             {
@@ -562,11 +570,11 @@ namespace altavel.ViewModels
             else
             {
                 Placemark placemark = (await Geocoding.GetPlacemarksAsync(new Location(location.Latitude, location.Longitude))).FirstOrDefault();
-                CurrentLocation = placemark.CountryCode + ", " + placemark.Locality;
+                CurrentLocation = placemark?.CountryCode + ", " + placemark?.Locality;
 
                 SelectedLocation = new SelectFromMapViewModel.LocationInternalModel
                 {
-                    Location = placemark.Location
+                    Location = placemark?.Location ?? location
                 };
             }
 
@@ -585,11 +593,11 @@ namespace altavel.ViewModels
                     IsLoading = true;
 
                     Placemark placemark = (await Geocoding.GetPlacemarksAsync(new Location(location.Latitude, location.Longitude))).FirstOrDefault();
-                    CurrentLocation = placemark.CountryCode + ", " + placemark.Locality;
+                    CurrentLocation = placemark?.CountryCode + ", " + placemark?.Locality;
 
                     SelectedLocation = new SelectFromMapViewModel.LocationInternalModel
                     {
-                        Location = placemark.Location
+                        Location = placemark?.Location ?? location
                     };
 
                     // The search uses SearchQuery as it is when the page loads, not as it was when
@@ -646,10 +654,10 @@ namespace altavel.ViewModels
 
         private void SiteItemsInternal_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
         {
-            // Only Replace reloads; the download and delete commands write items back at their own
-            // index to produce this event, while Add, Insert and Clear pass through without a
-            // reload.
-            if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Replace)
+            // Only Replace reloads, and only with no search query (with one, the download and delete
+            // commands run the search again); they write items back at their own index to produce
+            // this event, while Add, Insert and Clear pass through without a reload.
+            if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Replace && string.IsNullOrEmpty(SearchQuery))
                 ExecuteRefreshCommand();
         }
         private void SiteItems_CollectionChanged(object sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
@@ -667,6 +675,7 @@ namespace altavel.ViewModels
             if (!_permissionGranted)
             {
                 ShowToast(altavel.Resources.AppResources.LocationPermissionNotGrantedText, ToastDRAVEVIO.ToastType.Warning);
+                IsRefreshing = false;
                 return;
             }
 
@@ -1016,8 +1025,8 @@ namespace altavel.ViewModels
                 var index = SiteItemsInternal.IndexOf(itemToUpdate);
 
                 // Assigning the same instance back at its own index raises a Replace change, so
-                // bound templates re-read IsDownloaded; the Replace handler then reloads the whole
-                // list through ExecuteRefreshCommand.
+                // bound templates re-read IsDownloaded; with no search query the Replace handler
+                // then reloads the whole list through ExecuteRefreshCommand.
                 SiteItemsInternal[index] = siteItem;
 
                 SettingsService.UpdateArray<SiteListItemInternal>(siteItem, UserEmail, PrefNames.SiteInternalOffline);
@@ -1059,8 +1068,8 @@ namespace altavel.ViewModels
                     var index = SiteItemsInternal.IndexOf(itemToUpdate);
 
                     // Writing the item back at its own index raises a Replace event so the row
-                    // redraws with IsDownloaded cleared; that event also starts a full reload
-                    // through SiteItemsInternal_CollectionChanged.
+                    // redraws with IsDownloaded cleared; with no search query that event also starts a
+                    // full reload through SiteItemsInternal_CollectionChanged.
                     SiteItemsInternal[index] = siteInfo;
 
                     if (!String.IsNullOrEmpty(SearchQuery))
